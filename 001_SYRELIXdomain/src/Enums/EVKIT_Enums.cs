@@ -1,0 +1,20 @@
+namespace SYRELIX.domain.Enums
+{
+    public enum SeverityEnum
+    {
+        /// <summary>
+        /// The members are ordered by how visible the message is, from log only up to a box the
+        /// user must acknowledge. The numbers they get from this order are 0, 1 and 2.
+        /// </summary>
+        LogEntry, // Message 	will be logged and ends up in the LogFile.
+        StatusbarEntry, // 	Message will be displayed in the GUI, but no user interaction is required.
+        MessageBox // Message will be displayed in the GUI requiring the user to acknowledge
+    }
+
+    /// <summary>
+    /// Expert is first, so it is this enum's default value (0).
+    /// </summary>
+    public enum GuiModes {  Expert , Normal };
+
+
+}

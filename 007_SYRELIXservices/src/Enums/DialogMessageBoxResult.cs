@@ -1,0 +1,14 @@
+namespace SYRELIX.services.Enums
+{
+    /// <summary>
+    /// None is the result when no button choice was recorded.
+    /// </summary>
+    public enum DialogMessageBoxResult
+    {
+        None,
+        Ok,
+        Cancel,
+        Yes,
+        No
+    }
+}
