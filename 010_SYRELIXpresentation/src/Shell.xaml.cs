@@ -1,7 +1,7 @@
 using System.Windows;
 using SYRELIX.services.Events;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace SYRELIX.presentation
 {
