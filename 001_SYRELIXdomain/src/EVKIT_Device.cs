@@ -17,13 +17,14 @@ namespace SYRELIX.domain
             // Inits with default values
             SerialNumber = "";
             FirmwareVersion = "";
+            HardwareVersion = "";
             Id = "";
             FriendlyId = "";
             Location = new List<string> {};
             Module = 0;
             Name = "";
             Description ="";
-            Type = "";
+            Type = BoardType.Undefined;
             XmlDescription = "";
             IsConnected = false;
             Communication = new List<string>
@@ -40,6 +41,7 @@ namespace SYRELIX.domain
             // instances.
             SerialNumber = device.SerialNumber;
             FirmwareVersion = device.FirmwareVersion;
+            HardwareVersion = device.HardwareVersion;
             Id = device.Id;
             FriendlyId = device.FriendlyId;
             // A new list is built so that changing the copy's Location does not change the source
@@ -69,6 +71,14 @@ namespace SYRELIX.domain
         /// Firmware version
         /// </summary>
         public string FirmwareVersion
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// Hardware version of the board, read from its firmware version string
+        /// </summary>
+        public string HardwareVersion
         {
             get;
             set;
@@ -124,7 +134,7 @@ namespace SYRELIX.domain
         /// <summary>
         /// PC or EV
         /// </summary>
-        public string Type
+        public BoardType Type
         {
             get;
             set;

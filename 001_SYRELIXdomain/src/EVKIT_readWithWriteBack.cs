@@ -99,9 +99,11 @@ namespace SYRELIX.domain
         {
             this.UserSettings = new UserSettings();
             this.SessionSettings = new SessionSettings();
+            this.ConfigurationSettings = new ConfigurationSettings();
         }
         public UserSettings UserSettings { get; set; }   
         public SessionSettings SessionSettings { get; set; }
+        public ConfigurationSettings ConfigurationSettings { get; set; }
     }
 
     public class ConfigurationSettings
@@ -121,6 +123,25 @@ namespace SYRELIX.domain
         }
 
         public int BaudRate { get; set; } // UART setting for configuration getting/setting
+
+        /// <summary>
+        /// Product names of the three sensors, as stored in SessionSettings.DeviceName and in the
+        /// comboard firmware table. Read-only, so they are not written to a settings file.
+        /// </summary>
+        public string Device_IPS2200
+        {
+            get { return "IPS22X"; }
+        }
+
+        public string Device_IPS2550
+        {
+            get { return "IPS25X"; }
+        }
+
+        public string Device_RAA2P2551
+        {
+            get { return "IPS251"; }
+        }
     }
 
 

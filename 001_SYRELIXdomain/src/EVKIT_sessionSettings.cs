@@ -19,7 +19,45 @@ namespace SYRELIX.domain
             OutputConfigEndPoint = 100.0;
             // Defaults describe the range 0.0 to 100.0 with the "less than" mode.
             OutputConfigPointsAre = 0; //0 - less than; 1 - no more than
+            DeviceName = "";
+            ConfigureLastTab = 0;
+            // The compensation offsets are parsed as integers, so they start as "0", not empty.
+            sinOffset = "0";
+            cosOffset = "0";
         }
+
+       /// <summary>
+       /// Product selected in the GUI, one of the ConfigurationSettings.Device_* names.
+       /// </summary>
+       public string DeviceName
+       {
+           get;
+           set;
+       }
+
+       /// <summary>
+       /// Number of the configuration tab shown last.
+       /// </summary>
+       public uint ConfigureLastTab
+       {
+           get;
+           set;
+       }
+
+       /// <summary>
+       /// Sine and cosine offset compensation, as decimal text.
+       /// </summary>
+       public string sinOffset
+       {
+           get;
+           set;
+       }
+
+       public string cosOffset
+       {
+           get;
+           set;
+       }
 
        public int ConfigureCorePresenter_ChoosenMemoryType 
        {

@@ -12,7 +12,22 @@ namespace SYRELIX.domain
             LinearInterpolationPresenter = DefaultLinearInterpolationPresenter;
             CommandConsolePresenter_ScriptSourcePath = DefaultCommandConsolePresenter_ScriptSourcePath;
             MenuBannerPresenter = DefaultMenuBannerPresenter;
+            CommSettings = DefaultCommSettings;
         }
+
+       public CommunicationSettings CommSettings
+       {
+           get;
+           set;
+       }
+
+       private CommunicationSettings DefaultCommSettings
+       {
+           get
+           {
+               return new CommunicationSettings();
+           }
+       }
 
        public string Language
        {
@@ -78,7 +93,23 @@ namespace SYRELIX.domain
                    DestinationPath = null,
 
                    Output1IsHex = true,
-                   Output2IsHex = true
+                   Output2IsHex = true,
+
+                   // The signals of output 1 are drawn and those of output 2 are not, like the
+                   // Output1Checked/Output2Checked pair. A TimeSpan of 0 lets the output screen
+                   // choose its own window.
+                   ShowSin1 = true,
+                   ShowCos1 = true,
+                   ShowSinn1 = true,
+                   ShowCosn1 = true,
+                   ShowPos1 = true,
+                   ShowSin2 = false,
+                   ShowCos2 = false,
+                   ShowSinn2 = false,
+                   ShowCosn2 = false,
+                   ShowPos2 = false,
+                   TimeSpan = 0,
+                   UseTrigger = false
                };
            }
        }
@@ -297,6 +328,24 @@ namespace SYRELIX.domain
            get;
            set;
        }
+
+       public bool ShowSin1 { get; set; }
+       public bool ShowSin2 { get; set; }
+       public bool ShowCos1 { get; set; }
+       public bool ShowCos2 { get; set; }
+       public bool ShowSinn1 { get; set; }
+       public bool ShowSinn2 { get; set; }
+       public bool ShowCosn1 { get; set; }
+       public bool ShowCosn2 { get; set; }
+       public bool ShowPos1 { get; set; }
+       public bool ShowPos2 { get; set; }
+
+       /// <summary>
+       /// Time window of the output plot, in samples.
+       /// </summary>
+       public int TimeSpan { get; set; }
+
+       public bool UseTrigger { get; set; }
    }
 
    public class CORDICPresenterSettings

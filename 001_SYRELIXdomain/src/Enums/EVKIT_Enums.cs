@@ -8,13 +8,34 @@ namespace SYRELIX.domain.Enums
         /// </summary>
         LogEntry, // Message 	will be logged and ends up in the LogFile.
         StatusbarEntry, // 	Message will be displayed in the GUI, but no user interaction is required.
-        MessageBox // Message will be displayed in the GUI requiring the user to acknowledge
+        MessageBox, // Message will be displayed in the GUI requiring the user to acknowledge
+
+        /// <summary>
+        /// The graded names callers use are aliases of the three levels above, so each one routes
+        /// like the level it names: only to the log file,
+        /// </summary>
+        Severity1 = LogEntry,
+        /// <summary>
+        /// to the status bar,
+        /// </summary>
+        Low = StatusbarEntry,
+        /// <summary>
+        /// or to a message box the user must acknowledge.
+        /// </summary>
+        Info = MessageBox,
+        Information = MessageBox,
+        Monitor = MessageBox,
+        Medium = MessageBox,
+        Warning = MessageBox,
+        Error = MessageBox,
+        ERROR = MessageBox,
+        Critical = MessageBox
     }
 
     /// <summary>
     /// Expert is first, so it is this enum's default value (0).
     /// </summary>
-    public enum GuiModes {  Expert , Normal };
+    public enum GuiModes {  Expert , Normal, DEBUG };
 
 
 }
