@@ -2,6 +2,19 @@ using System;
 
 namespace EVKComLIB
 {
+    /// <summary>
+    /// Board kinds taken by EVKComm.DiscoverDevices, DiscoverBIST_Devices and SetTempVidPid as
+    /// plain ints: 0 is 0426:1234, 1 is 045B:5678, 2 is the 0426:B71D bootloader and 3 the
+    /// 045B:5679 test firmware.
+    /// </summary>
+    public enum BoardType
+    {
+        EVK_BOARD_TYPE1 = 0,
+        EVK_BOARD_TYPE2 = 1,
+        EVK_BOARD_BOOTLOADER = 2,
+        EVK_BOARD_TYPE2_TEST_FW = 3
+    };
+
     // 
     // Configure & Data Acquistion 
     // 
@@ -114,7 +127,16 @@ namespace EVKComLIB
         CHANNEL_1     =   0x00,
         CHANNEL_2     =   0x01,
         CHANNEL_3     =   0x02,
-        CHANNEL_4     =   0x03
+        CHANNEL_4     =   0x03,
+
+        /// <summary>
+        /// Names used by the services (Channel1/2) and the output screen (CH0/CH1) for the first
+        /// two wire codes.
+        /// </summary>
+        Channel1      =   0x00,
+        Channel2      =   0x01,
+        CH0           =   0x00,
+        CH1           =   0x01
     };
 
     /*
@@ -219,7 +241,12 @@ namespace EVKComLIB
         /// </summary>
         ADC_STOP          = 0, 
         ADC_START         = 1,
-        ADC_START_DUALCHANNEL = 2
+        ADC_START_DUALCHANNEL = 2,
+        /// <summary>
+        /// The names EVKComm's ADC_Open and DIFF_ADC_Open use for the same two start codes.
+        /// </summary>
+        ADC_START_SINGLE  = 1,
+        ADC_START_DUAL    = 2
     }; 
 
 	/**************************************************************
@@ -234,7 +261,31 @@ namespace EVKComLIB
 		/*! select the trigger 2 */
 		TRIGGER_2 = 2,
 		/*! free run */
-		FREE_RUN= 3
+		FREE_RUN= 3,
+
+		/// <summary>
+		/// Names the services and screens use. The byte goes out as is: 0 no trigger, 1 trigger
+		/// on the first channel (SIN / module 1), 2 on the second (COS / module 2), 3 free run.
+		/// RISING_EDGE and FALLING_EDGE are chosen by the output screen for device 1 and device 2,
+		/// like CH1 and CH3, so they take 1 and 2. MODE_REPEATED, the default of
+		/// ICalibrationService.ReadData, takes free run, the default of CalibrationService.ReadData.
+		/// </summary>
+		ADC_TRIGGER_OFF = 0,
+		ADC_TRIGGER_NONE = 0,
+		ADC_TRIGGER_MODE_NONE = 0,
+		kADCTrigger_NoTrigger = 0,
+		ADC_TRIGGER_ON_FIRST_EDGE = 1,
+		ADC_TRIGGER_CH1 = 1,
+		ADC_TRIGGER_MODE_1 = 1,
+		kADCTriggerChannel1 = 1,
+		RISING_EDGE = 1,
+		ADC_TRIGGER_ON_SECOND_EDGE = 2,
+		ADC_TRIGGER_CH3 = 2,
+		ADC_TRIGGER_MODE_2 = 2,
+		kADCTriggerChannel2 = 2,
+		FALLING_EDGE = 2,
+		FREE_RUNNING = 3,
+		MODE_REPEATED = 3
 	};
 		
     /*! Defines the sample rate of the ADC*/
@@ -335,7 +386,76 @@ namespace EVKComLIB
 		/*! 500 Hz  */
 		ADC_500 = 46,
 		/*! 400 Hz  */
-		ADC_400 = 47
+		ADC_400 = 47,
+
+		/// <summary>
+		/// The same 48 codes under the names the calibration wizards use.
+		/// </summary>
+		ADC_SR_8000K = 0, SAMPLERATE_8M = 0,
+		ADC_SR_4000K = 1, SAMPLERATE_4M = 1,
+		ADC_SR_2000K = 2, SAMPLERATE_2M = 2,
+		ADC_SR_1600K = 3, SAMPLERATE_1M6 = 3,
+		ADC_SR_1000K = 4, SAMPLERATE_1M = 4,
+		ADC_SR_800K = 5, SAMPLERATE_800K = 5,
+		ADC_SR_500K = 6, SAMPLERATE_500K = 6,
+		ADC_SR_400K = 7, SAMPLERATE_400K = 7,
+		ADC_SR_320K = 8, SAMPLERATE_320K = 8,
+		ADC_SR_250K = 9, SAMPLERATE_250K = 9,
+		ADC_SR_200K = 10, SAMPLERATE_200K = 10,
+		ADC_SR_160K = 11, SAMPLERATE_160K = 11,
+		ADC_SR_125K = 12, SAMPLERATE_125K = 12,
+		ADC_SR_100K = 13, SAMPLERATE_100K = 13,
+		ADC_SR_80K = 14, SAMPLERATE_80K = 14,
+		ADC_SR_64K = 15, SAMPLERATE_64K = 15,
+		ADC_SR_62500 = 16, SAMPLERATE_62K5 = 16,
+		ADC_SR_50K = 17, SAMPLERATE_50K = 17,
+		ADC_SR_40K = 18, SAMPLERATE_40K = 18,
+		ADC_SR_32K = 19, SAMPLERATE_32K = 19,
+		ADC_SR_31250 = 20, SAMPLERATE_31K25 = 20,
+		ADC_SR_25K = 21, SAMPLERATE_25K = 21,
+		ADC_SR_20K = 22, SAMPLERATE_20K = 22,
+		ADC_SR_16K = 23, SAMPLERATE_16K = 23,
+		ADC_SR_15625 = 24, SAMPLERATE_15K625 = 24,
+		ADC_SR_12800 = 25, SAMPLERATE_12K8 = 25,
+		ADC_SR_12500 = 26, SAMPLERATE_12K5 = 26,
+		ADC_SR_10K = 27, SAMPLERATE_10K = 27,
+		ADC_SR_8000 = 28, SAMPLERATE_8K = 28,
+		ADC_SR_6400 = 29, SAMPLERATE_6K4 = 29,
+		ADC_SR_6250 = 30, SAMPLERATE_6K25 = 30,
+		ADC_SR_5000 = 31, SAMPLERATE_5K = 31,
+		ADC_SR_4000 = 32, SAMPLERATE_4K = 32,
+		ADC_SR_3200 = 33, SAMPLERATE_3K2 = 33,
+		ADC_SR_3125 = 34, SAMPLERATE_3K125 = 34,
+		ADC_SR_2560 = 35, SAMPLERATE_2K56 = 35,
+		ADC_SR_2500 = 36, SAMPLERATE_2K5 = 36,
+		ADC_SR_2000 = 37, SAMPLERATE_2K = 37,
+		ADC_SR_1600 = 38, SAMPLERATE_1K6 = 38,
+		ADC_SR_1280 = 39, SAMPLERATE_1K28 = 39,
+		ADC_SR_1250 = 40, SAMPLERATE_1K25 = 40,
+		ADC_SR_1000 = 41, SAMPLERATE_1K = 41,
+		ADC_SR_800 = 42, SAMPLERATE_800 = 42,
+		ADC_SR_640 = 43, SAMPLERATE_640 = 43,
+		ADC_SR_625 = 44, SAMPLERATE_625 = 44,
+		ADC_SR_512 = 45, SAMPLERATE_512 = 45,
+		ADC_SR_500 = 46, SAMPLERATE_500 = 46,
+		ADC_SR_400 = 47, SAMPLERATE_400 = 47,
+
+		/// <summary>
+		/// Names used by the calibration service and the screens. _125kHz, _1_6kHz and SAMPLERATE_10KHZ
+		/// name rates of the table. The others name rates the table does not hold and take the code
+		/// of the nearest rate in it: 781.25 kHz gives 800 kHz, 48.828125 kHz gives 50 kHz,
+		/// 12.20703125 kHz gives 12.5 kHz, 1.8189 kSPS gives 2 kHz, 24 MHz (a test mode) gives
+		/// 8 MHz and 91.553 SPS gives 400 Hz, the slowest rate.
+		/// </summary>
+		_125kHz = 12,
+		_1_6kHz = 38,
+		SAMPLERATE_10KHZ = 27,
+		ADC_SAMPLERATE_781_25kHz = 5,
+		ADC_SAMPLERATE_48_828125kHz = 17,
+		ADC_SAMPLERATE_12_20703125kHz = 26,
+		kSamplerate_1_8189kSPS = 37,
+		SAMPLERATE_24MHZ_TESTMODE1 = 0,
+		kSamplerate_91_553sps = 47
 	}; 
 
 		/*! Defines the run mode of the ADC*/
@@ -393,7 +513,14 @@ namespace EVKComLIB
 		POWER_HW21_ON5V			= 0x01,
 		POWER_HW21_ON3V3		= 0x02,
 		POWER_HW21_ON1V8		= 0x03,
-		POWER_HW21_OFF			= 0x00
+		POWER_HW21_OFF			= 0x00,
+
+		/// <summary>
+		/// Names the services use for the HW21 codes.
+		/// </summary>
+		Off						= 0x00,
+		On_5V					= 0x01,
+		On_3V3					= 0x02
     };
 
     /*

@@ -1,0 +1,525 @@
+// Stand-in for the EVKIT comboard's firmware: it takes the 65-byte HID OUT reports EVKComLIB.EVKComm
+// sends (report id, 0x10 read / 0x11 write, function, sub-command, parameter, data) and answers them
+// the way the board does (shared/gaps/device-layer.md section 2a), routing bus traffic to the
+// simulated sensor ICs on its two channels.
+namespace EvkitBoard
+{
+    using System;
+    using System.Text;
+
+    /// <summary>Which USB identity the board enumerates with.</summary>
+    public enum EvkitBoardKind
+    {
+        /// <summary>0426:1234, the type-1 comboard.</summary>
+        Type1,
+        /// <summary>045B:5678, the type-2 comboard.</summary>
+        Type2
+    }
+
+    /// <summary>
+    /// One simulated comboard. Its state is public so a test can inspect or alter it; the
+    /// sensors behind channels 0 and 1 are <see cref="Sensors"/> (channels 2 and 3, the analog
+    /// I2C routes, reach the same two ICs).
+    /// </summary>
+    public class SimulatedBoard
+    {
+        #region ** constants
+        private const byte ReadCommand = 0x10;
+        private const byte WriteCommand = 0x11;
+        private const int FuncVersion = 0, FuncBootloader = 1, FuncI2C = 3, FuncAdc = 5, FuncCJtag = 12,
+            FuncIpsSpi = 14, FuncPower = 15, FuncQuadDec = 16, FuncReset = 17, FuncDiffAdc = 18, FuncBist = 62,
+            FuncChannelSelect = 63, FuncCapability = 0xFF;
+        /// <summary>Sample rates of the ADC_SAMPLERATES codes 0..47, in Hz.</summary>
+        private static readonly double[] Rates = { 8000000, 4000000, 2000000, 1600000, 1000000, 800000, 500000, 400000,
+            320000, 250000, 200000, 160000, 125000, 100000, 80000, 64000, 62500, 50000, 40000, 32000, 31250, 25000,
+            20000, 16000, 15625, 12800, 12500, 10000, 8000, 6400, 6250, 5000, 4000, 3200, 3125, 2560, 2500, 2000, 1600,
+            1280, 1250, 1000, 800, 640, 625, 512, 500, 400 };
+        /// <summary>Samples the record buffer holds per signal.</summary>
+        public const int RecordLength = 10000;
+        #endregion
+
+        #region ** fields
+        private readonly object _sync = new object();
+        private readonly AdcUnit[] _adc = { new AdcUnit(), new AdcUnit() };
+        #endregion
+
+        #region ** ctor
+        public SimulatedBoard(EvkitBoardKind kind = EvkitBoardKind.Type1, string serialNumber = "EVK00001")
+        {
+            Kind = kind;
+            SerialNumber = serialNumber;
+            ProductName = "EVKCommBoard";
+            Manufacturer = "EVKIT";
+            VersionString = "ID:7/FW:6.3.1/HW:6.0.0/IPS25x";
+            Attached = true;
+            Capabilities = new byte[64];
+            foreach (int function in new[] { FuncVersion, FuncBootloader, FuncI2C, FuncAdc, FuncCJtag, FuncIpsSpi, FuncPower,
+                FuncQuadDec, FuncReset, FuncDiffAdc, FuncBist, FuncChannelSelect })
+            {
+                Capabilities[function] = 0xE0;
+            }
+            Sensors = new[] { new SimulatedSensor(), new SimulatedSensor() };
+            PowerStates = new byte[4];
+            QuadPulsesPerRotation = 1;
+        }
+        #endregion
+
+        #region ** identity
+        public EvkitBoardKind Kind { get; set; }
+
+        /// <summary>True after the bootloader command: a type-1 board then enumerates as the 0426:B71D HID bootloader (which answers no EVKIT report), a type-2 board leaves the HID list.</summary>
+        public bool InBootloader { get; set; }
+
+        public int VendorId
+        {
+            get { return Kind == EvkitBoardKind.Type1 ? 0x0426 : 0x045B; }
+        }
+
+        public int ProductId
+        {
+            get { return InBootloader ? 0xB71D : Kind == EvkitBoardKind.Type1 ? 0x1234 : 0x5678; }
+        }
+
+        /// <summary>Windows-style HID path with the lower-case "vid_xxxx&amp;pid_xxxx" EVKComm looks for.</summary>
+        public string DevicePath
+        {
+            get
+            {
+                return string.Format(@"\\?\hid#vid_{0:x4}&pid_{1:x4}#7&{2:x8}&0&0000#{{4d1e55b2-f16f-11cf-88cb-001111000030}}",
+                    VendorId, ProductId, (uint)SerialNumber.GetHashCode());
+            }
+        }
+
+        public string ProductName { get; set; }
+        public string Manufacturer { get; set; }
+        /// <summary>USB serial string; "P007" marks the variant whose ADC counts CalibrationService scales from 5040 mV.</summary>
+        public string SerialNumber { get; set; }
+        /// <summary>Reply to the version request, up to 64 ASCII characters.</summary>
+        public string VersionString { get; set; }
+        /// <summary>False unplugs the board: it leaves the device list and its streams fail to open.</summary>
+        public bool Attached { get; set; }
+        /// <summary>Descriptor byte per function code (0x80 present, 0x40 read, 0x20 write), the reply to the capability query.</summary>
+        public byte[] Capabilities { get; private set; }
+        #endregion
+
+        #region ** state
+        public SimulatedSensor[] Sensors { get; private set; }
+        /// <summary>Last power byte per channel 0..3, without the 0x80 "IC supply off" flag: 0 off, 1 5 V, 2 3.3 V, 3 1.8 V.</summary>
+        public byte[] PowerStates { get; private set; }
+        /// <summary>Channel 0..3 chosen by the channel-select command.</summary>
+        public int SelectedChannel { get; set; }
+        /// <summary>Interface of the selected channel: 0 cJTAG, 1 I2C, 2 SPI.</summary>
+        public int SelectedInterface { get; set; }
+        public bool I2COpen { get; private set; }
+        public int I2CSpeedCode { get; private set; }
+        public bool I2CAnalog { get; private set; }
+        public byte I2COpenAddress { get; private set; }
+        public bool SpiOpen { get; private set; }
+        public int QuadPulsesPerRotation { get; private set; }
+        /// <summary>Number of OUT reports taken.</summary>
+        public int ReportCount { get; private set; }
+
+        /// <summary>The sensor the selected channel reaches.</summary>
+        public SimulatedSensor SelectedSensor
+        {
+            get { return Sensors[SelectedChannel & 1]; }
+        }
+        #endregion
+
+        #region ** report handling
+        /// <summary>
+        /// Takes one OUT report (65 bytes with report id 0 in front, or the bare 64) and returns the
+        /// IN report to queue (65 bytes with report id 0), or null when the command has no reply.
+        /// </summary>
+        public byte[] HandleReport(byte[] report)
+        {
+            lock (_sync)
+            {
+                ReportCount++;
+                if (InBootloader)
+                {
+                    return null;
+                }
+                int start = report.Length == 65 ? 1 : 0;
+                byte command = report[start];
+                int function = report[start + 1];
+                byte sub = report[start + 2];
+                byte parameter = report[start + 3];
+                byte[] data = new byte[60];
+                Array.Copy(report, start + 4, data, 0, Math.Min(60, report.Length - start - 4));
+
+                byte[] reply = new byte[64];
+                bool answered;
+                if (command == ReadCommand)
+                {
+                    Read(function, sub, parameter, data, reply);
+                    answered = true;
+                }
+                else if (command == WriteCommand)
+                {
+                    answered = Write(function, sub, parameter, data, reply);
+                }
+                else
+                {
+                    return null;
+                }
+                if (!answered)
+                {
+                    return null;
+                }
+                byte[] inReport = new byte[65];
+                Array.Copy(reply, 0, inReport, 1, 64);
+                return inReport;
+            }
+        }
+
+        private void Read(int function, byte sub, byte parameter, byte[] d, byte[] r)
+        {
+            switch (function)
+            {
+                case FuncCapability:
+                    Array.Copy(Capabilities, r, 64);
+                    break;
+                case FuncVersion:
+                    byte[] text = Encoding.ASCII.GetBytes(VersionString ?? "");
+                    Array.Copy(text, r, Math.Min(64, text.Length));
+                    break;
+                case FuncI2C:
+                    if (sub == 3)
+                    {
+                        r[0] = (byte)(I2COpen && SelectedInterface == 1 && SelectedSensor.Powered && SelectedSensor.I2CAddress == I2COpenAddress ? 1 : 0);
+                    }
+                    else if (sub == 1)
+                    {
+                        int count = Math.Min((int)d[0], 63);
+                        byte[] bytes = I2COpen && SelectedInterface == 1 ? SelectedSensor.I2CRead(parameter, count) : null;
+                        for (int i = 0; i < count; i++)
+                        {
+                            r[i] = bytes == null ? (byte)0xFF : bytes[i];
+                        }
+                        // Bus status after the data: 0 OK, 2 no acknowledge, 0xFF bus not opened.
+                        r[count] = (byte)(!I2COpen ? 0xFF : bytes == null ? 2 : 0);
+                    }
+                    break;
+                case FuncIpsSpi:
+                    if (sub == 1)
+                    {
+                        int count = Math.Min((int)d[1], 64);
+                        byte[] bytes = SpiOpen && SelectedInterface == 2 ? SelectedSensor.SpiRead(d[0], count) : null;
+                        for (int i = 0; i < count; i++)
+                        {
+                            r[i] = bytes == null ? (byte)0xFF : bytes[i];
+                        }
+                    }
+                    break;
+                case FuncCJtag:
+                    if (sub == 0)
+                    {
+                        r[0] = (byte)(SelectedInterface == 0 && SelectedSensor.TestMode ? 1 : 0);
+                    }
+                    else if (sub >= 1 && sub <= 4)
+                    {
+                        ushort word = SelectedInterface == 0 ? SelectedSensor.JtagRead(sub == 1 || sub == 4, d[0]) : (ushort)0xFFFF;
+                        r[0] = (byte)(word >> 8);
+                        r[1] = (byte)word;
+                    }
+                    break;
+                case FuncChannelSelect:
+                    r[0] = (byte)SelectedChannel;
+                    r[1] = (byte)SelectedInterface;
+                    break;
+                case FuncAdc:
+                case FuncDiffAdc:
+                    ReadAdc(function == FuncDiffAdc, sub, d, r);
+                    break;
+                case FuncQuadDec:
+                    // The reference encoder sits on the shaft of sensor 0.
+                    double angle = Sensors[0].AngleDegrees;
+                    if (sub == 1)
+                    {
+                        // Edge count: two per encoder pulse, as ReferenceEncoderViewPresenter halves it.
+                        short count = (short)Math.Round(angle / 360.0 * 2 * QuadPulsesPerRotation);
+                        r[0] = (byte)(count >> 8);
+                        r[1] = (byte)count;
+                    }
+                    else if (sub == 2)
+                    {
+                        WriteInt32(r, 0, (int)Math.Round(angle) % 360);
+                    }
+                    break;
+                case FuncBist:
+                    r[0] = 0x0F;
+                    break;
+            }
+        }
+
+        /// <summary>Handles a 0x11 report; true when it has a reply (only the I2C write does).</summary>
+        private bool Write(int function, byte sub, byte parameter, byte[] d, byte[] r)
+        {
+            switch (function)
+            {
+                case FuncBootloader:
+                    if (sub == 1)
+                    {
+                        InBootloader = true;
+                    }
+                    break;
+                case FuncI2C:
+                    if (sub == 0)
+                    {
+                        I2COpen = true;
+                        I2CSpeedCode = d[0];
+                        I2CAnalog = d[1] != 0;
+                        I2COpenAddress = d[2];
+                    }
+                    else if (sub == 1)
+                    {
+                        int length = Math.Min((int)d[0], 58);
+                        byte[] payload = new byte[length];
+                        Array.Copy(d, 2, payload, 0, length);
+                        // Status byte: 0 acknowledged, 1 not acknowledged, 0xFF bus not opened.
+                        r[0] = (byte)(!I2COpen ? 0xFF : SelectedInterface == 1 && SelectedSensor.I2CWrite(parameter, payload) ? 0 : 1);
+                        return true;
+                    }
+                    else if (sub == 2)
+                    {
+                        I2COpen = false;
+                    }
+                    break;
+                case FuncIpsSpi:
+                    if (sub == 0)
+                    {
+                        SpiOpen = true;
+                    }
+                    else if (sub == 1 && SpiOpen && SelectedInterface == 2)
+                    {
+                        int length = Math.Min((int)d[1], 58);
+                        byte[] payload = new byte[length];
+                        Array.Copy(d, 2, payload, 0, length);
+                        SelectedSensor.SpiWrite(d[0], payload);
+                    }
+                    else if (sub == 2)
+                    {
+                        SpiOpen = false;
+                    }
+                    break;
+                case FuncCJtag:
+                    if (SelectedInterface != 0)
+                    {
+                        break;
+                    }
+                    if (sub == 0)
+                    {
+                        SelectedSensor.TestMode = d[0] == 1 && SelectedSensor.Powered;
+                    }
+                    else if (sub >= 1 && sub <= 4)
+                    {
+                        SelectedSensor.JtagWrite(sub == 1 || sub == 4, d[0], (ushort)((d[1] << 8) | d[2]));
+                    }
+                    break;
+                case FuncPower:
+                    if (sub == 0 && d[0] < 4)
+                    {
+                        byte state = (byte)(d[1] & 0x7F);
+                        PowerStates[d[0]] = state;
+                        Sensors[d[0] & 1].SetSupply(state == 1 ? 5000 : state == 2 ? 3300 : state == 3 ? 1800 : 0);
+                    }
+                    break;
+                case FuncChannelSelect:
+                    if (sub == 0)
+                    {
+                        SelectedChannel = d[0] & 0x03;
+                        SelectedInterface = d[1];
+                    }
+                    break;
+                case FuncAdc:
+                case FuncDiffAdc:
+                    WriteAdc(function == FuncDiffAdc, sub, d);
+                    break;
+                case FuncQuadDec:
+                    if (sub == 0)
+                    {
+                        QuadPulsesPerRotation = Math.Max((int)d[0], 1);
+                    }
+                    break;
+                case FuncReset:
+                    if (sub == 0xA5 && d[0] == 0x5A)
+                    {
+                        foreach (SimulatedSensor sensor in Sensors)
+                        {
+                            if (sensor.Powered)
+                            {
+                                sensor.Boot();
+                            }
+                        }
+                    }
+                    break;
+            }
+            return false;
+        }
+        #endregion
+
+        #region ** ADC
+        /// <summary>State of one converter (index 0 the ADC function, 1 the DIFF ADC function).</summary>
+        private class AdcUnit
+        {
+            public int State;
+            public int RunMode;
+            public int RateCode = 27;
+            public int TriggerMode;
+            public int Recorded;
+            /// <summary>Per sample: SIN diff, COS diff (ADC counts), then SIN+, SIN-, COS+, COS- pin counts.</summary>
+            public short[,] Record = new short[6, RecordLength];
+        }
+
+        /// <summary>State byte last sent to a converter: 0 stopped, 1 single, 2 dual.</summary>
+        public int AdcState(bool diff)
+        {
+            return _adc[diff ? 1 : 0].State;
+        }
+
+        /// <summary>Samples in a converter's record buffer.</summary>
+        public int AdcRecorded(bool diff)
+        {
+            return _adc[diff ? 1 : 0].Recorded;
+        }
+
+        /// <summary>ADC counts of a voltage: 4096 counts per 10000 mV (the inverse of CalibrationService.RawToMv).</summary>
+        public static short ToCounts(double millivolts)
+        {
+            return (short)Math.Round(millivolts * 4096.0 / 10000.0);
+        }
+
+        private void WriteAdc(bool diff, byte sub, byte[] d)
+        {
+            AdcUnit unit = _adc[diff ? 1 : 0];
+            if (sub == 0)
+            {
+                unit.State = d[0];
+                unit.RunMode = d[1];
+            }
+            else if (sub == 3)
+            {
+                unit.RateCode = Math.Min((int)d[0], Rates.Length - 1);
+                unit.TriggerMode = d[2];
+                // A trigger setup only records on a started converter.
+                if (unit.State != 0)
+                {
+                    Record(unit, Math.Min(d[1] * 50, RecordLength));
+                }
+            }
+            else if (sub == 1)
+            {
+                Record(unit, (int)Math.Min(Rates[unit.RateCode], RecordLength));
+            }
+        }
+
+        /// <summary>
+        /// Fills the record buffer with samples of the selected channel's sensor at the unit's
+        /// rate. Trigger modes 1 and 2 start at the next rising zero crossing of SIN (1) or COS (2).
+        /// </summary>
+        private void Record(AdcUnit unit, int samples)
+        {
+            SimulatedSensor sensor = SelectedSensor;
+            double rate = Rates[unit.RateCode];
+            double start = 0;
+            if ((unit.TriggerMode == 1 || unit.TriggerMode == 2) && sensor.RotationHz > 0)
+            {
+                double target = unit.TriggerMode == 1 ? 0.0 : 270.0;
+                double toGo = (target - sensor.AngleDegrees + 360.0) % 360.0;
+                start = toGo / (360.0 * sensor.RotationHz);
+            }
+            double angle0 = sensor.AngleAt(start);
+            for (int k = 0; k < samples; k++)
+            {
+                double sin, cos;
+                sensor.Signals(angle0 + 360.0 * sensor.RotationHz * k / rate, out sin, out cos);
+                unit.Record[0, k] = ToCounts(sin);
+                unit.Record[1, k] = ToCounts(cos);
+                unit.Record[2, k] = ToCounts(sensor.PinMv(sin, true));
+                unit.Record[3, k] = ToCounts(sensor.PinMv(sin, false));
+                unit.Record[4, k] = ToCounts(sensor.PinMv(cos, true));
+                unit.Record[5, k] = ToCounts(sensor.PinMv(cos, false));
+            }
+            unit.Recorded = samples;
+        }
+
+        private void ReadAdc(bool diff, byte sub, byte[] d, byte[] r)
+        {
+            AdcUnit unit = _adc[diff ? 1 : 0];
+            if (sub == 0)
+            {
+                // Live values in mV, per sensor c at 6c: COS, SIN, then for DIFF the negative pins.
+                int valid = 0;
+                for (int c = 0; c < 2; c++)
+                {
+                    SimulatedSensor sensor = Sensors[c];
+                    double sin, cos;
+                    sensor.Signals(sensor.AngleDegrees, out sin, out cos);
+                    if (diff)
+                    {
+                        WriteInt32(r, 24 * c, (int)Math.Round(sensor.PinMv(cos, true)));
+                        WriteInt32(r, 24 * c + 4, (int)Math.Round(sensor.PinMv(sin, true)));
+                        WriteInt32(r, 24 * c + 8, (int)Math.Round(sensor.PinMv(cos, false)));
+                        WriteInt32(r, 24 * c + 12, (int)Math.Round(sensor.PinMv(sin, false)));
+                    }
+                    else
+                    {
+                        WriteInt32(r, 24 * c, (int)Math.Round(cos));
+                        WriteInt32(r, 24 * c + 4, (int)Math.Round(sin));
+                    }
+                    valid += sensor.Powered ? 2 : 0;
+                }
+                r[48] = 0;
+                r[49] = (byte)valid;
+            }
+            else if (sub == 2)
+            {
+                int selector = d[0];
+                int block = (d[1] << 8) | d[2];
+                if (selector <= 1)
+                {
+                    // 32 samples of SIN (0) or COS (1) differential counts.
+                    for (int i = 0; i < 32; i++)
+                    {
+                        WriteInt16(r, 2 * i, Sample(unit, selector, 32 * block + i));
+                    }
+                }
+                else if (diff && selector <= 3)
+                {
+                    // 16 samples of two pins: selector 2 gives SIN+ and COS+, 3 gives SIN- and COS-.
+                    for (int i = 0; i < 16; i++)
+                    {
+                        int k = 16 * block + i;
+                        WriteInt16(r, 4 * i, Sample(unit, selector == 2 ? 2 : 3, k));
+                        WriteInt16(r, 4 * i + 2, Sample(unit, selector == 2 ? 4 : 5, k));
+                    }
+                }
+            }
+            else if (sub == 4)
+            {
+                WriteInt32(r, 0, unit.Recorded);
+            }
+        }
+
+        private static short Sample(AdcUnit unit, int row, int index)
+        {
+            return index < unit.Recorded ? unit.Record[row, index] : (short)0;
+        }
+
+        private static void WriteInt16(byte[] r, int offset, short value)
+        {
+            r[offset] = (byte)(value >> 8);
+            r[offset + 1] = (byte)value;
+        }
+
+        private static void WriteInt32(byte[] r, int offset, int value)
+        {
+            r[offset] = (byte)(value >> 24);
+            r[offset + 1] = (byte)(value >> 16);
+            r[offset + 2] = (byte)(value >> 8);
+            r[offset + 3] = (byte)value;
+        }
+        #endregion
+    }
+}
