@@ -373,11 +373,26 @@ namespace SYRELIX.services
             get { return _periods; }
             set { _periods = value; }
         }
+        /// <summary>
+        /// Master gain (PGA) setting last taken from the chip with CheckGain.
+        /// </summary>
+        public uint PgaVariable { get; set; }
         #endregion Properties
 
         #region Methods
+        /// <summary>
+        /// Reads the master gain (PGA) setting from the chip's working register. The register
+        /// settings spell the hex address in decimal digits, as the calibration wizards read them.
+        /// </summary>
+        public uint CheckGain()
+        {
+            bool is2200 = _manager.Settings.SessionSettings.DeviceName == _manager.Settings.ConfigurationSettings.Device_IPS2200;
+            ushort address = Convert.ToUInt16((is2200 ? MasterGainAddressSRB : MasterGainAddressSRB2).ToString(), 16);
+            int status;
+            return _zEvkitComm.ReadRegister(1, address, out status) & (is2200 ? MasterGainBitMask : MasterGainBitMask2);
+        }
         //Data CapSense approach
-        public ADC_SAMPLERATES OptimalSamplerate(int bufferTimespan, int targetTime, ADC_SAMPLERATES minSamplerate, ADC_SAMPLERATES maxSamplerate, out uint samplesToRequest, out uint samplesToRead, out uint samplesToProccess)
+        public ADC_SAMPLERATES OptimalSamplerate(int bufferTimespan, int targetTime, ADC_SAMPLERATES minSamplerate, ADC_SAMPLERATES maxSamplerate, ref uint samplesToRequest, ref uint samplesToRead, ref uint samplesToProccess)
         {
             ADC_SAMPLERATES selectedSR = minSamplerate;
             int now = 30;
@@ -429,7 +444,7 @@ namespace SYRELIX.services
         }
 
         //Current approach
-        public bool PeriodToSamplerate(uint NumberOfPeriods, uint DesiredPointsPerPeriod, double PeriodTime, out ADC_SAMPLERATES Samplerate, out double PointsPerPeriod, out uint PointsToRead)
+        public bool PeriodToSamplerate(uint NumberOfPeriods, uint DesiredPointsPerPeriod, double PeriodTime, ref ADC_SAMPLERATES Samplerate, ref double PointsPerPeriod, ref uint PointsToRead)
         {
             bool success = false;
 

@@ -15,9 +15,11 @@ using System.Linq;
 using System.Windows;
 using System.Management;
 using Device = SYRELIX.domain.Device;
+using BoardType = SYRELIX.domain.Enums.BoardType;
 using FWUpdate;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Board.Comm;
@@ -71,6 +73,7 @@ namespace SYRELIX.services
         private List<Device> _currentDevices;
         private uint _productRevision;
         private string commDbgFileName = "CommDebug.txt";
+        private byte _commandAddress;
 
         #endregion  
 
@@ -366,7 +369,7 @@ namespace SYRELIX.services
             }
             else
             {
-                e.Result = true;
+                e.Result = result == 0;
             }
         }
 
@@ -433,10 +436,10 @@ namespace SYRELIX.services
                 e.Result = false;
             }
 
-            // Retries use a fixed image rather than the one chosen above.
+            // Retries flash the image chosen above.
             while (result == 2 && --attempts > 0)
             {
-                result = _firmwareUpdate.UpdateFirmware_2(@".\Firmware\IPS2X00_RX66T_2551_HW_5.0_V6.1.0.mot");
+                result = _firmwareUpdate.UpdateFirmware_2(file);
             }
 
             if (attempts <= 0)
@@ -446,7 +449,7 @@ namespace SYRELIX.services
             }
             else
             {
-                e.Result = true;
+                e.Result = result == 0;
             }
         }
 
@@ -569,14 +572,14 @@ namespace SYRELIX.services
                 result = UpdateFirmware(board.FirmwareFile, device.Id);
             }
 
-            // A failure result from the catch block is overwritten with true unless attempts ran
-            // out.
+            // Only return code 0 counts as success, so an exception (6) or any other failure
+            // code reports a failed update.
             if(attempts <= 0)
             {
                 e.Result = false;
                 return;
             }
-            e.Result = true;
+            e.Result = result == 0;
         }
 
         private void fwUpdateChecker_DoWork(object sender, DoWorkEventArgs e)
@@ -753,6 +756,57 @@ namespace SYRELIX.services
                 returnVal = _evkComm.I2C_Close();
             }
             return returnVal;
+        }
+
+        /// <summary>
+        /// Sends a console command as ASCII text over I2C to the chip of the connected module.
+        /// Returns "OK" when the chip acknowledged the write, otherwise the error text. The I2C
+        /// write carries at most 54 bytes, so longer commands are refused.
+        /// </summary>
+        public string ExecuteSingleCommand(string command)
+        {
+            if (!IsConnected || _connectedDevice == null)
+                return "Error: no device connected";
+
+            byte[] data = Encoding.ASCII.GetBytes(command);
+            if (data.Length == 0 || data.Length > 54)
+                return "Error: a command holds 1 to 54 characters";
+
+            _commandAddress = _connectedDevice.Module == 0 ? _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress
+                                                           : _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress2;
+            _loggerService.LogData("Command: " + command, null, Enums.LogDestination.Normal);
+
+            return I2C_Write(_commandAddress, data, false) ? "OK" : "Error: command not acknowledged by the device";
+        }
+
+        /// <summary>
+        /// Reads the chip's answer to the last command: its text up to the first zero byte, which
+        /// starts with ACK (0x06) or NAK (0x15). A failed bus read gives an empty string.
+        /// </summary>
+        public string GetResponseOfSingleCommand(bool repeatedStart)
+        {
+            int status;
+            byte[] reply;
+            lock (_evkComm)
+            {
+                reply = _evkComm.I2C_Read(_commandAddress, 63, repeatedStart, out status);
+            }
+            if (status != 0)
+                return "";
+
+            int length = Array.IndexOf(reply, (byte)0);
+            string response = Encoding.ASCII.GetString(reply, 0, length < 0 ? reply.Length : length);
+            _loggerService.LogData("Response: " + response, null, Enums.LogDestination.Normal);
+            return response;
+        }
+
+        /// <summary>
+        /// The EVKIT HID link has no SENT receiver, so no SENT frames can be returned over it; the
+        /// list is empty.
+        /// </summary>
+        public List<SentBlock> GetSentData(int count)
+        {
+            return new List<SentBlock>();
         }
 
         public bool IPS_SPI_Open(int speed, byte dataOrder, byte clockPolarity, byte clockPhase)
@@ -1574,7 +1628,7 @@ namespace SYRELIX.services
             }
         }
 
-        public bool IdentifyDevice(Device device, bool triggerUpdateEvent = true)
+        public bool IdentifyDevice(Device device, bool triggerUpdateEvent = false)
         {
             XElement chipDescription;
             List<string> commInterfacesList = new List<string>();

@@ -6,7 +6,6 @@ using SYRELIX.infrastructure.Interfaces;
 using SYRELIX.infrastructure.wpf;
 using SYRELIX.services.Data;
 using SYRELIX.services.Interfaces;
-using MBusCom.Commands;
 using System.IO;
 using System.Xml.Serialization;
 using SYRELIX.domain;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Reflection;
 using Microsoft.Win32;
 using Microsoft.Practices.Prism.Events;

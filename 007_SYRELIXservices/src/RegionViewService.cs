@@ -4,7 +4,7 @@ namespace SYRELIX.services
     using SYRELIX.infrastructure.Interfaces;
     using SYRELIX.services.Interfaces;
     using Microsoft.Practices.Prism.Regions;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System.Collections.Generic;
     using System.Linq;
     /// <summary>

@@ -2,11 +2,9 @@ using System;
 using System.Management;
 using System.Threading;
 using SYRELIX.infrastructure;
-using SYRELIX.infrastructure.Enums;
 using SYRELIX.services.Interfaces;
 using SYRELIX.services.Events;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Logging;
 
 namespace SYRELIX.services
 {

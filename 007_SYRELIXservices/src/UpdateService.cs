@@ -17,7 +17,7 @@ namespace SYRELIX.services
     {
         private const string CurrentVersion = "0.0.7.7";
         private readonly ILoggerService _loggerService;
-        private string _updatePath = "http://updates.example/java/PressureSensorsUpdate/EVK_INFO.xml";
+        private string _updatePath = Settings.Default.UpdateListAddress;
         private const string UpdatePathTzm = "C:\\Users\\user01\\Documents\\Projekte\\XE.SLI2.EvKit\\SYRELIX\\EVK_INFO.xml";
         private bool _isUpdate;
         private UpdateInfo _updateInfo;

@@ -6,6 +6,7 @@ namespace SYRELIX.services
     using Microsoft.Practices.Prism.Events;
     using System;
 	using System.Diagnostics;
+	using System.Linq;
 	using System.Threading;
     /// <summary>
     /// Wraps the board communication service for one sensor chip at a time, tracking the selected
@@ -352,6 +353,23 @@ namespace SYRELIX.services
         public Mutex Pool { get { return _pool; } }
         public Mutex ThreadQ { get { return _threadQ; } }
         public int GetSelectedInterface { get { return _selectedInterface; } }
+        public int SelectedInterface { get { return _selectedInterface; } }
+        public bool Initialize(int selInterface)
+        {
+            string[] interfaceNames = { "cJTAG", "I2C", "SPI" };
+            if (selInterface < 0 || selInterface >= interfaceNames.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < _boardMemoryService.ReadFileInterfaces.Count; i++)
+            {
+                if (_boardMemoryService.ReadFileInterfaces[i].Name == interfaceNames[selInterface])
+                {
+                    return Initialize(GetSelectedModule(), i, GetSelectedVdd(), PowerBothChannels, IsAnalogChecked, Is4WireChecked);
+                }
+            }
+            return false;
+        }
         /// <summary>
         /// Power-cycles one module with a 100 ms off time, then restores the Vdd chosen in
         /// Initialize. Only cJTAG needs re-entering test mode; other buses report success without
@@ -449,6 +467,109 @@ namespace SYRELIX.services
             }
             _pool.ReleaseMutex();
             return retVal;
+        }
+
+        public object ReadRegister(string hexAddress, string type)
+        {
+            bool success;
+            return ReadRegister(hexAddress, type, out success);
+        }
+        public object ReadRegister(string hexAddress, string type, out bool success)
+        {
+            object[] values = ReadRegisters(hexAddress, type, 1, out success);
+            return values == null ? (type == "string" ? (object)"Error" : null) : values[0];
+        }
+        /// <summary>
+        /// Reads count registers from the given address on; null when the address is in no memory
+        /// type of the chip description. A failed read gives "Error" (type "string") and success
+        /// false.
+        /// </summary>
+        public object[] ReadRegisters(string hexAddress, string type, int count, out bool success)
+        {
+            uint mem, address;
+            success = false;
+            if (!ResolveAddress(hexAddress, false, out mem, out address))
+            {
+                return null;
+            }
+            success = true;
+            object[] values = new object[count];
+            for (int i = 0; i < count; i++)
+            {
+                int status;
+                uint value = ReadRegister(mem, address + (uint)i, out status);
+                if (status != 0)
+                {
+                    success = false;
+                }
+                if (type == "string")
+                {
+                    values[i] = status != 0 ? "Error" : value.ToString("X4");
+                }
+                else if (type == "int")
+                {
+                    values[i] = (int)value;
+                }
+                else
+                {
+                    values[i] = value;
+                }
+            }
+            return values;
+        }
+        public bool WriteRegister(string hexAddress, string hexValue)
+        {
+            uint mem, address;
+            if (!ResolveAddress(hexAddress, true, out mem, out address))
+            {
+                return false;
+            }
+            return WriteRegister(mem, address, Convert.ToUInt32(hexValue, 16));
+        }
+        /// <summary>
+        /// Finds the memory type whose write (or read) offset, the largest that fits, leaves a
+        /// register address of that memory type; its index is the memory number of the register
+        /// path.
+        /// </summary>
+        private bool ResolveAddress(string hexAddress, bool forWrite, out uint mem, out uint address)
+        {
+            uint command = Convert.ToUInt32(hexAddress, 16);
+            bool found = false;
+            uint bestOffset = 0;
+            mem = 0;
+            address = 0;
+            for (int i = 0; i < _boardMemoryService.ReadFileMemoryTypes.Count; i++)
+            {
+                var memoryType = _boardMemoryService.ReadFileMemoryTypes[i];
+                uint offset = forWrite ? memoryType.WriteOffset : memoryType.ReadOffset;
+                if (command >= offset && (!found || offset > bestOffset) && memoryType.Registers.Any(r => r.Address == command - offset))
+                {
+                    found = true;
+                    bestOffset = offset;
+                    mem = (uint)i;
+                    address = command - offset;
+                }
+            }
+            return found;
+        }
+        public bool SendCommand(string command)
+        {
+            if (_communicationService.ExecuteSingleCommand(command) != "OK")
+            {
+                return false;
+            }
+            string response = _communicationService.GetResponseOfSingleCommand(true);
+            return response.Length > 0 && response[0] == (char)0x06;
+        }
+        /// <summary>
+        /// Only cJTAG puts the chip in a test mode; over I2C and SPI there is nothing to leave.
+        /// </summary>
+        public void ExitCommandMode()
+        {
+            if (_selectedInterface == 0)
+            {
+                ExitTestMode();
+            }
         }
 
         /// <summary>
@@ -928,22 +1049,27 @@ namespace SYRELIX.services
             byte[] readBytes = _communicationService.IPS_SPI_Read(adrh, 2, out status);
             return (ushort)(((ushort)(readBytes[0] << 8 | readBytes[1])) >> 5); ;
         }
+        /// <summary>
+        /// Test mode counts as entered only when the board reports the chip in it.
+        /// </summary>
         private bool EnterTestMode()
         {
-            return false;
+            return _communicationService.cJTAG_EnterTestMode() && _communicationService.cJTAG_CheckTestMode();
         }
         private bool ExitTestMode()
         {
-            return false;
+            return _communicationService.cJTAG_ExitTestMode();
         }
+        /// <summary>
+        /// cJTAG tells only NVM (mem 0) from the register memories (SRB and SFR).
+        /// </summary>
         private bool JTAGWrite(uint mem, uint address, uint data)
         {
-            return false;
+            return _communicationService.cJTAG_Write(mem == 0, (byte)address, (ushort)data);
         }
         private uint JTAGRead(uint mem, uint address, out int status)
         {
-            status = 0;
-            return 0;
+            return _communicationService.cJTAG_Read(mem == 0, (byte)address, out status);
         }
 
         public bool QuadDecoder_Open(byte PulsesPerRotation)

@@ -8,6 +8,11 @@ namespace SYRELIX.services.Enums
         Ok,
         OkCancel,
         YesNoCancel,
-        YesNo
+        YesNo,
+        /// <summary>
+        /// Spellings the screens use.
+        /// </summary>
+        OK = Ok,
+        OKCancel = OkCancel
     }
 }

@@ -9,6 +9,10 @@ namespace SYRELIX.services.Enums
         Ok,
         Cancel,
         Yes,
-        No
+        No,
+        /// <summary>
+        /// Spelling the screens use.
+        /// </summary>
+        OK = Ok
     }
 }

@@ -8,6 +8,15 @@ namespace SYRELIX.services.Enums
         Normal,
         Error,
         Calibration,
-        Custom
+        Custom,
+        /// <summary>
+        /// The communication log and the calibration log.
+        /// </summary>
+        Both,
+        /// <summary>
+        /// Names the screens use for the caller's file.
+        /// </summary>
+        File = Custom,
+        Csv = Custom
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 
 using SYRELIX.domain;
-using SYRELIX.domain.Properties;
 using SYRELIX.infrastructure;
 
 namespace SYRELIX.services.Interfaces

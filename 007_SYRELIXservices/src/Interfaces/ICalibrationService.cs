@@ -1,6 +1,5 @@
 using System;
 using SYRELIX.domain;
-using SYRELIX.domain.Properties;
 using EVKComLIB;
 
 namespace SYRELIX.services.Interfaces
@@ -275,7 +274,7 @@ namespace SYRELIX.services.Interfaces
         /// <summary>
         /// Hiermee kan het beste sample rate worden bepaald
         /// </summary>
-        ADC_SAMPLERATES OptimalSamplerate(int bufferTimespan, int targetTime, ADC_SAMPLERATES minSamplerate, ADC_SAMPLERATES maxSamplerate, out uint samplesToRequest, out uint samplesToRead, out uint samplesToProccess);
+        ADC_SAMPLERATES OptimalSamplerate(int bufferTimespan, int targetTime, ADC_SAMPLERATES minSamplerate, ADC_SAMPLERATES maxSamplerate, ref uint samplesToRequest, ref uint samplesToRead, ref uint samplesToProccess);
 
         /// <summary>
         /// Hiermee kan een raw integer value naar omgerekend worden naar mV
@@ -286,7 +285,7 @@ namespace SYRELIX.services.Interfaces
         /// Fills separate sine and cosine arrays; a wait of 0 reads the buffer without waiting
         /// first.
         /// </summary>
-        bool ReadData(ADC_SAMPLERATES samplerate, uint samplesToRead, out double[] sinData, out double[] cosData, int timeToWaitForBuffer = 0, ADC_TRIGGER_MODES triggerMode = ADC_TRIGGER_MODES.MODE_REPEATED);
+        bool ReadData(ADC_SAMPLERATES samplerate, uint samplesToRead, out double[] sinData, out double[] cosData, int timeToWaitForBuffer = 0, ADC_TRIGGER_MODES triggerCh = ADC_TRIGGER_MODES.MODE_REPEATED);
 
         /// <summary>
         /// Hiermee kan een detectie voorkeur voor het gemiddelde worden aangegeven.
@@ -305,9 +304,15 @@ namespace SYRELIX.services.Interfaces
         bool PeriodToSamplerate(uint NumberOfPeriods,
                                 uint DesiredPointsPerPeriod,
                                 double PeriodTime,
-                                out ADC_SAMPLERATES Samplerate,
-                                out double PointsPerPeriod,
-                                out uint PointsToRead);
+                                ref ADC_SAMPLERATES Samplerate,
+                                ref double PointsPerPeriod,
+                                ref uint PointsToRead);
+
+        /// <summary>
+        /// Master gain (PGA) setting; CheckGain reads it from the chip.
+        /// </summary>
+        uint PgaVariable { get; set; }
+        uint CheckGain();
 
         /// <summary>
         /// Hiermee kan het hele sample array gefilterd worden

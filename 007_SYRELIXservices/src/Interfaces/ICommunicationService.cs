@@ -63,6 +63,19 @@ namespace SYRELIX.services.Interfaces {
         byte[] I2C_Read(byte address, byte byteCount, out int status);
         bool I2C_Close();
 
+        /// <summary>
+        /// The console's command path: ExecuteSingleCommand sends the command and returns "OK"
+        /// when the chip took it (otherwise the error text); GetResponseOfSingleCommand then reads
+        /// the chip's answer, which starts with ACK (0x06) or NAK (0x15).
+        /// </summary>
+        string ExecuteSingleCommand(string command);
+        string GetResponseOfSingleCommand(bool repeatedStart);
+
+        /// <summary>
+        /// Up to count received SENT frames.
+        /// </summary>
+        List<SentBlock> GetSentData(int count);
+
         bool IPS_SPI_Open(int speed, byte dataOrder, byte clockPolarity, byte clockPhase);
         bool IPS_SPI_Write(byte u8Addr, byte byteCount, byte[] data);
         byte[] IPS_SPI_Read(byte u8Addr, byte byteCount, out int status);

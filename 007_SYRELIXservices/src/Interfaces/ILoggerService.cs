@@ -10,7 +10,7 @@ namespace SYRELIX.services.Interfaces
         /// <summary>
         /// customPathToFile applies with LogDestination.Custom.
         /// </summary>
-        void LogData(string data, string logDescription = null, LogDestination logDestination = LogDestination.Normal, string customPathToFile = null);
+        void LogData(string data, string logDescription = null, LogDestination destination = LogDestination.Normal, string customPathToFile = null);
 
         void WriteDashes();
 

@@ -9,7 +9,11 @@ namespace SYRELIX.services.Interfaces
     /// </summary>
     public interface IMessageService
     {
-        void ShowInformation(string message, SeverityEnum severity, bool isError);
+        /// <summary>
+        /// Without a severity the message goes to the status bar; isError sends it to the error
+        /// log.
+        /// </summary>
+        void ShowInformation(string message, SeverityEnum severity = SeverityEnum.StatusbarEntry, bool isError = false);
 
         void ProcessResponse(ResponseInformation responseInformation);
 

@@ -16,6 +16,11 @@ namespace SYRELIX.services.Interfaces
         /// is4wire set the bus variant.
         /// </summary>
         bool Initialize(int moduleSelect, int selInterface, int selVdd, bool powerBothChannels = false, bool analogI2c = false, bool is4wire = false);
+        /// <summary>
+        /// Initializes the selected module again over the interface with the given code (0 cJTAG,
+        /// 1 I2C, 2 SPI), keeping the supply voltage and bus options.
+        /// </summary>
+        bool Initialize(int selInterface);
         bool CloseInterfaces();
         bool Disconnect();
         bool ResetIC(int moduleSelect);
@@ -25,6 +30,7 @@ namespace SYRELIX.services.Interfaces
         int GetSelectedModule();
         int GetSelectedVdd();
         int GetSelectedInterface { get; }
+        int SelectedInterface { get; }
         /// <summary>
         /// These mutexes serialise board access across threads, so callers must hold them around
         /// multi-step transfers.
@@ -37,6 +43,24 @@ namespace SYRELIX.services.Interfaces
         /// </summary>
         bool WriteRegister(UInt32 mem, UInt32 address, UInt32 data);
         UInt32 ReadRegister(UInt32 mem, UInt32 address, out int status);
+        /// <summary>
+        /// Register access by a hex command address: the memory type is the one of the chip
+        /// description whose read (or write) offset the address carries, and the register is the
+        /// address less that offset. type is "uint", "int" or "string" (4 hex digits, or "Error"
+        /// on a failed read); success reports whether every read worked.
+        /// </summary>
+        object ReadRegister(string hexAddress, string type);
+        object ReadRegister(string hexAddress, string type, out bool success);
+        object[] ReadRegisters(string hexAddress, string type, int count, out bool success);
+        bool WriteRegister(string hexAddress, string hexValue);
+        /// <summary>
+        /// Sends a text command to the chip; true when the chip answered with ACK.
+        /// </summary>
+        bool SendCommand(string command);
+        /// <summary>
+        /// Leaves the chip's command (test) mode.
+        /// </summary>
+        void ExitCommandMode();
         bool StartADC(bool DualMode = false, bool TriggerMode = false, bool isSingleEnded = false);
         bool StopADC();
         bool StartADC_Record();

@@ -23,16 +23,6 @@ namespace Board.Comm
     }
 
     /// <summary>
-    /// The two members are separate register words, not a 0/1 pair, so compare against these exact
-    /// values.
-    /// </summary>
-    public enum eCompactModeEnable : ushort
-    {
-        eDisableCompactMode = 256, // 0x0100
-        eEnableCompactMode = 4, // 0x0004
-    }
-
-    /// <summary>
     /// HW_PULLUP_1_2 is the bitwise OR of the two single pull-ups, 0x1 | 0x2.
     /// </summary>
     public enum ePullUps : byte

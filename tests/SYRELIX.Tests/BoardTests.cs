@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Board.Comm;
+using FWUpdate;
+using Microsoft.Win32;
+using Xunit;
+
+namespace SYRELIX.Tests
+{
+    /// <summary>
+    /// The comboard's serial bootloader path: MBus and FirmwareUpdate on a pseudo-terminal, with the
+    /// bootloader stand-in (stubs/BootloaderStandIn) joined to it by socat. Mono's SerialPort opens
+    /// a pty only with the modem-line shim preloaded (stubs/PtyModemLines, via pty.runsettings).
+    /// </summary>
+    public class BoardTests : IDisposable
+    {
+        private const string InstanceKey = @"SYSTEM\CurrentControlSet\Enum\USB\VID_045B&PID_C0DE\BoardTests";
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "boardtests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<Process> _socats = new List<Process>();
+
+        public BoardTests()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "syrelix-tests-registry"));
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            foreach (Process socat in _socats)
+            {
+                if (!socat.HasExited)
+                    socat.Kill();
+                socat.WaitForExit(2000);
+                socat.Dispose();
+            }
+            Registry.LocalMachine.DeleteSubKeyTree(InstanceKey, false);
+            Directory.Delete(_dir, true);
+        }
+
+        /// <summary>
+        /// Starts socat with a pty at dir/name joined to the second address, enters the pty in the
+        /// registry where ComPortNames looks, and returns the pty's path.
+        /// </summary>
+        private string Plug(string name, string other)
+        {
+            string link = Path.Combine(_dir, name);
+            Process socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + link + " " + other) { UseShellExecute = false });
+            _socats.Add(socat);
+            for (int i = 0; i < 100 && !File.Exists(link); i++)
+                System.Threading.Thread.Sleep(20);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstanceKey + @"\Device Parameters"))
+                key.SetValue("PortName", link);
+            return link;
+        }
+
+        private string PlugStandIn()
+        {
+            string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BootloaderStandIn.exe");
+            return Plug("comboard", "EXEC:\"mono " + standIn + " --image " + Path.Combine(_dir, "flash.bin") + "\"");
+        }
+
+        private static string SRecord(char type, uint address, byte[] data)
+        {
+            int addressLength = type - '0' + 1;
+            List<byte> bytes = new List<byte> { (byte)(addressLength + data.Length + 1) };
+            for (int i = addressLength - 1; i >= 0; i--)
+                bytes.Add((byte)(address >> (8 * i)));
+            bytes.AddRange(data);
+            bytes.Add((byte)~bytes.Sum(b => b));
+            return "S" + type + string.Concat(bytes.Select(b => b.ToString("X2")));
+        }
+
+        [Fact]
+        public void MBus_ReadsVersionsAndResetsTheBoard()
+        {
+            MBus mbus = new MBus();
+            Assert.True(mbus.Init(PlugStandIn()));
+
+            tVersions versions = mbus.GetVersions(1);
+            Assert.Equal(0xCE, versions.FW.Maj);
+            Assert.Equal(0x03, versions.FW.Min);
+            Assert.Equal(0x0C, versions.HW.Maj);
+            Assert.Equal(0x50, versions.HW.Min);
+            // Register 5 is read-only: the exception response makes the write fail at once.
+            Assert.False(mbus.Write(1, 5, new ushort[] { 1 }));
+            Assert.True(mbus.ResetBoard(1));
+            mbus.UnInit();
+        }
+
+        [Fact]
+        public void UpdateFirmware_2_FlashesTheMotImage()
+        {
+            byte[] data = Enumerable.Range(0, 300).Select(i => (byte)(i * 7 + 1)).ToArray();
+            List<string> lines = new List<string> { SRecord('0', 0, new byte[] { 0x41 }) };
+            for (int offset = 0; offset < data.Length; offset += 32)
+                lines.Add(SRecord('3', 0xFFF80040 + (uint)offset, data.Skip(offset).Take(32).ToArray()));
+            lines.Add(SRecord('7', 0xFFF80040, new byte[0]));
+            string mot = Path.Combine(_dir, "image.mot");
+            File.WriteAllLines(mot, lines);
+            PlugStandIn();
+
+            FirmwareUpdate update = new FirmwareUpdate();
+            Assert.Equal(0, update.UpdateFirmware_2(mot));
+            Assert.Equal(100, update.GetProgress());
+
+            // Three 128-byte pages from 0xFFF80000: 64 erased bytes, the image, erased bytes.
+            byte[] expected = Enumerable.Repeat((byte)0xFF, 384).ToArray();
+            data.CopyTo(expected, 64);
+            Assert.Equal(expected, File.ReadAllBytes(Path.Combine(_dir, "flash.bin")));
+        }
+
+        [Fact]
+        public void UpdateFirmware_2_SilentSlaveGivesRetryCode()
+        {
+            string mot = Path.Combine(_dir, "image.mot");
+            File.WriteAllLines(mot, new[] { SRecord('1', 0x1000, new byte[] { 1, 2, 3 }) });
+            Plug("silent", "pty,raw,echo=0,link=" + Path.Combine(_dir, "nobody"));
+
+            FirmwareUpdate update = new FirmwareUpdate();
+            Assert.Equal(2, update.UpdateFirmware_2(mot));
+            Assert.Equal(0, update.GetProgress());
+        }
+
+        [Fact]
+        public void UpdateFirmware_2_BadRecordChecksumGivesImageError()
+        {
+            string mot = Path.Combine(_dir, "bad.mot");
+            string record = SRecord('1', 0x1000, new byte[] { 1, 2, 3 });
+            File.WriteAllText(mot, record.Substring(0, record.Length - 2) + "00");
+
+            Assert.Equal(1, new FirmwareUpdate().UpdateFirmware_2(mot));
+        }
+    }
+}
