@@ -100,9 +100,10 @@ namespace SYRELIX.Tests
         {
             var manager = _container.Resolve<IManager>();
             var serializer = _container.Resolve<IUserSettingsSerializeService>();
-            // The service copies the default from the Windows path .\Resources\UserSettings.cfgx;
-            // on Linux that is one file name in the working folder.
-            string defaultFile = ".\\Resources\\UserSettings.cfgx";
+            // The service copies the default from .\Resources\UserSettings.cfgx (MONO_IOMAP maps the
+            // backslashes).
+            Directory.CreateDirectory("Resources");
+            string defaultFile = Path.Combine("Resources", "UserSettings.cfgx");
             using (var stream = File.Create(defaultFile))
             {
                 new XmlSerializer(typeof(UserSettings)).Serialize(stream, new UserSettings { Language = "fr-fr" });
