@@ -943,8 +943,8 @@ namespace SYRELIX.modules.content.Presenters
                             if (_communicationService.SelectedDevice != null)
                             {
                                 // Loop through all of the devices and set their rectangle color to LightGray
-                                foreach (DeviceViewModel device in activeDevices)
-                                    device.RectangleColor = "LightGray";
+                                foreach (DeviceViewModel activeDevice in activeDevices)
+                                    activeDevice.RectangleColor = "LightGray";
 
                                 //I hardcode these options here. I was thinking of making it more general but I think this is reasonable.
                                 if (_communicationService.SelectedDevice.FriendlyId.Equals("EVKCommBoard"))

@@ -10,6 +10,7 @@ using Microsoft.Practices.Prism.Commands;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 using SYRELIX.infrastructure;
 using SYRELIX.services.Enums;
 using SYRELIX.services.Interfaces;
@@ -698,6 +699,7 @@ namespace SYRELIX.modules.content.Presenters
             ViewModel.PlotModel = new PlotModel();
             ViewModel.PlotModel.Axes.Clear();
             ViewModel.PlotModel.IsLegendVisible = true;
+            ViewModel.PlotModel.Legends.Add(new Legend());
             ViewModel.PlotModel.Axes.Add(xAxis);
             ViewModel.PlotModel.Axes.Add(yAxis);
         }

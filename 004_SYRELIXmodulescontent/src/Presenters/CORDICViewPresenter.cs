@@ -6,7 +6,6 @@ using System.Threading;
 using System.Linq.Expressions;
 using SYRELIX.infrastructure.wpf;
 using SYRELIX.modules.content.Views.Interfaces;
-using SYRELIX.services.Data.Comparers;
 using SYRELIX.services.Events;
 using SYRELIX.services.Interfaces;
 using Microsoft.Practices.Prism.Commands;
@@ -16,17 +15,14 @@ using System.Windows;
 using SYRELIX.modules.content.ViewModels;
 using SYRELIX.services.Data;
 using SYRELIX.infrastructure;
-using SYRELIX.infrastructure.Data;
 using SYRELIX.infrastructure.Interfaces;
 using System.ComponentModel;
 using System.Globalization;
 using SYRELIX.domain.Enums;
-using SYRELIX.domain.Services.Data;
-using SYRELIX.services.Data.ZmidConstraints;
-using SYRELIX.services.Data.ZmidFunctions;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 using SYRELIX.modules.content.Properties;
 
 namespace SYRELIX.modules.content.Presenters {
@@ -337,10 +333,10 @@ namespace SYRELIX.modules.content.Presenters {
         /// </summary>
         private void SetupGraph() {
             try {
-                var trigPlotModel = new PlotModel { LegendPosition = LegendPosition.LeftTop, };
-                var cordicPlotModel = new PlotModel { LegendPosition = LegendPosition.LeftTop, };
-                var time2DPlotModel = new PlotModel { LegendPosition = LegendPosition.LeftTop, };
-                var overallPlotModel = new PlotModel { PlotType = PlotType.Polar, PlotAreaBorderThickness = new OxyThickness(0), LegendPosition = LegendPosition.LeftTop };
+                var trigPlotModel = new PlotModel { Legends = { new Legend { LegendPosition = LegendPosition.LeftTop } }, };
+                var cordicPlotModel = new PlotModel { Legends = { new Legend { LegendPosition = LegendPosition.LeftTop } }, };
+                var time2DPlotModel = new PlotModel { Legends = { new Legend { LegendPosition = LegendPosition.LeftTop } }, };
+                var overallPlotModel = new PlotModel { PlotType = PlotType.Polar, PlotAreaBorderThickness = new OxyThickness(0), Legends = { new Legend { LegendPosition = LegendPosition.LeftTop } } };
 
                 LinearAxis sineCosineView1 = new LinearAxis();
                 LinearAxis yAxisView = new LinearAxis();

@@ -10,7 +10,7 @@ using SYRELIX.modules.content.Views.Interfaces;
 using SYRELIX.services.Interfaces;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using SYRELIX.services.Events;
 
 

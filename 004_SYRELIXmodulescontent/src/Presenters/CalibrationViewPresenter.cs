@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using SYRELIX.infrastructure;
 using SYRELIX.infrastructure.Interfaces;
 using SYRELIX.infrastructure.wpf;

@@ -13,9 +13,8 @@ using SYRELIX.services.Interfaces;
 using EVKComLIB;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
-using SYRELIX.domain.ConcretePatterns;
 using System.Globalization;
 
 namespace SYRELIX.modules.content.Presenters

@@ -5,7 +5,7 @@ using SYRELIX.modules.content.ViewModels;
 using SYRELIX.modules.content.Views.Interfaces;
 using SYRELIX.services.Interfaces;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using System.Linq;
 

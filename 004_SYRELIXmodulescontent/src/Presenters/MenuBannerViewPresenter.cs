@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using SYRELIX.domain.Enums;
-using SYRELIX.domain.Interfaces;
 using SYRELIX.modules.content.Views.Interfaces;
 using SYRELIX.modules.content.ViewModels;
 using SYRELIX.infrastructure;

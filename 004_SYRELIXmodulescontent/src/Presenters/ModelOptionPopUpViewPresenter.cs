@@ -1,5 +1,4 @@
 using SYRELIX.infrastructure; 
-using SYRELIX.infrastructure.Enums;
 using SYRELIX.infrastructure.Interfaces; 
 using SYRELIX.modules.content.ViewModels; 
 using SYRELIX.modules.content.Views.Interfaces; 
@@ -7,7 +6,6 @@ using SYRELIX.services;
 using SYRELIX.services.Enums; 
 using SYRELIX.services.Events;
 using SYRELIX.services.Interfaces; 
-using SYRELIX.services.Services; 
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events; 
 using System.Text; using System.Threading.Tasks;

@@ -118,7 +118,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_sin1GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Sin",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -128,7 +127,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_cos1GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Cos",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -138,7 +136,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_sinn1GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Sinn",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -148,7 +145,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_cosn1GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Cosn",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -158,7 +154,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_position1GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Angle",
-            Smooth = false,
             YAxisKey = "Deg",
             XAxisKey = "X"
         };
@@ -169,7 +164,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_sin2GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Sin2",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -179,7 +173,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_cos2GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Cos2",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -189,7 +182,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_sinn2GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Sinn2",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -199,7 +191,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_cosn2GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Cosn2",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X"
         };
@@ -209,7 +200,6 @@ namespace SYRELIX.modules.content.Presenters
             Color = s_position2GraphColor,
             CanTrackerInterpolatePoints = false,
             Title = "Angle2",
-            Smooth = false,
             YAxisKey = "Deg",
             XAxisKey = "X"
         };
@@ -223,7 +213,6 @@ namespace SYRELIX.modules.content.Presenters
             CanTrackerInterpolatePoints = false,
             Selectable = false,
             Title = "Operation Range",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X",
             LineStyle = LineStyle.Dash,
@@ -237,7 +226,6 @@ namespace SYRELIX.modules.content.Presenters
             CanTrackerInterpolatePoints = false,
             Selectable = false,
             Title = "Operation Range",
-            Smooth = false,
             YAxisKey = "Raw",
             XAxisKey = "X",
             LineStyle = LineStyle.Dash,
@@ -1025,7 +1013,7 @@ namespace SYRELIX.modules.content.Presenters
         private void SelectMeasurementSaveFileCommand()
         {
             SaveFileDialogResult results = _dialogService.ShowSaveFileDialog(_localizationService.GetResourceString("OutputViewPresenter.ExecuteSelectMeasurementSaveFileCommand.SaveDialogMeasurementFileFilter"),
-                "csv", _localizationService.GetResourceString("OutputViewPresenter.GroupBox.Header.OpenMeaurementLogFileDialogTitle"), "OutputMeasurements", LogDestination.PC);
+                "csv", _localizationService.GetResourceString("OutputViewPresenter.GroupBox.Header.OpenMeaurementLogFileDialogTitle"), "OutputMeasurements", 4);
             if (results.Result != null)
             {
                 if (results.Result.Value)

@@ -8,7 +8,7 @@ using SYRELIX.services.Interfaces;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +24,7 @@ using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using EVKComLIB;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Input;
 
 //https://fr.oxyplot.org/Documentation
@@ -470,11 +470,11 @@ namespace SYRELIX.modules.content.Presenters
                 // must already fit inside FineGainBitMask or it would also set bits outside the
                 // field. With 4-wire or analog I2C the write goes to memory type 0 at the NVM
                 // address, otherwise to type 1 at the SRB address.
-                writeStatus = _zEvkitComm.WriteRegister(0, R1GainAddressNVM, ((R1GainNVMBackup & (~_calibrationService.FineGainBitMask)) | value));
+                writeStatus = _zEvkitComm.WriteRegister(0, R1GainAddressNVM, (uint)((R1GainNVMBackup & (~_calibrationService.FineGainBitMask)) | value));
             }
             else
             {
-                writeStatus = _zEvkitComm.WriteRegister(1, R1GainAddressSRB, ((R1GainSRBBackup & (~_calibrationService.FineGainBitMask)) | value));
+                writeStatus = _zEvkitComm.WriteRegister(1, R1GainAddressSRB, (uint)((R1GainSRBBackup & (~_calibrationService.FineGainBitMask)) | value));
             }
 
             return writeStatus;
@@ -485,11 +485,11 @@ namespace SYRELIX.modules.content.Presenters
 
             if (_zEvkitComm.GetIs4Wire() || _zEvkitComm.GetIsAnalogI2c())
             {
-                writeStatus = _zEvkitComm.WriteRegister(0, R2GainAddressNVM, ((R2GainNVMBackup & (~_calibrationService.FineGainBitMask)) | value));
+                writeStatus = _zEvkitComm.WriteRegister(0, R2GainAddressNVM, (uint)((R2GainNVMBackup & (~_calibrationService.FineGainBitMask)) | value));
             }
             else
             {
-                writeStatus = _zEvkitComm.WriteRegister(1, R2GainAddressSRB, ((R2GainSRBBackup & (~_calibrationService.FineGainBitMask)) | value));
+                writeStatus = _zEvkitComm.WriteRegister(1, R2GainAddressSRB, (uint)((R2GainSRBBackup & (~_calibrationService.FineGainBitMask)) | value));
             }
             return writeStatus;
         }
@@ -701,8 +701,8 @@ namespace SYRELIX.modules.content.Presenters
             // because a falling edge in the original order becomes a rising edge once reversed.
             if (crossRising.Count < 2)                                             // │
             {                                                                      // │
-                sin = sin.Reverse().ToArray();                                     // │  ② fallback: reversed buffer
-                cos = cos.Reverse().ToArray();                                     // │
+                sin = sin.Reverse().ToArray();                           // │  ② fallback: reversed buffer
+                cos = cos.Reverse().ToArray();                           // │
                 crossRising = FindRisingZeroCrossings(sin);                        // │
                 if (crossRising.Count < 2) return false;                           // ┘
             }                                                                      

@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using Microsoft.Practices.Prism.ViewModel;
+using SYRELIX.infrastructure;
 using OxyPlot;
 using SYRELIX.modules.content.ViewModels.Interfaces;
 
@@ -10,7 +10,7 @@ namespace SYRELIX.modules.content.ViewModels
     /// to its PropertyChanged. Each R1 and R2 offset is kept three ways: the multiplication factor
     /// (2 or 4), the signed register offset, and the overall value that the user edits.
     /// </summary>
-    public class AmplitudeOffsetViewModel : NotificationObject, IAmplitudeOffsetViewModel
+    public class AmplitudeOffsetViewModel : ViewModelBase, IAmplitudeOffsetViewModel
     {
 		private ICommand _startCalibration;
         /// <summary>

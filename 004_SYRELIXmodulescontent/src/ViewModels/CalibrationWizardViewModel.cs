@@ -1,15 +1,12 @@
 using SYRELIX.domain.CollectionPatterns;
 using SYRELIX.infrastructure;
-using SYRELIX.infrastructure.wpf.Interfaces;
 using SYRELIX.services;
-using SYRELIX.services.Peripherals.Events.PeriphComEvents;
 using SYRELIX.services.Properties;
-using EVKCOMLib;
 using Microsoft.Practices.Prism;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;

@@ -1,10 +1,8 @@
 using SYRELIX.domain.CollectionPatterns;
 using SYRELIX.infrastructure;
-using SYRELIX.services.Peripherals.Events.PeriphComEvents;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using System.Windows.Input;
-using static SYRELIX.infrastructure.constants.SYRELIXConstants;
 
 namespace SYRELIX.modules.content.ViewModels
 {

@@ -30,6 +30,7 @@ namespace SYRELIX.modules.content.ViewModels
         private bool _txCurrentBinIsReadOnly;
         private bool _txCurrentIncrementIsEnabled;
         private bool _txCurrentDecrementIsEnabled;
+        private bool _txCurrentButtonIsChecked;
         /// <summary>
         /// Changing Mask calls UpdateLabels, but TxCurrentLabel reads only the decimal flag. The
         /// label text therefore stays the same when only the mask changes.
@@ -1232,6 +1233,23 @@ namespace SYRELIX.modules.content.ViewModels
             {
                 _agcControlIndex = value;
                 RaisePropertyChanged(() => AgcControlIndex);
+            }
+        }
+
+        /// <summary>
+        /// State of the button that writes the TX options. Each change makes the presenter commit
+        /// the TX options register to the NVM.
+        /// </summary>
+        public bool TxCurrentButtonIsChecked
+        {
+            get
+            {
+                return _txCurrentButtonIsChecked;
+            }
+            set
+            {
+                _txCurrentButtonIsChecked = value;
+                RaisePropertyChanged(() => TxCurrentButtonIsChecked);
             }
         }
 

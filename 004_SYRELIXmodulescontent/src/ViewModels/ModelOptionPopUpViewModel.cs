@@ -1,7 +1,7 @@
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Input;
 using SYRELIX.infrastructure;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows;
 
 namespace SYRELIX.modules.content.ViewModels

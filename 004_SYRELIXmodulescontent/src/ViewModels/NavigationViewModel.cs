@@ -1,7 +1,6 @@
 using SYRELIX.infrastructure;
-using Microsoft.Practices.Prism.PubSubEvents;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using System.Windows.Input;
 
 namespace SYRELIX.modules.content.ViewModels

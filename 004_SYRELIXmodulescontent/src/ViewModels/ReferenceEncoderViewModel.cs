@@ -1,5 +1,4 @@
 using SYRELIX.infrastructure;
-using EVKCOMLib;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;

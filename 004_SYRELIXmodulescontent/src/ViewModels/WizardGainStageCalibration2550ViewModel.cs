@@ -1,13 +1,9 @@
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Input;
 using SYRELIX.infrastructure;
-using SYRELIX.infrastructure.Services;
-using Microsoft.Practices.ServiceLocation;
-using SYRELIX.infrastructure.Events;
+using CommonServiceLocator;
 using System.Windows.Controls;
 using System.Windows;
-using SYRELIX.infrastructure.Models;
-using SYRELIX.domain.Services;
 using Microsoft.Practices.Prism.Events;
 
 namespace SYRELIX.modules.content.ViewModels

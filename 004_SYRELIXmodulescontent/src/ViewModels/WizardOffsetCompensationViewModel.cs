@@ -2,13 +2,9 @@ using System;
 using Microsoft.Practices.Prism.Commands;
 using System.Windows.Input;
 using SYRELIX.infrastructure;
-using SYRELIX.infrastructure.Services;
-using Microsoft.Practices.ServiceLocation;
-using SYRELIX.infrastructure.Events;
+using CommonServiceLocator;
 using System.Windows.Controls;
 using System.Windows;
-using SYRELIX.infrastructure.Models;
-using SYRELIX.domain.Services;
 using OxyPlot;
 
 namespace SYRELIX.modules.content.ViewModels

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SYRELIX.modules.content.Views.Interfaces;
-using SYRELIX.domain.Entities;
 using SYRELIX.infrastructure.Interfaces;
 
 namespace SYRELIX.modules.content.Views

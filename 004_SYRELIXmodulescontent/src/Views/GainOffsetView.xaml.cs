@@ -5,7 +5,6 @@ namespace SYRELIX.modules.content.Views
     using SYRELIX.modules.content.Views.Interfaces;
     using System.Windows;
     using System.Windows.Controls.Primitives;
-    using EVKInterfaceCommanderCSSDK.Extension;
 
     /// <summary>
     /// Interaction logic for GainOffsetView.xaml

@@ -3,23 +3,15 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using SYRELIX.infrastructure.Interfaces;
-using SYRELIX.domain.Events;
 using SYRELIX.services.Interfaces;
-using SYRELIX.services.Helper;
 
 namespace SYRELIX.modules.content.Views
 {
-    using SYRELIX.domain.Enum;
-    using SYRELIX.infrastructure.Models;
-    using SYRELIX.infrastructure.Services.Interface;
-    using SYRELIX.modules.content.Model.UserControlObjects;
-    using SYRELIX.modules.content.Services;
-    using SYRELIX.modules.content.Services.Communication;
     using SYRELIX.modules.content.ViewModels;
     using SYRELIX.modules.content.Views.Interfaces;
     using SYRELIX.services.Events;
     using Microsoft.Win32;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// Interaction logic for Write Memory View
