@@ -20,7 +20,8 @@ namespace SYRELIX.presentation
     using Microsoft.Practices.Prism.Modularity;
     using Microsoft.Practices.Prism.Regions;
     using Microsoft.Practices.Prism.UnityExtensions;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
 
     /// <summary>
     /// The entry-point for the model.
@@ -49,6 +50,8 @@ namespace SYRELIX.presentation
         protected override void InitializeModules()
         {
             base.InitializeModules();
+            // The modules are in place now, so an available update reaches their subscribers.
+            this.Container.Resolve<IUpdateService>().CheckForUpdate(UpdateAvailable);
             // Prism runs InitializeShell before this method, so MainWindow is already the shell
             // here. The window is shown only after the modules have initialized.
             Application.Current.MainWindow.Show();
@@ -135,6 +138,8 @@ namespace SYRELIX.presentation
             this.Container.RegisterType<IZEvkitComm, ZEvkitComm>(new ContainerControlledLifetimeManager());
             this.Container.RegisterInstance<ICommunicationState>(new CommunicationState(this.Container.Resolve<IEventAggregator>(), this.Container.Resolve<IZEvkitComm>()), new ContainerControlledLifetimeManager());
             this.Container.RegisterType<ICalibrationService, CalibrationService>(new ContainerControlledLifetimeManager());
+            this.Container.RegisterType<ICommandInputProcessorService, CommandInputProcessorService>();
+            this.Container.RegisterType<IExecuteScriptService, ExecuteScriptService>();
             
             // Get the stored/last used language
             var theLanguageHandler = this.Container.Resolve<ILanguageStartUpService>();

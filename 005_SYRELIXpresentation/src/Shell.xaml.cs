@@ -6,7 +6,7 @@ namespace SYRELIX.presentation
     using SYRELIX.services.Events;
     using SYRELIX.services.Interfaces;
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     /// <summary>
     /// Interaction logic for Shell.xaml

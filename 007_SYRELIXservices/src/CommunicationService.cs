@@ -143,7 +143,9 @@ namespace SYRELIX.services
                 _messageService.ShowInformation("Could not initialize the communication module!\nCheck for missing dll files.", SeverityEnum.Critical, true);
                 _loggerService.LogData(ex.ToString() + ex.StackTrace.ToString(), null, Enums.LogDestination.Error, null);
                 // Without the comm library the service cannot work, so the application shuts down.
-                Application.Current.Shutdown();
+                // (Called through a delegate so the constructor names no WPF type: Mono, which has
+                // no WPF, could not compile the constructor otherwise.)
+                ((Action)(() => Application.Current.Shutdown()))();
             }
         }
         #endregion
@@ -1021,9 +1023,7 @@ namespace SYRELIX.services
             Int16[] returnVal;
             lock (_evkComm)
             {
-                // This reads through the non-DIFF SIN call, unlike the COS and ALL readers beside
-                // it.
-                returnVal = _evkComm.ADC_Read_RecSIN(samples);
+                returnVal = _evkComm.DIFF_ADC_Read_RecSIN(samples);
             }
             return returnVal;
         }
@@ -1369,7 +1369,7 @@ namespace SYRELIX.services
 
                     //FW803: this should execute only if the update document corresponds to this
                     //board product
-                    var currentBoard = SupportedBoards.FirstOrDefault(b => b.Product == board.Product &&
+                    var currentBoard = SupportedBoards.FirstOrDefault(b => b.Product.ToUpper() == board.Product.ToUpper() &&
                                                    b.HW == board.HW);
 
                     if (board.FW < currentBoard.FW)

@@ -421,23 +421,29 @@ namespace SYRELIX.services
         {
             _pool.WaitOne();
             bool retVal = false;
-            if (_selectedInterface == 0)
+            try
             {
-                retVal = this.JTAGWrite(mem, address, data);
+                if (_selectedInterface == 0)
+                {
+                    retVal = this.JTAGWrite(mem, address, data);
+                }
+                else if (_selectedInterface == 1)
+                {
+                    retVal = this.I2CWrite(I2CAddress, (byte)address, (int)data, IntegrityCheck);
+                }
+                else if (_selectedInterface == 2)
+                {
+                    retVal = this.SPIWrite((byte)address, (int)data, IntegrityCheck);
+                }
+                if (mem == 0)
+                {
+                    System.Threading.Thread.Sleep(10);
+                }
             }
-            else if (_selectedInterface == 1)
+            finally
             {
-                retVal = this.I2CWrite(I2CAddress, (byte)address, (int)data, IntegrityCheck);
+                _pool.ReleaseMutex();
             }
-            else if (_selectedInterface == 2)
-            {
-                retVal = this.SPIWrite((byte)address, (int)data, IntegrityCheck);
-            }
-            if (mem == 0)
-            {
-                System.Threading.Thread.Sleep(10);
-            }
-            _pool.ReleaseMutex();
             return retVal;
         }
         public uint ReadRegister(uint mem, uint address, out int status)
@@ -445,27 +451,33 @@ namespace SYRELIX.services
             _pool.WaitOne();
             // 0xFFFF is returned unchanged when no interface matches, with status set to -1.
             uint retVal = 0xFFFF;
-            if (_selectedInterface == 0)
+            try
             {
-                retVal = this.JTAGRead(mem, address, out status);
+                if (_selectedInterface == 0)
+                {
+                    retVal = this.JTAGRead(mem, address, out status);
+                }
+                else if (_selectedInterface == 1)
+                {
+                    // I2C reads are two transfers: a data value of -1 sends only the register address,
+                    // then the two-byte read follows. The pool lock keeps both together.
+                    I2CWrite(I2CAddress, (byte)address, -1, IntegrityCheck);
+                    retVal = this.I2CRead(I2CAddress, out status);
+                }
+                else if (_selectedInterface == 2)
+                {
+                    status = 0;
+                    retVal = this.SPIRead((byte)address, out status, IntegrityCheck);
+                }
+                else
+                {
+                    status = -1;
+                }
             }
-            else if (_selectedInterface == 1)
+            finally
             {
-                // I2C reads are two transfers: a data value of -1 sends only the register address,
-                // then the two-byte read follows. The pool lock keeps both together.
-                I2CWrite(I2CAddress, (byte)address, -1, IntegrityCheck);
-                retVal = this.I2CRead(I2CAddress, out status);
+                _pool.ReleaseMutex();
             }
-            else if (_selectedInterface == 2)
-            {
-                status = 0;
-                retVal = this.SPIRead((byte)address, out status, IntegrityCheck);
-            }
-            else
-            {
-                status = -1;
-            }
-            _pool.ReleaseMutex();
             return retVal;
         }
 
@@ -1013,7 +1025,7 @@ namespace SYRELIX.services
                 if (integrityCheck)
                 {
                     CRC = (byte)(0x18 | GetCRC2200((uint)(data)));
-                    adrh = (byte)(((GetParity(memAddress) & 0x01) << 7) | (memAddress & 0x7F));
+                    adrh = (byte)(((GetParity(memAddress) & 0x01) << 7) | ((memAddress & 0x3F) << 1));
                     // Clears the three low bits set by the 31 marker and puts 0x18 plus the CRC
                     // there.
                     data = (ushort)((data & 0xFFF8) | CRC);
@@ -1027,7 +1039,7 @@ namespace SYRELIX.services
                 writeData = new byte[2];
                 if (integrityCheck)
                 {
-                    adrh = (byte)(((GetParity(memAddress) & 0x01) << 7) | (memAddress & 0x7F));
+                    adrh = (byte)(((GetParity(memAddress) & 0x01) << 7) | ((memAddress & 0x3F) << 1));
                 }
                 writeData[0] = (byte)(0);
                 writeData[1] = (byte)(0);

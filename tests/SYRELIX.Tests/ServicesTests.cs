@@ -20,50 +20,19 @@ using Xunit;
 namespace SYRELIX.Tests
 {
     /// <summary>
-    /// The services' own jobs, with the services built by a container registered as the
-    /// Bootstrapper registers them. Message boxes need WPF, which Mono lacks, so the dialog service
-    /// is a recorder here. Under Mono %APPDATA% follows XDG_CONFIG_HOME, which is pointed at a
-    /// temporary folder when nothing set it.
+    /// The services' own jobs, with the services as the program's container holds them (see
+    /// ProgramContainer); message boxes are answered Yes.
     /// </summary>
     public class ServicesTests
     {
-        private class DialogRecorder : IDialogService
-        {
-            public readonly List<string> Boxes = new List<string>();
-            public DialogMessageBoxResult Answer = DialogMessageBoxResult.Yes;
-
-            public DialogMessageBoxResult ShowMessageBox(string message, string caption, DialogMessageBoxButton button)
-            {
-                Boxes.Add(caption + ": " + message);
-                return Answer;
-            }
-
-            public SaveFileDialogResult ShowSaveFileDialog(string filter, string title, int type = 0) { throw new NotSupportedException(); }
-            public SaveFileDialogResult ShowSaveFileDialog(string filter, string title, string fileName, int type = 0) { throw new NotSupportedException(); }
-            public SaveFileDialogResult ShowSaveFileDialog(string filter, string defaultExtension, string title, string fileName, int type = 0) { throw new NotSupportedException(); }
-            public OpenFileDialogResult ShowOpenFileDialog(string filter, string title, int type = 0) { throw new NotSupportedException(); }
-            public OpenFileDialogResult ShowOpenFileDialog(string filter, string title, bool multiSelect, int type = 0) { throw new NotSupportedException(); }
-            public void ShowWindow<TView, TViewModel>(string title, bool setOwner = true, bool showInTaskbar = false) where TView : IView where TViewModel : ViewModelBase { throw new NotSupportedException(); }
-            public TResult ShowWindow<TResult, TView, TViewModel>(string title, bool setOwner = true, bool showInTaskbar = false) where TView : IView where TViewModel : ViewModelBase { throw new NotSupportedException(); }
-        }
-
-        private readonly IUnityContainer _container = new UnityContainer();
-        private readonly DialogRecorder _dialogs = new DialogRecorder();
+        private readonly DialogRecorder _dialogs = new DialogRecorder { Answer = DialogMessageBoxResult.Yes };
+        private readonly IUnityContainer _container;
         private readonly string _logFolder;
 
         public ServicesTests()
         {
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "SYRELIX.Tests.AppData"));
+            _container = ProgramContainer.Create(_dialogs);
             _logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Elmerex", "IPS2550", "Logs");
-
-            _container.RegisterInstance<IEventAggregator>(new EventAggregator(), new ContainerControlledLifetimeManager());
-            _container.RegisterInstance<IDialogService>(_dialogs, new ContainerControlledLifetimeManager());
-            _container.RegisterType<ILocalizationService, LocalizationService>();
-            _container.RegisterInstance<IManager>(new Manager(), new ContainerControlledLifetimeManager());
-            _container.RegisterInstance<ILoggerService>(new LoggerService(), new ContainerControlledLifetimeManager());
-            _container.RegisterType(typeof(IMessageService), typeof(MessageService));
-            _container.RegisterType(typeof(IUserSettingsSerializeService), typeof(UserSettingsSerializeService));
         }
 
         private string LogText(string file)
