@@ -14,7 +14,9 @@ namespace SYRELIX.Tests
     /// The comboard's serial bootloader path: MBus and FirmwareUpdate on a pseudo-terminal, with the
     /// bootloader stand-in (stubs/BootloaderStandIn) joined to it by socat. Mono's SerialPort opens
     /// a pty only with the modem-line shim preloaded (stubs/PtyModemLines, via pty.runsettings).
+    /// DialogsTests plugs the stand-in through an instance of this class, hence the shared collection.
     /// </summary>
+    [Collection("EVKIT board")]
     public class BoardTests : IDisposable
     {
         private const string InstanceKey = @"SYSTEM\CurrentControlSet\Enum\USB\VID_045B&PID_C0DE\BoardTests";
@@ -57,13 +59,13 @@ namespace SYRELIX.Tests
             return link;
         }
 
-        private string PlugStandIn()
+        internal string PlugStandIn()
         {
             string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BootloaderStandIn.exe");
             return Plug("comboard", "EXEC:\"mono " + standIn + " --image " + Path.Combine(_dir, "flash.bin") + "\"");
         }
 
-        private static string SRecord(char type, uint address, byte[] data)
+        internal static string SRecord(char type, uint address, byte[] data)
         {
             int addressLength = type - '0' + 1;
             List<byte> bytes = new List<byte> { (byte)(addressLength + data.Length + 1) };

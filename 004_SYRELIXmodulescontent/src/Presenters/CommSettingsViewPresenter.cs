@@ -107,6 +107,14 @@ namespace SYRELIX.modules.content.Presenters
             _settingsService.CurrentSettings.UserSettings.CommSettings.IsSDA_SCL = ViewModel.IsSDA_SCL;
             _settingsService.CurrentSettings.UserSettings.CommSettings.IsCOSP_SINP = ViewModel.IsCOSP_SINP;
 
+            CloseSettingsWindow();
+        }
+
+        /// <summary>
+        /// Kept apart from SaveSettings so that storing the values names no WPF type.
+        /// </summary>
+        private void CloseSettingsWindow()
+        {
             foreach (Window window in Application.Current.Windows)
             {
                 if (window != null)

@@ -34,6 +34,7 @@ namespace SYRELIX.modules.content.Presenters
         private readonly IZEvkitComm _zEvkitComm;
         private readonly ICommunicationState _communicationState;
         private readonly ICommunicationService _communicationService;
+        private readonly IExecuteScriptService _executeScriptService;
         
         private readonly IManager _manager;
         private bool _isScriptBusy;
@@ -55,7 +56,8 @@ namespace SYRELIX.modules.content.Presenters
                                            services.Interfaces.IMessageService messageService,
                                            IZEvkitComm zEvkitComm,
                                            ICommunicationState communicationState,
-                                           IManager manager)
+                                           IManager manager,
+                                           IExecuteScriptService executeScriptService)
             : base(view)
         {
             Watcher.AssertNotNull(() => localizationService, 
@@ -65,7 +67,8 @@ namespace SYRELIX.modules.content.Presenters
                                   () => dialogService,
                                   () => zEvkitComm,
                                   () => communicationState,
-                                  () => manager);
+                                  () => manager,
+                                  () => executeScriptService);
 
             _eventAggregator = eventAggregator;
             _backgroundWorker = new BackgroundWorker();
@@ -76,6 +79,7 @@ namespace SYRELIX.modules.content.Presenters
             _communicationState = communicationState;
             _communicationService = communicationService;
             _manager = manager;
+            _executeScriptService = executeScriptService;
             continuousReading = false;
 
             _delegateExecuteSingleCommand = new DelegateCommand(ExecuteSingleCommand, FunctionExecutable);
@@ -270,6 +274,9 @@ namespace SYRELIX.modules.content.Presenters
                 _communicationState.ReadingInCMDModeTabFinished = false;
                 _eventAggregator.GetEvent<BlockExecuteScriptEvent>().Publish(true);
                 _communicationState.ReadingInCMDModeTabFinished = true;
+                // Runs the lines one by one; their results come back as ScriptPartialResultEvent
+                // and the end as ScriptExecutingFinishedEvent, which unblocks the console.
+                _executeScriptService.ExecuteScript(ViewModel.ScriptSourcePath);
             }
         }
 
@@ -319,6 +326,8 @@ namespace SYRELIX.modules.content.Presenters
         private void BackgroundWorkerDoWorkExecuteCommand(object sender, DoWorkEventArgs e)
         {
             string singleCommand = ViewModel.SingleCommand;
+            // Sends the command to the chip and shows it with the chip's response.
+            ViewModel.OutputString += _executeScriptService.ExecuteSingleCommand(singleCommand);
             // Case-insensitive prefix test: "orsx" stops continuous reading, any other "ORS..."
             // command starts it; ORSX must be checked first because it also starts with ORS.
             if (singleCommand.ToUpper().StartsWith("ORS"))
@@ -354,6 +363,7 @@ namespace SYRELIX.modules.content.Presenters
             // flag is shared across threads without synchronisation.
             while (continuousReading)
             {
+                text = _communicationService.GetResponseOfSingleCommand(true);
                 if (text.ToUpper().Contains("ERROR"))
                 {
                     continuousReading = false;

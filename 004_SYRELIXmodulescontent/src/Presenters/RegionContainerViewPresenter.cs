@@ -63,6 +63,7 @@ namespace SYRELIX.modules.content.Presenters
             ShowLicenseWindow();
 
             eventAggregator.GetEvent<DisconnectEvent>().Subscribe(HandleDisconnectEvent);
+            eventAggregator.GetEvent<UpdateAvailableEvent>().Subscribe(ShowUpdateWindow);
 
             // Assumes Application.Current.MainWindow already exists when this presenter is built.
             Application.Current.MainWindow.Closing += MainWindowOnClosing;
@@ -118,9 +119,18 @@ namespace SYRELIX.modules.content.Presenters
             }
         }
 
+        /// <summary>
+        /// The startup update check found a newer version: the update dialog shows it.
+        /// </summary>
+        private void ShowUpdateWindow(services.UpdateInfo updateInfo)
+        {
+            _dialogService.ShowWindow<IUpdateDialogView, UpdateDialogViewModel>("Software Update", true, false);
+        }
+
         protected override void Clean()
         {
             _eventAggregator.GetEvent<DisconnectEvent>().Unsubscribe(HandleDisconnectEvent);
+            _eventAggregator.GetEvent<UpdateAvailableEvent>().Unsubscribe(ShowUpdateWindow);
         }
     }
 }

@@ -21,6 +21,7 @@ namespace SYRELIX.modules.content.Presenters
     public class UpdateDialogViewPresenter : PresenterDisposibleBase<IUpdateDialogView, UpdateDialogViewModel>
     {
         private readonly IEventAggregator _eventAggregator;
+        private readonly IUpdateService _updateService;
         private UpdateInfo _updateInfo;
 
         public UpdateDialogViewPresenter(IUpdateDialogView view, IEventAggregator eventAggregator, IUpdateService updateService) 
@@ -31,12 +32,19 @@ namespace SYRELIX.modules.content.Presenters
                 () => updateService);
 
             _eventAggregator = eventAggregator;
+            _updateService = updateService;
 
             var closeWindowCommand = new DelegateCommand<object>(CloseUpdateDialog);
             ViewModel.CancelUpdateCommand = closeWindowCommand;
 
             var okCommand = new DelegateCommand(AcceptUpdate);
             ViewModel.AcceptUpdateCommand = okCommand;
+
+            ViewModel.IgnoreUpdateCommand = new DelegateCommand<object>(IgnoreUpdate);
+
+            // The dialog is opened after the update check has published; it checks again and is
+            // filled when that check finds the update.
+            updateService.CheckForUpdate(GetUpdateInformation);
         }
 
         private void InitializeView()
@@ -80,6 +88,16 @@ namespace SYRELIX.modules.content.Presenters
             // Published after the browser is started, so listeners see the update as accepted even
             // though it only opens the download page.
             _eventAggregator.GetEvent<UpdateProgramEvent>().Publish(true);
+        }
+
+        /// <summary>
+        /// Adds the offered version to the black list, so it is not offered again, and closes the
+        /// dialog.
+        /// </summary>
+        private void IgnoreUpdate(object win)
+        {
+            _updateService.NoUpdate(ViewModel.NewVersion);
+            CloseUpdateDialog(win);
         }
 
         private void CloseUpdateDialog(object win)

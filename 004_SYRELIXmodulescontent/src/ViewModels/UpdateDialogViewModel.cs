@@ -12,6 +12,7 @@ namespace SYRELIX.modules.content.ViewModels
         #region fields
         private ICommand _acceptUpdateCommand;
         private ICommand _cancelUpdateCommand;
+        private ICommand _ignoreUpdateCommand;
         private string _currentVersion;
         private string _newVersion;
         private int _updateId;
@@ -44,6 +45,19 @@ namespace SYRELIX.modules.content.ViewModels
             {
                 _cancelUpdateCommand = value;
                 RaisePropertyChanged(() => CancelUpdateCommand);
+            }
+        }
+
+        /// <summary>
+        /// Takes the dialog window as parameter, black-lists the offered version and closes it.
+        /// </summary>
+        public ICommand IgnoreUpdateCommand
+        {
+            get { return _ignoreUpdateCommand; }
+            set
+            {
+                _ignoreUpdateCommand = value;
+                RaisePropertyChanged(() => IgnoreUpdateCommand);
             }
         }
 
