@@ -69,10 +69,10 @@ namespace EvkitBoard
                 }
                 bool is2200 = value == SensorKind.IPS2200;
                 MasterGainAddress = is2200 ? 0x22 : 0x42;
-                SinGainAddress = is2200 ? 0x32 : 0x43;
-                CosGainAddress = is2200 ? 0x33 : 0x45;
-                SinOffsetAddress = is2200 ? 0x26 : 0x44;
-                CosOffsetAddress = is2200 ? 0x24 : 0x46;
+                SinGainAddress = is2200 ? 0x23 : 0x43;
+                CosGainAddress = is2200 ? 0x25 : 0x45;
+                SinOffsetAddress = is2200 ? 0x24 : 0x44;
+                CosOffsetAddress = is2200 ? 0x26 : 0x46;
                 TxCurrentAddress = is2200 ? 0x27 : 0x47;
             }
         }
@@ -138,10 +138,13 @@ namespace EvkitBoard
         /// <summary>SRB address of the COS (receiver coil 2) fine gain (bits 5:0); each step adds 1/64.</summary>
         public int CosGainAddress { get; set; }
 
-        /// <summary>SRB address of the SIN coil offset: bit 6 sign (1 negative), bits 5:0 steps.</summary>
+        /// <summary>
+        /// SRB address of the SIN coil offset: bit 7 sign (1 negative), bits 6:0 steps (IPS2200: bit 6
+        /// over bits 5:0); a positive setting lowers the output, as the offset wizard compensates.
+        /// </summary>
         public int SinOffsetAddress { get; set; }
 
-        /// <summary>SRB address of the COS coil offset: bit 6 sign (1 negative), bits 5:0 steps.</summary>
+        /// <summary>SRB address of the COS coil offset, laid out as the SIN one.</summary>
         public int CosOffsetAddress { get; set; }
 
         /// <summary>SRB address of the TX current (bits 7:0); each step adds 1/256 of the amplitude.</summary>
@@ -404,7 +407,7 @@ namespace EvkitBoard
 
         /// <summary>
         /// Differential SIN and COS outputs in mV at an angle: amplitude scaled by the master gain,
-        /// the coil's fine gain and the TX current, plus the coil offset; both 0 when unpowered.
+        /// the coil's fine gain and the TX current, less the coil offset setting; both 0 when unpowered.
         /// </summary>
         public void Signals(double angleDegrees, out double sinMv, out double cosMv)
         {
@@ -418,8 +421,8 @@ namespace EvkitBoard
                 * (1.0 + (ReadBus(MasterGainAddress) & 0x7F) / 32.0)
                 * (1.0 + (ReadBus(TxCurrentAddress) & 0xFF) / 256.0);
             double rad = angleDegrees * Math.PI / 180.0;
-            sinMv = amplitude * (1.0 + (ReadBus(SinGainAddress) & 0x3F) / 64.0) * Math.Sin(rad) + SignedOffset(SinOffsetAddress) * OffsetStepMv;
-            cosMv = amplitude * (1.0 + (ReadBus(CosGainAddress) & 0x3F) / 64.0) * Math.Cos(rad) + SignedOffset(CosOffsetAddress) * OffsetStepMv;
+            sinMv = amplitude * (1.0 + (ReadBus(SinGainAddress) & 0x3F) / 64.0) * Math.Sin(rad) - SignedOffset(SinOffsetAddress) * OffsetStepMv;
+            cosMv = amplitude * (1.0 + (ReadBus(CosGainAddress) & 0x3F) / 64.0) * Math.Cos(rad) - SignedOffset(CosOffsetAddress) * OffsetStepMv;
         }
 
         /// <summary>Pin voltage in mV of the positive (plus true) or negative output of a differential signal.</summary>
@@ -431,8 +434,9 @@ namespace EvkitBoard
 
         private int SignedOffset(int address)
         {
+            int sign = _kind == SensorKind.IPS2200 ? 0x40 : 0x80;
             int field = ReadBus(address);
-            return (field & 0x40) != 0 ? -(field & 0x3F) : field & 0x3F;
+            return (field & sign) != 0 ? -(field & (sign - 1)) : field & (sign - 1);
         }
         #endregion
 

@@ -201,11 +201,6 @@ namespace SYRELIX.modules.content.Presenters
                     if (retVal)
                     {
                     _messageService.ShowInformation("NVM write complete!", SYRELIX.domain.Enums.SeverityEnum.Information, false);
-                    _calibrationService.CalibrationNotWritten = false;
-                        _communicationService.CalibrationWizardIsOpen = false;
-
-                        WizardButtonPress("close");
-
                     }
 
                     

@@ -38,6 +38,7 @@ namespace SYRELIX.modules.content.Presenters
         private IMessageService _messageService;
         private IZEvkitComm _zEvkitComm;
         private IBoardMemoryService _boardMemoryService;
+        private ICommunicationService _communicationService;
         /// <summary>
         /// This is 1 when the AGC bit is set in the SRB register at 0x40, otherwise 0. A value of 0
         /// makes the wizard skip the gain step on the IPS2550 and RAA2P2551.
@@ -55,10 +56,11 @@ namespace SYRELIX.modules.content.Presenters
             IZEvkitComm zEvkitComm,
             IBoardMemoryService boardMemoryService,
             IMessageService messageService,
-            IManager manager)
+            IManager manager,
+            ICommunicationService communicationService)
             : base(view)
         {
-            Watcher.AssertNotNull(() => eventAggregator, () => calibrationService, () => unityContainer, () => dialogService, () => zEvkitComm, () => boardMemoryService,()=> messageService,()=>manager);
+            Watcher.AssertNotNull(() => eventAggregator, () => calibrationService, () => unityContainer, () => dialogService, () => zEvkitComm, () => boardMemoryService,()=> messageService,()=>manager, () => communicationService);
             _unityContainer = unityContainer;
             _calibrationService = calibrationService;
             _eventAggregator = eventAggregator;
@@ -67,6 +69,7 @@ namespace SYRELIX.modules.content.Presenters
             _boardMemoryService = boardMemoryService;
             _messageService = messageService;
             _manager = manager;
+            _communicationService = communicationService;
             // Pushbuttons
             DelegateCommand<string> wizardButtonPress = new DelegateCommand<string>(this.WizardButtonPress);
             ViewModel.WizardButtonPressCommand = wizardButtonPress;
@@ -162,6 +165,7 @@ namespace SYRELIX.modules.content.Presenters
             if (windowTitle.Contains("Calibration Wizard"))
             {
                 CheckAndAskUserNVMWrite();
+                _communicationService.CalibrationWizardIsOpen = false;
                 // unsubscribe from events
                 _eventAggregator.GetEvent<WindowClosingEvent>().Unsubscribe(WindowClosingEventHandler);
             }
@@ -366,6 +370,7 @@ namespace SYRELIX.modules.content.Presenters
                 case "close":
                     Console.WriteLine("close");
                     _eventAggregator.GetEvent<CurrentCalibrationViewEvent>().Publish("Nothing");
+                    _communicationService.CalibrationWizardIsOpen = false;
                     foreach (Window window in Application.Current.Windows)
                     {
                         try

@@ -154,7 +154,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"127")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"15")]
         public ushort MasterGainBitMask {
             get {
                 return ((ushort)(this["MasterGainBitMask"]));
@@ -163,7 +163,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"127")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"15")]
         public ushort MasterGainMaxValue {
             get {
                 return ((ushort)(this["MasterGainMaxValue"]));
@@ -424,7 +424,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"64")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"128")]
         public ushort OffsetPolarityBitMask2 {
             get {
                 return ((ushort)(this["OffsetPolarityBitMask2"]));
@@ -433,7 +433,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"63")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"127")]
         public ushort OffsetValueBitMask2 {
             get {
                 return ((ushort)(this["OffsetValueBitMask2"]));
@@ -442,7 +442,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"63")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"127")]
         public ushort OffsetMaxValue2 {
             get {
                 return ((ushort)(this["OffsetMaxValue2"]));
