@@ -5,6 +5,7 @@ namespace SYRELIX.services
     using SYRELIX.services.Interfaces;
     using Microsoft.Practices.Prism.Regions;
     using Unity;
+    using Unity.Lifetime;
     using System.Collections.Generic;
     using System.Linq;
     /// <summary>
@@ -51,7 +52,10 @@ namespace SYRELIX.services
 
             //Add a View
             var presenter = _unityContainer.Resolve<IPresenter<TView, TViewModel>>();
-            _viewPresenterDictionary.Add(presenter.View, presenter);
+            // A presenter the container holds as its single instance is shown again later (also
+            // inside other views), so it is kept without a presenter to dispose.
+            bool isShared = _unityContainer.Registrations.Any(r => r.RegisteredType == typeof(IPresenter<TView, TViewModel>) && r.LifetimeManager is ContainerControlledLifetimeManager);
+            _viewPresenterDictionary.Add(presenter.View, isShared ? null : presenter);
             _regionManager.Regions[regionName].Add(presenter.View);
         }
 

@@ -429,6 +429,8 @@ namespace SYRELIX.modules.content.Presenters
             ViewModel.InterruptState3_0 = ViewModel.InterruptState3_0 == greenBrush ? whiteBrush : grayBrush;
             ViewModel.InterruptState3_1 = ViewModel.InterruptState3_1 == greenBrush ? whiteBrush : grayBrush; ;
             ViewModel.InterruptState3_2 = ViewModel.InterruptState3_2 == greenBrush ? whiteBrush : grayBrush; ;
+            ViewModel.InterruptState3_3 = ViewModel.InterruptState3_3 == greenBrush ? whiteBrush : grayBrush;
+            ViewModel.InterruptState3_4 = ViewModel.InterruptState3_4 == greenBrush ? whiteBrush : grayBrush;
             ViewModel.DBISTsts_0 = ViewModel.DBISTsts_0 == greenBrush ? whiteBrush : grayBrush; ;
             ViewModel.DBISTsts_1 = ViewModel.DBISTsts_1 == greenBrush ? whiteBrush : grayBrush; ;
             ViewModel.DBISTsts_2 = ViewModel.DBISTsts_2 == greenBrush ? whiteBrush : grayBrush; ;
@@ -751,7 +753,7 @@ namespace SYRELIX.modules.content.Presenters
             {
 
                 // Set the selected device
-                _communicationService.SelectedDevice = ViewModel.SelectedDevice.Device;
+                _communicationService.SelectedDevice = ViewModel.SelectedDevice?.Device;
                 // Set the color of the selected USB device
 
                 List<DeviceViewModel> devices = ViewModel.ActiveDevices.ToList();
@@ -806,9 +808,6 @@ namespace SYRELIX.modules.content.Presenters
                     IEnumerable<Device> devices;
 
                     // Get the available devices belonging to the USB hub
-                        devices = _communicationService.GetActiveDevices();
-
-
                     devices = _communicationService.GetActiveDevices();
 
                     var connectedDevice = deviceWhatever.FirstOrDefault(a => a.IsConnected == true);  // Get the device that is connected

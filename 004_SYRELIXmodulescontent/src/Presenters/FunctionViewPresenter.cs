@@ -21,7 +21,6 @@ using System.Threading;
 using SYRELIX.services.Enums;
 using SYRELIX.services;
 using System.Windows;
-using System.Windows.Media;
 
 namespace SYRELIX.modules.content.Presenters
 {
@@ -58,7 +57,6 @@ namespace SYRELIX.modules.content.Presenters
         DelegateCommand<object> delegateMemoryTypeWrite;
 
         private static readonly object obj1 = new object();
-        private static readonly SolidColorBrush _yellowBrush = new SolidColorBrush(Colors.Yellow);
         private bool PropertyChangedLock;
         private bool _autoSWRWriteEnabled;
         private bool _isICResetting;
@@ -109,7 +107,6 @@ namespace SYRELIX.modules.content.Presenters
                 this.ViewModel.IsDebug = false;
             }
 
-            this.ViewModel.PropertyChanged += new PropertyChangedEventHandler(this.ViewModel_PropertyChanged);
             this.ViewModel.CommTypeVisibility = false;
             this.ViewModel.VddSelectVisibility = true;
 
@@ -341,6 +338,7 @@ namespace SYRELIX.modules.content.Presenters
 
         private void HandleConnectEvent(string nothing)
         {
+            this.Clean();
             this.SubscribeAll();
             this.ViewModel.ConnectButtonEnabled = false;
             _communicationState.ReadingInCMDModeFinished = true;
@@ -408,6 +406,7 @@ namespace SYRELIX.modules.content.Presenters
         {
             this.HandleDisconnectCommand();
             this.Clean();
+            this.SubscribeAll();
         }
 
         private void HandleReadStatusCommand(object nothing)
@@ -581,10 +580,10 @@ namespace SYRELIX.modules.content.Presenters
 
                 // Hardware version 1.0.0 has a fixed supply, so Vdd index 1 is forced and
                 // selection is disabled.
-                if (_communicationService.SelectedDevice.HardwareVersion == "1.0.0") //vdd is fixed to 3.3v
+                if (_communicationService.SelectedDevice.HardwareVersion == "1.0.0") //vdd is fixed to 5v
                 {
                     this.ViewModel.VddSelectIsEnabled = false;
-                    this.ViewModel.SelectedVddIndex = 1; //3.3v
+                    this.ViewModel.SelectedVddIndex = 1; //5v
                     _manager.Settings.UserSettings.CommSettings.SelectedVdd = 1;
                 }
                 else
@@ -608,7 +607,7 @@ namespace SYRELIX.modules.content.Presenters
                     this.ViewModel.FourWireVisibility = false;
                     this.ViewModel.PowerBothDevicesVisibility = true;
                     this.ViewModel.VddSelectIsEnabled = true;
-                    this.ViewModel.SelectedVddIndex = 1; //3.3v
+                    this.ViewModel.SelectedVddIndex = 1; //5v
                 }
                 else
                 {
@@ -854,7 +853,10 @@ namespace SYRELIX.modules.content.Presenters
                         if (_boardMemoryService.ReadFileMemoryTypes[intMemoryTypeNumber].Registers[i].Description.ToUpper().Contains("SYSTEM CONFIGURATION 1")) //changed i2c address
                         {
                             this.SetI2CAddress(intMemoryTypeNumber);
-                            _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress = (byte)this.i2cAddressDec;
+                            if (this.ViewModel.SelectedModuleIndex == 0)
+                                _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress = (byte)this.i2cAddressDec;
+                            else
+                                _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress2 = (byte)this.i2cAddressDec;
                         }
 
                         // skip writing of an NVM register only if the value is unchanged read so we don't increase the number of written registers
@@ -1140,7 +1142,7 @@ namespace SYRELIX.modules.content.Presenters
                         if (bruteforceI2c == true) //bruteforce I2C
                         {
                             string message = "Device found at address \"" + foundI2CAddress + "\" instead of the configured address \"" + tmpI2CAddress
-                                 + "\".\nClick \"OK\" to use address " + _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress +
+                                 + "\".\nClick \"OK\" to use address \"" + foundI2CAddress +
                                  "\" or \"Cancel\" to cancel the connection.";
                             if (_dialogService.ShowMessageBox(message, "Connection address mismatch", DialogMessageBoxButton.OKCancel)
                                 == DialogMessageBoxResult.Cancel)
@@ -1296,7 +1298,7 @@ namespace SYRELIX.modules.content.Presenters
 
                     if (fwVersion == 0)
                     {
-                        string thisDevice = _manager.Settings.SessionSettings.DeviceName == "IPS25X" ? "IPS2550" : "IPS2200";
+                        string thisDevice = _manager.Settings.SessionSettings.DeviceName == "IPS25X" ? "IPS2550" : _manager.Settings.SessionSettings.DeviceName == "IPS251" ? "RAA2P2551" : "IPS2200";
                         string anotherDevice = _manager.Settings.SessionSettings.DeviceName == "IPS25X" ? "IPS2200" : "IPS2550";
                         string message = "The Product Identification Code is not correct for " + thisDevice + ". If an " + anotherDevice + " is connected" +
                             ", use the " + anotherDevice +
@@ -1346,7 +1348,7 @@ namespace SYRELIX.modules.content.Presenters
                         // XOR is 1 only when they differ.
                         if (((vdd_tmp & 0x01) ^ ViewModel.SelectedVddIndex) == 1)
                         {
-                            var dialogResult = _dialogService.ShowMessageBox("TThe sensor IC is programmed for a voltage of 3,3V (Or 5V).\n\nPress \"Yes\" to switch the comboard sensor supply voltage to 3,3V (or 5V).\n"
+                            var dialogResult = _dialogService.ShowMessageBox("The sensor IC is programmed for a voltage of 3,3V (Or 5V).\n\nPress \"Yes\" to switch the comboard sensor supply voltage to 3,3V (or 5V).\n"
                                 + "Press \"No\" to keep the selected comboard sensor supply voltage.\nPress \"Cancel\" to cancel the connection.",
                                 "Supply voltage mismatch", DialogMessageBoxButton.YesNoCancel);
 
@@ -1649,7 +1651,7 @@ namespace SYRELIX.modules.content.Presenters
                 }
                 else if (result == InitializationResults.WRONG_DEVICE)
                 {
-                    string anotherDevice = _manager.Settings.SessionSettings.DeviceName == "IPS25X" ? "IPS2550" : "IPS2200";
+                    string anotherDevice = _manager.Settings.SessionSettings.DeviceName == "IPS25X" ? "IPS2550" : _manager.Settings.SessionSettings.DeviceName == "IPS251" ? "RAA2P2551" : "IPS2200";
                     _messageService.ShowInformation("You have connected the wrong device please connect " + anotherDevice + "!", SeverityEnum.Medium, true);
                 }
                 else
@@ -1890,7 +1892,7 @@ namespace SYRELIX.modules.content.Presenters
                     _messageService.ShowInformation(_localizationService.GetResourceString("FunctionViewPresenter.MemoryWrteVerifyMismatchError.Message"), SeverityEnum.Medium, true);
                 }
 
-                _eventAggregator.GetEvent<WriteClickEvent>().Publish(Convert.ToInt32(e.Result));
+                _eventAggregator.GetEvent<WriteClickEvent>().Publish(memType);
 
                 // An EEPROM write is followed by an IC reset, queued through the task field. The
                 // reset handler restores the command state afterwards, so it is not restored here.
@@ -2124,11 +2126,12 @@ namespace SYRELIX.modules.content.Presenters
         #region Event subscription mangement functions
 
         /// <summary>
-        /// SubscribeAll runs from both the constructor and HandleConnectEvent. Clean does not
-        /// unsubscribe the auto-SWR and output-pin events.
+        /// SubscribeAll runs from the constructor, and after Clean on every connect and board
+        /// removal, so each handler (the view-model handler too) stays subscribed once.
         /// </summary>
         protected void SubscribeAll()
         {
+            this.ViewModel.PropertyChanged += new PropertyChangedEventHandler(this.ViewModel_PropertyChanged);
             _eventAggregator.GetEvent<SelectedDeviceEvent>().Subscribe(this.HandleButtonAccessability);
             _eventAggregator.GetEvent<InitializeModuleOutputPins>().Subscribe(this.initialize);
 
@@ -2148,12 +2151,14 @@ namespace SYRELIX.modules.content.Presenters
         protected override void Clean()
         {
             _eventAggregator.GetEvent<SelectedDeviceEvent>().Unsubscribe(this.HandleButtonAccessability);
+            _eventAggregator.GetEvent<InitializeModuleOutputPins>().Unsubscribe(this.initialize);
 
             _eventAggregator.GetEvent<ResetConnectionStateEvent>().Unsubscribe(this.HandleDisconnectEvent);
             _eventAggregator.GetEvent<CommunicationBusyEvent>().Unsubscribe(this.HandleCommunicationBusyEvent);
             
             _eventAggregator.GetEvent<ReadAllMemoryEvent>().Unsubscribe(this.HandleInitialMemoryreadEvent);
 
+            _eventAggregator.GetEvent<EnableAutoSWRWriteEvent>().Unsubscribe(this.HandleEnableAutoSWRWriteEvent);
             _eventAggregator.GetEvent<ChangeViewEvent>().Unsubscribe(this.HandleChangeViewEvent);
             _eventAggregator.GetEvent<MonitoringStateEvent>().Unsubscribe(this.HandleMonitoringStateEvent);
 

@@ -88,10 +88,8 @@ namespace SYRELIX.modules.content.Presenters
             ICommunicationState communicationState, IManager manager, IMessageService messageService)
             : base(view)
         {
-            // communicationService is listed twice and messageService is not, so a null
-            // messageService passes this check.
             Watcher.AssertNotNull(() => eventAggregator, () => communicationService, () => loggerService, () => dialogService, () => localizationService, () => boardMemoryService, () => zEvkitComm, () => communicationState,
-                () => manager, () => communicationService);
+                () => manager, () => messageService);
 
             _eventAggregator = eventAggregator;
             _boardMemoryService = boardMemoryService;
@@ -2650,7 +2648,7 @@ namespace SYRELIX.modules.content.Presenters
             }
             else
             {
-                Console.WriteLine("AGC was already OFF so wizard input doesn't matter");
+                Console.WriteLine("AGC was already ON so wizard input doesn't matter");
             }
         }
 

@@ -66,6 +66,10 @@ namespace SYRELIX.modules.content.Presenters
 
         protected override void Clean()
         {
+            // The output and gain/offset views belong to single presenters that other screens
+            // show too; a view can have only one parent, so this screen lets go of them.
+            ViewModel.TopView = null;
+            ViewModel.BottomView = null;
         }
     }
 }

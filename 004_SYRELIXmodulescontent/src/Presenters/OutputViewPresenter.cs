@@ -934,7 +934,7 @@ namespace SYRELIX.modules.content.Presenters
                     Initialize();
                     _manager.Settings.UserSettings.OutputPresenter.UseTrigger = ViewModel.UseTrigger;
                     break;
-                case "UseHighRez":
+                case "UseHighRes":
                     break;
                 case "DrawSin1":
                     _manager.Settings.UserSettings.OutputPresenter.ShowSin1 = ViewModel.DrawSin1;
@@ -2199,8 +2199,6 @@ namespace SYRELIX.modules.content.Presenters
             double datetime2 = 0;
             int halfVDD = GetHalfVDD();
             int i;
-            // The scrolling single-ended reader keeps volts unscaled on the graph; only the logged
-            // copy is divided by 1000.
             bool saveData = (!string.IsNullOrEmpty(ViewModel.DestinationPath) && !ViewModel.MeasurementNotRunning && ViewModel.SaveToFileBool);
             bool showdevice1 = ViewModel.ShowDevice1; //we need an atomic true/false value
             bool isDualModule = ViewModel.IsDualModule;
@@ -2289,11 +2287,11 @@ namespace SYRELIX.modules.content.Presenters
 
                     LogDataPoint graphPoint = new LogDataPoint
                     {
-                        Sin1 = sin1,
-                        Cos1 = cos1,
+                        Sin1 = sin1 / 1000.0,
+                        Cos1 = cos1 / 1000.0,
                         Pos1 = position1,
-                        Sin2 = sin2,
-                        Cos2 = cos2,
+                        Sin2 = sin2 / 1000.0,
+                        Cos2 = cos2 / 1000.0,
                         Pos2 = position2,
                         Time1 = datetime1,
                         Time2 = datetime2,
@@ -3935,8 +3933,8 @@ namespace SYRELIX.modules.content.Presenters
                 {
                     if (_isSingleEnded)
                     {
-                        _reader.DoWork += Reader_Combined_Lowres_Scrolling_Differential_DoWork;
-                        _reader.RunWorkerCompleted += Reader_Combined_Lowres_Scrolling_Differential_DoWorkCompleted;
+                        _reader.DoWork += Reader_Combined_Lowres_Scrolling_SingleEnded_DoWork;
+                        _reader.RunWorkerCompleted += Reader_Combined_Lowres_Scrolling_SingleEnded_DoWorkCompleted;
                     }
                     else
                     {
