@@ -59,22 +59,6 @@ namespace SYRELIX.Tests
             _calibration = _container.Resolve<ICalibrationService>();
         }
 
-        /// <summary>Connects the board as ConnectionTests does and opens I2C at 5 V.</summary>
-        private void Connect()
-        {
-            var manager = _container.Resolve<IManager>();
-            manager.Settings.UserSettings.CommSettings.I2CAddress = 0x18;
-            manager.Settings.SessionSettings.DeviceName = manager.Settings.ConfigurationSettings.Device_IPS2550;
-            var comm = (CommunicationService)_container.Resolve<ICommunicationService>();
-            var device = new Device { Id = new EVKComm().DiscoverDevices(0).Single(), FriendlyId = "EVKCommBoard", Type = DomainBoardType.EVKHidDevice };
-            Assert.True(comm.AutoIdentifyDevice(device));
-            comm.SelectedDevice = device;
-            var evkit = _container.Resolve<IZEvkitComm>();
-            Assert.True(evkit.Connect());
-            int i2c = _container.Resolve<IBoardMemoryService>().ReadFileInterfaces.Select(i => i.Name).ToList().IndexOf("I2C");
-            Assert.True(evkit.Initialize(0, i2c, 1));
-        }
-
         private RegisterViewModel NvmImage(uint address)
         {
             return _container.Resolve<IBoardMemoryService>().ReadFileMemoryTypes[0].Registers.First(r => r.Address == address);
@@ -87,7 +71,7 @@ namespace SYRELIX.Tests
         /// </summary>
         private CalibrationWizard2550ViewModel RunTXCurrentStage()
         {
-            Connect();
+            ProgramContainer.ConnectBoard(_container);
             _container.Resolve<CalibrationWizard2550ViewPresenter>();
             object select = _selectView.DataContext;
             ((ICommand)select.GetType().GetProperty("CalibrationSetupChosenCommand").GetValue(select)).Execute("0");

@@ -120,15 +120,7 @@ namespace SYRELIX.Tests
         public void SingleCommandGoesOverI2CToTheChipAndItsResponseIsShown()
         {
             SimulatedBoard board = EvkitBoardStandIn.PlugIn();
-            _manager.Settings.UserSettings.CommSettings.I2CAddress = 0x18;
-            _manager.Settings.SessionSettings.DeviceName = "IPS25X";
-            var comm = (CommunicationService)_container.Resolve<ICommunicationService>();
-            var device = new Device { Id = new EVKComm().DiscoverDevices(0).Single(), FriendlyId = "EVKCommBoard", Type = DomainBoardType.EVKHidDevice };
-            Assert.True(comm.AutoIdentifyDevice(device));
-            comm.SelectedDevice = device;
-            var evkit = _container.Resolve<IZEvkitComm>();
-            Assert.True(evkit.Connect());
-            Assert.True(evkit.Initialize(0, _container.Resolve<IBoardMemoryService>().ReadFileInterfaces.Select(i => i.Name).ToList().IndexOf("I2C"), 1));
+            ProgramContainer.ConnectBoard(_container);
             var console = _container.Resolve<CommandConsoleViewPresenter>();
             var state = _container.Resolve<ICommunicationState>();
 
@@ -144,7 +136,7 @@ namespace SYRELIX.Tests
             Assert.Equal(1, board.Sensors[0].FrameErrors);
             Assert.Equal("rr 05\r\nError: command not acknowledged by the device\r\n", console.ViewModel.OutputString);
             Assert.Equal("", console.ViewModel.SingleCommand);
-            evkit.Disconnect();
+            _container.Resolve<IZEvkitComm>().Disconnect();
         }
 
         /// <summary>Points the services' UpdateListAddress setting at the given address.</summary>

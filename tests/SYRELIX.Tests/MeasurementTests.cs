@@ -51,18 +51,10 @@ namespace SYRELIX.Tests
             _container.RegisterType<IGainOffsetView, PlainView>();
             _container.RegisterType<IPresenter<IGainOffsetView, GainOffsetViewModel>, GainOffsetViewPresenter>(new ContainerControlledLifetimeManager());
 
-            var manager = _container.Resolve<IManager>();
-            manager.Settings.UserSettings.CommSettings.I2CAddress = 0x18;
-            manager.Settings.SessionSettings.DeviceName = "IPS25X";
-            var comm = (CommunicationService)_container.Resolve<ICommunicationService>();
-            var device = new Device { Id = new EVKComm().DiscoverDevices(0).Single(), FriendlyId = "EVKCommBoard", Type = DomainBoardType.EVKHidDevice };
-            Assert.True(comm.AutoIdentifyDevice(device));
-            comm.SelectedDevice = device;
+            ProgramContainer.ConnectBoard(_container);
             _evkit = _container.Resolve<IZEvkitComm>();
             _state = _container.Resolve<ICommunicationState>();
-            Assert.True(_evkit.Connect());
             var memory = _container.Resolve<IBoardMemoryService>();
-            Assert.True(_evkit.Initialize(0, memory.ReadFileInterfaces.Select(i => i.Name).ToList().IndexOf("I2C"), 1));
             _sensor = _board.Sensors[0];
             _sensor.AngleDegrees = 30;
 

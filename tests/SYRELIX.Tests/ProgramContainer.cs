@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using EVKComLIB;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Regions;
+using SYRELIX.domain;
 using SYRELIX.infrastructure;
 using SYRELIX.infrastructure.Interfaces;
 using SYRELIX.infrastructure.wpf;
@@ -12,6 +15,8 @@ using SYRELIX.services.Enums;
 using SYRELIX.services.Interfaces;
 using Unity;
 using Unity.Lifetime;
+using Xunit;
+using DomainBoardType = SYRELIX.domain.Enums.BoardType;
 
 namespace SYRELIX.Tests
 {
@@ -115,6 +120,25 @@ namespace SYRELIX.Tests
             container.RegisterType<ICommandInputProcessorService, CommandInputProcessorService>();
             container.RegisterType<IExecuteScriptService, ExecuteScriptService>();
             return container;
+        }
+
+        /// <summary>
+        /// Connects the plugged-in EVKIT stand-in's IPS2550 as the screens do: the board is
+        /// discovered and identified, selected and connected, and the chip's I2C interface is opened
+        /// on module 0 at 5 V.
+        /// </summary>
+        public static void ConnectBoard(IUnityContainer container)
+        {
+            var manager = container.Resolve<IManager>();
+            manager.Settings.UserSettings.CommSettings.I2CAddress = 0x18;
+            manager.Settings.SessionSettings.DeviceName = manager.Settings.ConfigurationSettings.Device_IPS2550;
+            var comm = (CommunicationService)container.Resolve<ICommunicationService>();
+            var device = new Device { Id = new EVKComm().DiscoverDevices(0).Single(), FriendlyId = "EVKCommBoard", Type = DomainBoardType.EVKHidDevice };
+            Assert.True(comm.AutoIdentifyDevice(device));
+            comm.SelectedDevice = device;
+            var evkit = container.Resolve<IZEvkitComm>();
+            Assert.True(evkit.Connect());
+            Assert.True(evkit.Initialize(0, container.Resolve<IBoardMemoryService>().ReadFileInterfaces.Select(i => i.Name).ToList().IndexOf("I2C"), 1));
         }
     }
 }
