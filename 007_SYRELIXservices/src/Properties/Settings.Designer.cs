@@ -4,7 +4,9 @@ namespace SYRELIX.services.Properties {
     ///   dumps (relative, ending in a backslash, as file names are appended to them), the address
     ///   of the update list, the calibration limits in mV and the calibration register layout.
     ///   The register addresses are written so that their decimal digits spell the hexadecimal
-    ///   address (42 stands for 0x42), the form the calibration wizards read them in. LicenseHash
+    ///   address (42 stands for 0x42), the form the calibration wizards read them in. The first set
+    ///   is the IPS2200's (its later register layout, as its chip profile has it), the set ending
+    ///   in 2 that of the IPS2550 and RAA2P2551. LicenseHash
     ///   and UpdateBlackList are user-scoped and written at run time.
     /// </summary>
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
@@ -145,7 +147,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"42")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"22")]
         public ushort MasterGainAddressSRB {
             get {
                 return ((ushort)(this["MasterGainAddressSRB"]));
@@ -181,7 +183,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"4")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"6")]
         public ushort R1OffsetAddressNVM {
             get {
                 return ((ushort)(this["R1OffsetAddressNVM"]));
@@ -190,7 +192,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"44")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"26")]
         public ushort R1OffsetAddressSRB {
             get {
                 return ((ushort)(this["R1OffsetAddressSRB"]));
@@ -199,7 +201,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"6")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"4")]
         public ushort R2OffsetAddressNVM {
             get {
                 return ((ushort)(this["R2OffsetAddressNVM"]));
@@ -208,7 +210,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"46")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"24")]
         public ushort R2OffsetAddressSRB {
             get {
                 return ((ushort)(this["R2OffsetAddressSRB"]));
@@ -280,7 +282,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"3")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"12")]
         public ushort R1GainAddressNVM {
             get {
                 return ((ushort)(this["R1GainAddressNVM"]));
@@ -289,7 +291,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"43")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"32")]
         public ushort R1GainAddressSRB {
             get {
                 return ((ushort)(this["R1GainAddressSRB"]));
@@ -298,7 +300,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"5")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"13")]
         public ushort R2GainAddressNVM {
             get {
                 return ((ushort)(this["R2GainAddressNVM"]));
@@ -307,7 +309,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"45")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"33")]
         public ushort R2GainAddressSRB {
             get {
                 return ((ushort)(this["R2GainAddressSRB"]));
@@ -325,7 +327,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"47")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"27")]
         public ushort TXCurrentAddressSRB {
             get {
                 return ((ushort)(this["TXCurrentAddressSRB"]));
