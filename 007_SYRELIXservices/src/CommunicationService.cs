@@ -220,7 +220,7 @@ namespace SYRELIX.services
             SerialPort serialPort = new SerialPort();
             serialPort.Close();
            
-            List<string> comPortList = ComPortNames("045B", "C0DE");
+            List<string> comPortList = FirmwareUpdate.ComPortNames("045B", "C0DE");
              
             if (comPortList != null && comPortList.Count > 0) {
                 int i = 0;

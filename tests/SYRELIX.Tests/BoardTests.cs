@@ -4,8 +4,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Board.Comm;
+using EVKComLIB;
+using EvkitBoard;
 using FWUpdate;
 using Microsoft.Win32;
+using SYRELIX.domain;
+using SYRELIX.services;
+using SYRELIX.services.Interfaces;
+using Unity;
 using Xunit;
 
 namespace SYRELIX.Tests
@@ -91,6 +97,17 @@ namespace SYRELIX.Tests
             Assert.False(mbus.Write(1, 5, new ushort[] { 1 }));
             Assert.True(mbus.ResetBoard(1));
             mbus.UnInit();
+        }
+
+        [Fact]
+        public void CommunicationService_ReadsTheHardwareVersionThroughTheBootloader()
+        {
+            EvkitBoardStandIn.PlugIn(EvkitBoardKind.Type2);
+            var comm = (CommunicationService)ProgramContainer.Create(new DialogRecorder()).Resolve<ICommunicationService>();
+            comm.SelectedDevice = new Device { Id = new EVKComm().DiscoverDevices((int)EVKComLIB.BoardType.EVK_BOARD_TYPE2).Single(), FriendlyId = "EVKCommBoard ", Type = SYRELIX.domain.Enums.BoardType.EVKHidDevice2 };
+            PlugStandIn();
+
+            Assert.Equal("FW:6.3/HW:5.0/6", comm.GetHardwareVersion());
         }
 
         [Fact]
