@@ -1,10 +1,13 @@
 // Stand-in for the EVKIT comboard's firmware: it takes the 65-byte HID OUT reports EVKComLIB.EVKComm
 // sends (report id, 0x10 read / 0x11 write, function, sub-command, parameter, data) and answers them
 // the way the board does (shared/gaps/device-layer.md section 2a), routing bus traffic to the
-// simulated sensor ICs on its two channels.
+// simulated sensor ICs on its two channels. In bootloader mode a type-1 board is the PSoC HID
+// bootloader FWUpdate.FirmwareUpdate.UpdateFirmware flashes .cyacd images through.
 namespace EvkitBoard
 {
     using System;
+    using System.Collections.Generic;
+    using System.Linq;
     using System.Text;
 
     /// <summary>Which USB identity the board enumerates with.</summary>
@@ -36,11 +39,26 @@ namespace EvkitBoard
             1280, 1250, 1000, 800, 640, 625, 512, 500, 400 };
         /// <summary>Samples the record buffer holds per signal.</summary>
         public const int RecordLength = 10000;
+        /// <summary>HID bootloader packet framing (start, command, length low/high, data, checksum low/high, end) and commands.</summary>
+        private const byte BlPacketStart = 0x01, BlPacketEnd = 0x17, BlVerifyChecksum = 0x31, BlSendData = 0x37,
+            BlEnter = 0x38, BlProgramRow = 0x39, BlExit = 0x3B;
+        /// <summary>HID bootloader status codes: success, wrong key, bad length, unknown command, packet checksum, no such array, no such row.</summary>
+        private const byte BlSuccess = 0x00, BlErrKey = 0x01, BlErrLength = 0x03, BlErrCommand = 0x05, BlErrChecksum = 0x08,
+            BlErrArray = 0x09, BlErrRow = 0x0A;
+        /// <summary>Bootloader version the enter command reports after the silicon ID and revision.</summary>
+        private static readonly byte[] BlVersion = { 0x1E, 0x01, 0x01 };
+        /// <summary>Flash the HID bootloader programs: data bytes per row, rows per array, arrays.</summary>
+        public const int FlashRowSize = 256, FlashRowsPerArray = 256, FlashArrays = 1;
         #endregion
 
         #region ** fields
         private readonly object _sync = new object();
         private readonly AdcUnit[] _adc = { new AdcUnit(), new AdcUnit() };
+        /// <summary>Programmed flash rows by array id * 0x10000 + row number; kept while the board is re-plugged.</summary>
+        private readonly SortedDictionary<int, byte[]> _flashRows = new SortedDictionary<int, byte[]>();
+        /// <summary>Row data collected by send-data packets for the next program-row packet.</summary>
+        private readonly List<byte> _rowBuffer = new List<byte>();
+        private bool _bootloaderEntered;
         #endregion
 
         #region ** ctor
@@ -61,14 +79,24 @@ namespace EvkitBoard
             Sensors = new[] { new SimulatedSensor(), new SimulatedSensor() };
             PowerStates = new byte[4];
             QuadPulsesPerRotation = 1;
+            SiliconId = 0x2E161069;
+            BootloaderKey = new byte[6];
         }
         #endregion
 
         #region ** identity
         public EvkitBoardKind Kind { get; set; }
 
-        /// <summary>True after the bootloader command: a type-1 board then enumerates as the 0426:B71D HID bootloader (which answers no EVKIT report), a type-2 board leaves the HID list.</summary>
+        /// <summary>True after the bootloader command: a type-1 board then enumerates as the 0426:B71D HID bootloader (which answers bootloader packets, no EVKIT report), a type-2 board leaves the HID list. The exit packet clears it when the programmed application checks out.</summary>
         public bool InBootloader { get; set; }
+
+        /// <summary>Silicon ID the HID bootloader reports, low byte first (a .cyacd header gives it high byte first); value chosen for the stand-in.</summary>
+        public uint SiliconId { get; set; }
+        public byte SiliconRevision { get; set; }
+        /// <summary>The 6 bytes the enter packet must carry; all zero by default, as CommunicationService sends "000000000000".</summary>
+        public byte[] BootloaderKey { get; set; }
+        /// <summary>Packet checksum the HID bootloader is built with: 0 two's complement of the byte sum, 1 CRC-16-CCITT.</summary>
+        public byte BootloaderChecksumType { get; set; }
 
         public int VendorId
         {
@@ -138,7 +166,7 @@ namespace EvkitBoard
                 ReportCount++;
                 if (InBootloader)
                 {
-                    return null;
+                    return Kind == EvkitBoardKind.Type1 ? HandleBootloaderPacket(report) : null;
                 }
                 int start = report.Length == 65 ? 1 : 0;
                 byte command = report[start];
@@ -356,6 +384,159 @@ namespace EvkitBoard
                     break;
             }
             return false;
+        }
+        #endregion
+
+        #region ** HID bootloader
+        /// <summary>Data bytes of a programmed flash row, or null when the HID bootloader has not programmed it.</summary>
+        public byte[] FlashRow(int arrayId, int row)
+        {
+            lock (_sync)
+            {
+                byte[] data;
+                return _flashRows.TryGetValue(arrayId * 0x10000 + row, out data) ? (byte[])data.Clone() : null;
+            }
+        }
+
+        /// <summary>
+        /// The check the verify-checksum packet runs (rule chosen for the stand-in; the board's own
+        /// metadata layout is not modelled): rows are programmed and all their bytes sum to 0, the
+        /// application's checksum byte being the two's complement of the sum of the others.
+        /// </summary>
+        public bool ApplicationValid
+        {
+            get
+            {
+                lock (_sync)
+                {
+                    return _flashRows.Count > 0 && (byte)_flashRows.Values.Sum(row => row.Sum(b => b)) == 0;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes one bootloader packet (after the report id) and returns the IN report with the
+        /// answer packet, or null for the exit packet (the board resets) and reports that are no packet.
+        /// </summary>
+        private byte[] HandleBootloaderPacket(byte[] report)
+        {
+            int start = report.Length == 65 ? 1 : 0;
+            if (report.Length - start < 7 || report[start] != BlPacketStart)
+            {
+                return null;
+            }
+            byte command = report[start + 1];
+            int length = report[start + 2] | (report[start + 3] << 8);
+            if (report.Length - start < length + 7 || report[start + length + 6] != BlPacketEnd)
+            {
+                return BootloaderAnswer(BlErrLength);
+            }
+            ushort checksum = BootloaderChecksum(report, start, length + 4);
+            if (report[start + length + 4] != (byte)checksum || report[start + length + 5] != (byte)(checksum >> 8))
+            {
+                return BootloaderAnswer(BlErrChecksum);
+            }
+            byte[] data = new byte[length];
+            Array.Copy(report, start + 4, data, 0, length);
+
+            if (command == BlEnter)
+            {
+                if (BootloaderKey != null && !data.SequenceEqual(BootloaderKey))
+                {
+                    return BootloaderAnswer(BlErrKey);
+                }
+                _bootloaderEntered = true;
+                _rowBuffer.Clear();
+                return BootloaderAnswer(BlSuccess, new[] { (byte)SiliconId, (byte)(SiliconId >> 8), (byte)(SiliconId >> 16), (byte)(SiliconId >> 24), SiliconRevision }.Concat(BlVersion).ToArray());
+            }
+            if (!_bootloaderEntered)
+            {
+                return BootloaderAnswer(BlErrCommand);
+            }
+            switch (command)
+            {
+                case BlSendData:
+                    _rowBuffer.AddRange(data);
+                    return BootloaderAnswer(BlSuccess);
+                case BlProgramRow:
+                    // Array id, row number low byte first, then the rest of the row after the sent data.
+                    if (length < 3)
+                    {
+                        return BootloaderAnswer(BlErrLength);
+                    }
+                    int row = data[1] | (data[2] << 8);
+                    _rowBuffer.AddRange(data.Skip(3));
+                    byte[] rowData = _rowBuffer.ToArray();
+                    _rowBuffer.Clear();
+                    if (data[0] >= FlashArrays)
+                    {
+                        return BootloaderAnswer(BlErrArray);
+                    }
+                    if (row >= FlashRowsPerArray)
+                    {
+                        return BootloaderAnswer(BlErrRow);
+                    }
+                    if (rowData.Length != FlashRowSize)
+                    {
+                        return BootloaderAnswer(BlErrLength);
+                    }
+                    _flashRows[data[0] * 0x10000 + row] = rowData;
+                    return BootloaderAnswer(BlSuccess);
+                case BlVerifyChecksum:
+                    return BootloaderAnswer(BlSuccess, new[] { (byte)(ApplicationValid ? 1 : 0) });
+                case BlExit:
+                    // The board resets: into the application when it checks out, else into the bootloader again.
+                    _bootloaderEntered = false;
+                    InBootloader = !ApplicationValid;
+                    return null;
+                default:
+                    return BootloaderAnswer(BlErrCommand);
+            }
+        }
+
+        /// <summary>IN report (report id 0) holding an answer packet: start, status, length low/high, data, checksum low/high, end.</summary>
+        private byte[] BootloaderAnswer(byte status, byte[] data = null)
+        {
+            data = data ?? new byte[0];
+            byte[] inReport = new byte[65];
+            inReport[1] = BlPacketStart;
+            inReport[2] = status;
+            inReport[3] = (byte)data.Length;
+            inReport[4] = (byte)(data.Length >> 8);
+            Array.Copy(data, 0, inReport, 5, data.Length);
+            ushort checksum = BootloaderChecksum(inReport, 1, data.Length + 4);
+            inReport[5 + data.Length] = (byte)checksum;
+            inReport[6 + data.Length] = (byte)(checksum >> 8);
+            inReport[7 + data.Length] = BlPacketEnd;
+            return inReport;
+        }
+
+        /// <summary>
+        /// Packet checksum over count bytes from offset: type 0 the two's complement of the byte sum,
+        /// type 1 CRC-16-CCITT (reflected, inverted, bytes swapped), as the PSoC bootloader computes them.
+        /// </summary>
+        private ushort BootloaderChecksum(byte[] bytes, int offset, int count)
+        {
+            if (BootloaderChecksumType == 0)
+            {
+                int sum = 0;
+                for (int i = 0; i < count; i++)
+                {
+                    sum += bytes[offset + i];
+                }
+                return (ushort)-sum;
+            }
+            ushort crc = 0xFFFF;
+            for (int i = 0; i < count; i++)
+            {
+                int b = bytes[offset + i];
+                for (int bit = 0; bit < 8; bit++, b >>= 1)
+                {
+                    crc = ((crc ^ b) & 1) != 0 ? (ushort)((crc >> 1) ^ 0x8408) : (ushort)(crc >> 1);
+                }
+            }
+            crc = (ushort)~crc;
+            return (ushort)((crc << 8) | (crc >> 8));
         }
         #endregion
 

@@ -153,5 +153,50 @@ namespace SYRELIX.Tests
 
             Assert.Equal(1, new FirmwareUpdate().UpdateFirmware_2(mot));
         }
+
+        /// <summary>A .cyacd file for the stand-in's silicon: header, then one row line per data array at rows 0x40 on.</summary>
+        private string Cyacd(SimulatedBoard board, byte[][] rows)
+        {
+            List<string> lines = new List<string> { board.SiliconId.ToString("X8") + board.SiliconRevision.ToString("X2") + "00" };
+            for (int r = 0; r < rows.Length; r++)
+            {
+                List<byte> bytes = new List<byte> { 0, 0x00, (byte)(0x40 + r), (byte)(rows[r].Length >> 8), (byte)rows[r].Length };
+                bytes.AddRange(rows[r]);
+                bytes.Add((byte)-bytes.Sum(b => b));
+                lines.Add(":" + string.Concat(bytes.Select(b => b.ToString("X2"))));
+            }
+            string path = Path.Combine(_dir, "image.cyacd");
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        [Fact]
+        public void UpdateFirmware_FlashesTheCyacdImageThroughTheHidBootloader()
+        {
+            SimulatedBoard board = EvkitBoardStandIn.PlugIn(EvkitBoardKind.Type1);
+            byte[][] rows = Enumerable.Range(0, 3).Select(r => Enumerable.Range(0, SimulatedBoard.FlashRowSize).Select(i => (byte)(i * 3 + r)).ToArray()).ToArray();
+            // The image's last byte is its checksum: all its bytes sum to 0.
+            rows[2][SimulatedBoard.FlashRowSize - 1] -= (byte)rows.Sum(row => row.Sum(b => b));
+            string cyacd = Cyacd(board, rows);
+            var comm = (CommunicationService)ProgramContainer.Create(new DialogRecorder()).Resolve<ICommunicationService>();
+
+            // Enables the bootloader on the board, then flashes with the key "000000000000".
+            Assert.Equal(0, comm.UpdateFirmware(cyacd, new EVKComm().DiscoverDevices((int)EVKComLIB.BoardType.EVK_BOARD_TYPE1).Single()));
+            for (int r = 0; r < rows.Length; r++)
+                Assert.Equal(rows[r], board.FlashRow(0, 0x40 + r));
+            Assert.False(board.InBootloader);
+        }
+
+        [Fact]
+        public void UpdateFirmware_WrongKeyIsRefused()
+        {
+            SimulatedBoard board = EvkitBoardStandIn.PlugIn(EvkitBoardKind.Type1);
+            board.InBootloader = true;
+            string cyacd = Cyacd(board, new[] { new byte[SimulatedBoard.FlashRowSize] });
+
+            Assert.Equal(3, new FirmwareUpdate().UpdateFirmware(cyacd, "0123456789AB"));
+            Assert.Null(board.FlashRow(0, 0x40));
+            Assert.True(board.InBootloader);
+        }
     }
 }
