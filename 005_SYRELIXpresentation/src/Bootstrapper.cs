@@ -184,8 +184,8 @@ namespace SYRELIX.presentation
 
             // Handle the local event for the license agree process
             var eventAggregator = this.Container.Resolve<IEventAggregator>();
-            eventAggregator.GetEvent<LicenseStatusChangedEvent>().Subscribe(CheckLicense);
-            eventAggregator.GetEvent<UpdateProgramEvent>().Subscribe(UpdateProgram);
+            eventAggregator.GetEvent<LicenseStatusChangedEvent>().Subscribe(CheckLicense, true);
+            eventAggregator.GetEvent<UpdateProgramEvent>().Subscribe(UpdateProgram, true);
         }
 
         private void UpdateProgram(bool? obj)
