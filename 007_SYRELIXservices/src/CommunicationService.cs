@@ -1628,7 +1628,7 @@ namespace SYRELIX.services
             }
         }
 
-        public bool IdentifyDevice(Device device, bool triggerUpdateEvent = false)
+        public bool IdentifyDevice(Device device, bool triggerUpdateEvent = true)
         {
             XElement chipDescription;
             List<string> commInterfacesList = new List<string>();

@@ -9,53 +9,14 @@ namespace System.Windows.Interactivity
     /// </summary>
     public abstract class Behavior : Animatable
     {
-        #region ** fields
-        private readonly Type _associatedType;
-        private DependencyObject _associatedObject;
-        #endregion
-
-        #region ** ctor
-        internal Behavior(Type associatedType)
-        {
-            _associatedType = associatedType;
-        }
-        #endregion
-
         #region ** properties
         /// <summary>
         /// Gets the element the behaviour is attached to, or null.
         /// </summary>
-        protected DependencyObject AssociatedObject
-        {
-            get { return _associatedObject; }
-        }
+        protected DependencyObject AssociatedObject { get; private set; }
         #endregion
 
         #region ** methods
-        /// <summary>
-        /// Attaches the behaviour to an element of its associated type and calls OnAttached.
-        /// </summary>
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (ReferenceEquals(dependencyObject, _associatedObject)) return;
-            if (_associatedObject != null) throw new InvalidOperationException("A behavior can be attached to one element only.");
-            if (dependencyObject != null && !_associatedType.IsInstanceOfType(dependencyObject))
-                throw new InvalidOperationException(GetType().Name + " can be attached only to a " + _associatedType.Name + ".");
-
-            _associatedObject = dependencyObject;
-            if (dependencyObject != null) OnAttached();
-        }
-
-        /// <summary>
-        /// Calls OnDetaching and lets go of the element.
-        /// </summary>
-        public void Detach()
-        {
-            if (_associatedObject == null) return;
-            OnDetaching();
-            _associatedObject = null;
-        }
-
         /// <summary>
         /// Called after the behaviour is attached; AssociatedObject is set.
         /// </summary>
@@ -82,10 +43,6 @@ namespace System.Windows.Interactivity
     /// </summary>
     public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
-        protected Behavior() : base(typeof(T))
-        {
-        }
-
         /// <summary>
         /// Gets the element the behaviour is attached to, or null.
         /// </summary>

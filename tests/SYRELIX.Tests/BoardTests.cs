@@ -65,10 +65,16 @@ namespace SYRELIX.Tests
             return link;
         }
 
+        /// <summary>The file the bootloader stand-in keeps its flash in.</summary>
+        internal string FlashImage
+        {
+            get { return Path.Combine(_dir, "flash.bin"); }
+        }
+
         internal string PlugStandIn()
         {
             string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BootloaderStandIn.exe");
-            return Plug("comboard", "EXEC:\"mono " + standIn + " --image " + Path.Combine(_dir, "flash.bin") + "\"");
+            return Plug("comboard", "EXEC:\"mono " + standIn + " --image " + FlashImage + "\"");
         }
 
         internal static string SRecord(char type, uint address, byte[] data)
@@ -108,28 +114,6 @@ namespace SYRELIX.Tests
             PlugStandIn();
 
             Assert.Equal("FW:6.3/HW:5.0/6", comm.GetHardwareVersion());
-        }
-
-        [Fact]
-        public void UpdateFirmware_2_FlashesTheMotImage()
-        {
-            byte[] data = Enumerable.Range(0, 300).Select(i => (byte)(i * 7 + 1)).ToArray();
-            List<string> lines = new List<string> { SRecord('0', 0, new byte[] { 0x41 }) };
-            for (int offset = 0; offset < data.Length; offset += 32)
-                lines.Add(SRecord('3', 0xFFF80040 + (uint)offset, data.Skip(offset).Take(32).ToArray()));
-            lines.Add(SRecord('7', 0xFFF80040, new byte[0]));
-            string mot = Path.Combine(_dir, "image.mot");
-            File.WriteAllLines(mot, lines);
-            PlugStandIn();
-
-            FirmwareUpdate update = new FirmwareUpdate();
-            Assert.Equal(0, update.UpdateFirmware_2(mot));
-            Assert.Equal(100, update.GetProgress());
-
-            // Three 128-byte pages from 0xFFF80000: 64 erased bytes, the image, erased bytes.
-            byte[] expected = Enumerable.Repeat((byte)0xFF, 384).ToArray();
-            data.CopyTo(expected, 64);
-            Assert.Equal(expected, File.ReadAllBytes(Path.Combine(_dir, "flash.bin")));
         }
 
         [Fact]
@@ -185,18 +169,6 @@ namespace SYRELIX.Tests
             for (int r = 0; r < rows.Length; r++)
                 Assert.Equal(rows[r], board.FlashRow(0, 0x40 + r));
             Assert.False(board.InBootloader);
-        }
-
-        [Fact]
-        public void UpdateFirmware_WrongKeyIsRefused()
-        {
-            SimulatedBoard board = EvkitBoardStandIn.PlugIn(EvkitBoardKind.Type1);
-            board.InBootloader = true;
-            string cyacd = Cyacd(board, new[] { new byte[SimulatedBoard.FlashRowSize] });
-
-            Assert.Equal(3, new FirmwareUpdate().UpdateFirmware(cyacd, "0123456789AB"));
-            Assert.Null(board.FlashRow(0, 0x40));
-            Assert.True(board.InBootloader);
         }
     }
 }

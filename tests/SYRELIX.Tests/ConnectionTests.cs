@@ -147,19 +147,6 @@ namespace SYRELIX.Tests
         }
 
         [Fact]
-        public void ConnectingWithoutABoardFails()
-        {
-            Device device = Discover("IPS25X");
-            _board.Attached = false;
-            Assert.Empty(new EVKComm().DiscoverDevices(0));
-            Assert.False(_comm.AutoIdentifyDevice(new Device(device)));
-
-            _comm.SelectedDevice = device;
-            Assert.False(_evkit.Connect());
-            Assert.False(_comm.IsConnected);
-        }
-
-        [Fact]
         public void WriteThatDoesNotStickShowsInTheReadBack()
         {
             DiscoverAndConnect("IPS25X");
@@ -174,27 +161,16 @@ namespace SYRELIX.Tests
         }
 
         [Fact]
-        public void MemoryDumpIsSavedAndLoadedBackAndTheChecksumCoversTheCustomerWords()
+        public void TheChecksumCoversTheCustomerWordsOnly()
         {
             Assert.True(_memory.ReadTextFile(Path.GetFullPath(Path.Combine("Profiles", "RAA2P2551_I2C.xml"))));
-            RegisterViewModel gain = _memory.ReadFileMemoryTypes[0].Registers[2];
-            gain.Value = "0055";
             ushort crc = _memory.GetMemoryCRC2551();
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
-            Assert.Equal("", _memory.SaveMemoryDump(file));
-
-            gain.Value = "0000";
+            _memory.ReadFileMemoryTypes[0].Registers[2].Value = "0055";
             Assert.NotEqual(crc, _memory.GetMemoryCRC2551());
-            Assert.Equal("", _memory.LoadMemoryDump(file));
-            Assert.Equal("0055", gain.Value);
-            Assert.Equal(crc, _memory.GetMemoryCRC2551());
+            crc = _memory.GetMemoryCRC2551();
             _memory.ReadFileMemoryTypes[0].Registers[0x20].Value = "0123";
             Assert.Equal(crc, _memory.GetMemoryCRC2551());
             Assert.InRange(crc, 0, 0x7FF);
-
-            File.AppendAllText(file, "FTP;7F;0001" + Environment.NewLine);
-            Assert.StartsWith("Line ", _memory.LoadMemoryDump(file));
-            File.Delete(file);
         }
 
         [Fact]

@@ -219,13 +219,23 @@ namespace SYRELIX.Tests
         }
 
         [Fact]
+        public void DialogWindowIconIsAResourceOfTheProgram()
+        {
+            // DialogService gives every dialog window the icon pack://application:,,,/idt.ico.
+            using (Stream stream = System.Reflection.Assembly.Load("SYRELIX.presentation").GetManifestResourceStream("SYRELIX.presentation.g.resources"))
+            using (var resources = new System.Resources.ResourceReader(stream))
+                Assert.Contains("idt.ico", resources.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key));
+        }
+
+        [Fact]
         public void FirmwareUpdateStartedFromTheDialogReaches100Percent()
         {
             EvkitBoardStandIn.PlugIn(EvkitBoardKind.Type2);
             var comm = _container.Resolve<ICommunicationService>();
             comm.SelectedDevice = new Device { Id = new EVKComm().DiscoverDevices((int)EVKComLIB.BoardType.EVK_BOARD_TYPE2).Single(), FriendlyId = "EVKCommBoard ", Type = DomainBoardType.EVKHidDevice2 };
             string mot = Path.Combine(_temp, "image.mot");
-            File.WriteAllLines(mot, new[] { BoardTests.SRecord('3', 0xFFF80000, Enumerable.Range(0, 200).Select(i => (byte)i).ToArray()), BoardTests.SRecord('7', 0xFFF80000, new byte[0]) });
+            byte[] data = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+            File.WriteAllLines(mot, new[] { BoardTests.SRecord('3', 0xFFF80040, data), BoardTests.SRecord('7', 0xFFF80040, new byte[0]) });
 
             using (var bootloader = new BoardTests())
             {
@@ -246,6 +256,10 @@ namespace SYRELIX.Tests
                 Assert.Equal("WriteMemoryViewPresenter.TextBlock.Text.StatusTextReady", dialog.ViewModel.StatusText);
                 Assert.Equal("LightBlue", dialog.ViewModel.ProgressBarColor);
                 Assert.False(comm.FirmwareUpdateInProgress);
+                // Three 128-byte pages from 0xFFF80000: 64 erased bytes, the image, erased bytes.
+                byte[] expected = Enumerable.Repeat((byte)0xFF, 384).ToArray();
+                data.CopyTo(expected, 64);
+                Assert.Equal(expected, File.ReadAllBytes(bootloader.FlashImage));
             }
         }
     }

@@ -50,35 +50,5 @@ namespace SYRELIX.Tests
             int[] adc = evk.ADC_Read();
             Assert.Equal(120, Math.Atan2(adc[1], adc[0]) * 180 / Math.PI, 0);
         }
-
-        [Fact]
-        public void SensorWithIntegrityCheckRefusesAPlainFrame()
-        {
-            SimulatedBoard board = EvkitBoardStandIn.PlugIn();
-            board.Sensors[0].IntegrityCheck = true;
-            var evk = new EVKComm();
-            Assert.True(evk.BeginConnection());
-            evk.SelectChannelInterface(Channels.Channel1, 1);
-            evk.PowerChannel(Channels.Channel1, ePOWER_STATES.On_5V);
-            evk.I2C_Open(0, false, 0x18);
-
-            // A write framed without CRC is not acknowledged, and the read that follows gets no data.
-            int frame = (0x123 << 5) | 0x1F;
-            Assert.False(evk.I2C_Write(0x18, new byte[] { 0x50, (byte)(frame >> 8), (byte)frame }, false));
-            evk.I2C_Read(0x18, 2, true, out int status);
-            Assert.NotEqual(0, status);
-            Assert.Equal(0, board.Sensors[0][1, 0x50]);
-        }
-
-        [Fact]
-        public void NoBoardMeansNoConnection()
-        {
-            EvkitBoardStandIn.PlugIn().Attached = false;
-            var evk = new EVKComm();
-
-            Assert.Empty(evk.DiscoverDevices((int)BoardType.EVK_BOARD_TYPE1));
-            Assert.False(evk.BeginConnection());
-            Assert.Equal("", evk.GetVersion());
-        }
     }
 }

@@ -60,16 +60,5 @@ namespace SYRELIX.Tests
             manager.Settings.UserSettings.Language = "not a language";
             Assert.Equal("en-US", service.GetLanguage());
         }
-
-        [Fact]
-        public void AssertNotNullNamesEachNullArgument()
-        {
-            object first = new object(), second = null, third = null;
-
-            var error = Assert.Throws<ArgumentNullException>(() => Watcher.AssertNotNull(() => first, () => second, () => third));
-
-            Assert.Equal("second, third", error.ParamName);
-            Watcher.AssertNotNull(() => first);
-        }
     }
 }

@@ -20,7 +20,6 @@ namespace SYRELIX.infrastructure
         private uint _tabNumber;
         private bool _readOnly;
         private bool _writeOnly;
-        private int _memoryTypeIndex;
         private ObservableCollection<BitsRegisterViewModel> _registerBits;
         private bool _updatingBits;
         #endregion
@@ -44,7 +43,6 @@ namespace SYRELIX.infrastructure
             _tabNumber = MemoryMapParse.Decimal(tabNumber);
             _readOnly = MemoryMapParse.Flag(readOnly);
             _writeOnly = MemoryMapParse.Flag(writeOnly);
-            _memoryTypeIndex = memoryTypeIndex;
             _registerBits = registerBits ?? new ObservableCollection<BitsRegisterViewModel>();
             foreach (var bits in _registerBits)
             {
@@ -118,12 +116,6 @@ namespace SYRELIX.infrastructure
         {
             get { return _writeOnly; }
             set { _writeOnly = value; RaisePropertyChanged(() => WriteOnly); }
-        }
-
-        public int MemoryTypeIndex
-        {
-            get { return _memoryTypeIndex; }
-            set { _memoryTypeIndex = value; RaisePropertyChanged(() => MemoryTypeIndex); }
         }
 
         public ObservableCollection<BitsRegisterViewModel> RegisterBits

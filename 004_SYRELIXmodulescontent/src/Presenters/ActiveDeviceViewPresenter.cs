@@ -808,6 +808,9 @@ namespace SYRELIX.modules.content.Presenters
                     IEnumerable<Device> devices;
 
                     // Get the available devices belonging to the USB hub
+                        devices = _communicationService.GetActiveDevices();
+
+
                     devices = _communicationService.GetActiveDevices();
 
                     var connectedDevice = deviceWhatever.FirstOrDefault(a => a.IsConnected == true);  // Get the device that is connected

@@ -580,10 +580,10 @@ namespace SYRELIX.modules.content.Presenters
 
                 // Hardware version 1.0.0 has a fixed supply, so Vdd index 1 is forced and
                 // selection is disabled.
-                if (_communicationService.SelectedDevice.HardwareVersion == "1.0.0") //vdd is fixed to 5v
+                if (_communicationService.SelectedDevice.HardwareVersion == "1.0.0") //vdd is fixed to 3.3v
                 {
                     this.ViewModel.VddSelectIsEnabled = false;
-                    this.ViewModel.SelectedVddIndex = 1; //5v
+                    this.ViewModel.SelectedVddIndex = 1; //3.3v
                     _manager.Settings.UserSettings.CommSettings.SelectedVdd = 1;
                 }
                 else
@@ -607,7 +607,7 @@ namespace SYRELIX.modules.content.Presenters
                     this.ViewModel.FourWireVisibility = false;
                     this.ViewModel.PowerBothDevicesVisibility = true;
                     this.ViewModel.VddSelectIsEnabled = true;
-                    this.ViewModel.SelectedVddIndex = 1; //5v
+                    this.ViewModel.SelectedVddIndex = 1; //3.3v
                 }
                 else
                 {

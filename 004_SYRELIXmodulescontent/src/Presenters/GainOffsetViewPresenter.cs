@@ -2648,7 +2648,7 @@ namespace SYRELIX.modules.content.Presenters
             }
             else
             {
-                Console.WriteLine("AGC was already ON so wizard input doesn't matter");
+                Console.WriteLine("AGC was already OFF so wizard input doesn't matter");
             }
         }
 

@@ -934,7 +934,7 @@ namespace SYRELIX.modules.content.Presenters
                     Initialize();
                     _manager.Settings.UserSettings.OutputPresenter.UseTrigger = ViewModel.UseTrigger;
                     break;
-                case "UseHighRes":
+                case "UseHighRez":
                     break;
                 case "DrawSin1":
                     _manager.Settings.UserSettings.OutputPresenter.ShowSin1 = ViewModel.DrawSin1;

@@ -701,8 +701,8 @@ namespace SYRELIX.modules.content.Presenters
             // because a falling edge in the original order becomes a rising edge once reversed.
             if (crossRising.Count < 2)                                             // │
             {                                                                      // │
-                sin = sin.Reverse().ToArray();                           // │  ② fallback: reversed buffer
-                cos = cos.Reverse().ToArray();                           // │
+                sin = sin.Reverse().ToArray();                                     // │  ② fallback: reversed buffer
+                cos = cos.Reverse().ToArray();                                     // │
                 crossRising = FindRisingZeroCrossings(sin);                        // │
                 if (crossRising.Count < 2) return false;                           // ┘
             }                                                                      

@@ -25,24 +25,14 @@ namespace Microsoft.Practices.Prism.Commands
 
         public event EventHandler CanExecuteChanged;
 
-        public bool CanExecute(T parameter)
-        {
-            return _canExecuteMethod == null || _canExecuteMethod(parameter);
-        }
-
-        public void Execute(T parameter)
-        {
-            _executeMethod(parameter);
-        }
-
         bool ICommand.CanExecute(object parameter)
         {
-            return CanExecute(parameter == null ? default(T) : (T)parameter);
+            return _canExecuteMethod == null || _canExecuteMethod(parameter == null ? default(T) : (T)parameter);
         }
 
         void ICommand.Execute(object parameter)
         {
-            Execute(parameter == null ? default(T) : (T)parameter);
+            _executeMethod(parameter == null ? default(T) : (T)parameter);
         }
 
         public void RaiseCanExecuteChanged()
@@ -65,16 +55,6 @@ namespace Microsoft.Practices.Prism.Commands
             : base(o => executeMethod(), canExecuteMethod == null ? (Func<object, bool>)null : o => canExecuteMethod())
         {
             if (executeMethod == null) throw new ArgumentNullException("executeMethod");
-        }
-
-        public void Execute()
-        {
-            Execute(null);
-        }
-
-        public bool CanExecute()
-        {
-            return CanExecute(null);
         }
     }
 }
