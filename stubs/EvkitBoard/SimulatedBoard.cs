@@ -1,8 +1,14 @@
 // Stand-in for the EVKIT comboard's firmware: it takes the 65-byte HID OUT reports EVKComLIB.EVKComm
-// sends (report id, 0x10 read / 0x11 write, function, sub-command, parameter, data) and answers them
-// the way the board does (shared/gaps/device-layer.md section 2a), routing bus traffic to the
-// simulated sensor ICs on its two channels. In bootloader mode a type-1 board is the PSoC HID
-// bootloader FWUpdate.FirmwareUpdate.UpdateFirmware flashes .cyacd images through.
+// sends and answers them as the board does, routing bus traffic to the simulated sensor ICs on its
+// two channels. A report is the report id, then 0x10 (read, answered) or 0x11 (write, answered only
+// by the I2C write), the function code, a sub-command, a parameter byte and up to 60 data bytes; the
+// answer's 64 bytes follow its report id. Functions: 0xFF the capability table, 0 the version
+// string, 1 the jump to the bootloader, 15 channel power, 63 channel and interface select, 3 I2C
+// (open, write with a status byte, read with the status after the data, close, probe), 14 IPS SPI,
+// 12 cJTAG (test mode, word read and write), 17 the IC reset, 16 the quadrature decoder of the
+// reference encoder, and 5 / 18 the ADC and the differential ADC (start and stop, trigger set-up that
+// records, live values, blocks of the record, sample count). In bootloader mode a type-1
+// board is the PSoC HID bootloader FWUpdate.FirmwareUpdate.UpdateFirmware flashes .cyacd images through.
 namespace EvkitBoard
 {
     using System;
@@ -30,7 +36,7 @@ namespace EvkitBoard
         private const byte ReadCommand = 0x10;
         private const byte WriteCommand = 0x11;
         private const int FuncVersion = 0, FuncBootloader = 1, FuncI2C = 3, FuncAdc = 5, FuncCJtag = 12,
-            FuncIpsSpi = 14, FuncPower = 15, FuncQuadDec = 16, FuncReset = 17, FuncDiffAdc = 18, FuncBist = 62,
+            FuncIpsSpi = 14, FuncPower = 15, FuncQuadDec = 16, FuncReset = 17, FuncDiffAdc = 18,
             FuncChannelSelect = 63, FuncCapability = 0xFF;
         /// <summary>Sample rates of the ADC_SAMPLERATES codes 0..47, in Hz.</summary>
         private static readonly double[] Rates = { 8000000, 4000000, 2000000, 1600000, 1000000, 800000, 500000, 400000,
@@ -72,7 +78,7 @@ namespace EvkitBoard
             Attached = true;
             Capabilities = new byte[64];
             foreach (int function in new[] { FuncVersion, FuncBootloader, FuncI2C, FuncAdc, FuncCJtag, FuncIpsSpi, FuncPower,
-                FuncQuadDec, FuncReset, FuncDiffAdc, FuncBist, FuncChannelSelect })
+                FuncQuadDec, FuncReset, FuncDiffAdc, FuncChannelSelect })
             {
                 Capabilities[function] = 0xE0;
             }
@@ -274,9 +280,6 @@ namespace EvkitBoard
                     {
                         WriteInt32(r, 0, (int)Math.Round(angle) % 360);
                     }
-                    break;
-                case FuncBist:
-                    r[0] = 0x0F;
                     break;
             }
         }
@@ -581,17 +584,28 @@ namespace EvkitBoard
             }
             else if (sub == 3)
             {
-                unit.RateCode = Math.Min((int)d[0], Rates.Length - 1);
-                unit.TriggerMode = d[2];
-                // A trigger setup only records on a started converter.
-                if (unit.State != 0)
+                Trigger(unit, d);
+                // The ADC's trigger also records into a started differential unit: the offset
+                // stage and the output screen trigger through the ADC and read the DIFF ADC's record.
+                if (!diff && _adc[1].State != 0)
                 {
-                    Record(unit, Math.Min(d[1] * 50, RecordLength));
+                    Trigger(_adc[1], d);
                 }
             }
             else if (sub == 1)
             {
                 Record(unit, (int)Math.Min(Rates[unit.RateCode], RecordLength));
+            }
+        }
+
+        /// <summary>Takes a trigger setup (rate code, samples / 50, trigger mode); only a started converter records.</summary>
+        private void Trigger(AdcUnit unit, byte[] d)
+        {
+            unit.RateCode = Math.Min((int)d[0], Rates.Length - 1);
+            unit.TriggerMode = d[2];
+            if (unit.State != 0)
+            {
+                Record(unit, Math.Min(d[1] * 50, RecordLength));
             }
         }
 
@@ -668,12 +682,13 @@ namespace EvkitBoard
                 }
                 else if (diff && selector <= 3)
                 {
-                    // 16 samples of two pins: selector 2 gives SIN+ and COS+, 3 gives SIN- and COS-.
+                    // 16 samples of two pins: selector 2 gives SIN+ and SIN-, 3 gives COS+ and COS-,
+                    // so EVKComm's DIFF_ADC_Read_ALL rows are SIN+, COS+, SIN-, COS-.
                     for (int i = 0; i < 16; i++)
                     {
                         int k = 16 * block + i;
-                        WriteInt16(r, 4 * i, Sample(unit, selector == 2 ? 2 : 3, k));
-                        WriteInt16(r, 4 * i + 2, Sample(unit, selector == 2 ? 4 : 5, k));
+                        WriteInt16(r, 4 * i, Sample(unit, selector == 2 ? 2 : 4, k));
+                        WriteInt16(r, 4 * i + 2, Sample(unit, selector == 2 ? 3 : 5, k));
                     }
                 }
             }

@@ -40,11 +40,16 @@ namespace EvkitBoard
         #region ** ctor
         public SimulatedSensor(SensorKind kind = SensorKind.IPS2550)
         {
+            SfrPowerOn = new ushort[128];
             Kind = kind;
             I2CAddress = 0x18;
+            // Default image, alike under every profile: sysconf1 holds sub-slave field 3 with the
+            // address taken from that field alone (3 x 8 = 0x18, the address it answers on), and
+            // sysconf2's supply bit says 5 V.
+            this[0, 0x00] = 0x0030;
+            this[0, 0x01] = 0x0001;
             AmplitudeMv = 1000;
             OffsetStepMv = 5;
-            SfrPowerOn = new ushort[128];
             ReadOnlyAddresses = new HashSet<int>();
             FrameErrors = 0;
         }
@@ -53,8 +58,10 @@ namespace EvkitBoard
         #region ** properties
         /// <summary>
         /// The family. Setting it loads the family's identification words: NVM 0x19 (0x16 for
-        /// IPS2200, 0x19 for IPS2550, 0x33 for RAA2P2551) and, for RAA2P2551, product id 0x10 in
-        /// the power-on image of SFR 0x73, and the default register addresses of the signal model.
+        /// IPS2200, 0x19 for IPS2550, 0x33 for RAA2P2551), in the power-on image of SFR product id
+        /// 0x10 at 0x73 for RAA2P2551 and product version 0x10 at 0x3D for IPS2200 (a later revision
+        /// than the first, whose upper nibble is 0), and the register layout of the signal model
+        /// as the family's profile and the program's settings give it.
         /// </summary>
         public SensorKind Kind
         {
@@ -63,16 +70,15 @@ namespace EvkitBoard
             {
                 _kind = value;
                 this[0, 0x19] = (ushort)(value == SensorKind.IPS2200 ? 0x16 : value == SensorKind.IPS2550 ? 0x19 : 0x33);
-                if (SfrPowerOn != null)
-                {
-                    SfrPowerOn[0x73] = (ushort)(value == SensorKind.RAA2P2551 ? 0x10 : 0x00);
-                }
                 bool is2200 = value == SensorKind.IPS2200;
+                SfrPowerOn[0x73] = (ushort)(value == SensorKind.RAA2P2551 ? 0x10 : 0x00);
+                SfrPowerOn[0x3D] = (ushort)(is2200 ? 0x10 : 0x00);
                 MasterGainAddress = is2200 ? 0x22 : 0x42;
-                SinGainAddress = is2200 ? 0x23 : 0x43;
-                CosGainAddress = is2200 ? 0x25 : 0x45;
-                SinOffsetAddress = is2200 ? 0x24 : 0x44;
-                CosOffsetAddress = is2200 ? 0x26 : 0x46;
+                MasterGainMask = is2200 ? 0x0F : 0x7F;
+                SinGainAddress = is2200 ? 0x32 : 0x43;
+                CosGainAddress = is2200 ? 0x33 : 0x45;
+                SinOffsetAddress = is2200 ? 0x26 : 0x44;
+                CosOffsetAddress = is2200 ? 0x24 : 0x46;
                 TxCurrentAddress = is2200 ? 0x27 : 0x47;
             }
         }
@@ -129,13 +135,16 @@ namespace EvkitBoard
         /// <summary>mV per step of the coil offset registers.</summary>
         public double OffsetStepMv { get; set; }
 
-        /// <summary>SRB address of the master gain (bits 6:0); each step adds 1/32 of the amplitude.</summary>
+        /// <summary>SRB address of the master gain; each step of its field adds 1/32 of the amplitude.</summary>
         public int MasterGainAddress { get; set; }
 
-        /// <summary>SRB address of the SIN (receiver coil 1) fine gain (bits 5:0); each step adds 1/64.</summary>
+        /// <summary>Bits of the master gain field: 6:0, on IPS2200 3:0.</summary>
+        public int MasterGainMask { get; set; }
+
+        /// <summary>SRB address of the SIN (receiver coil 1) fine gain (bits 6:0); each step adds 1/64.</summary>
         public int SinGainAddress { get; set; }
 
-        /// <summary>SRB address of the COS (receiver coil 2) fine gain (bits 5:0); each step adds 1/64.</summary>
+        /// <summary>SRB address of the COS (receiver coil 2) fine gain (bits 6:0); each step adds 1/64.</summary>
         public int CosGainAddress { get; set; }
 
         /// <summary>
@@ -418,11 +427,11 @@ namespace EvkitBoard
                 return;
             }
             double amplitude = AmplitudeMv
-                * (1.0 + (ReadBus(MasterGainAddress) & 0x7F) / 32.0)
+                * (1.0 + (ReadBus(MasterGainAddress) & MasterGainMask) / 32.0)
                 * (1.0 + (ReadBus(TxCurrentAddress) & 0xFF) / 256.0);
             double rad = angleDegrees * Math.PI / 180.0;
-            sinMv = amplitude * (1.0 + (ReadBus(SinGainAddress) & 0x3F) / 64.0) * Math.Sin(rad) - SignedOffset(SinOffsetAddress) * OffsetStepMv;
-            cosMv = amplitude * (1.0 + (ReadBus(CosGainAddress) & 0x3F) / 64.0) * Math.Cos(rad) - SignedOffset(CosOffsetAddress) * OffsetStepMv;
+            sinMv = amplitude * (1.0 + (ReadBus(SinGainAddress) & 0x7F) / 64.0) * Math.Sin(rad) - SignedOffset(SinOffsetAddress) * OffsetStepMv;
+            cosMv = amplitude * (1.0 + (ReadBus(CosGainAddress) & 0x7F) / 64.0) * Math.Cos(rad) - SignedOffset(CosOffsetAddress) * OffsetStepMv;
         }
 
         /// <summary>Pin voltage in mV of the positive (plus true) or negative output of a differential signal.</summary>
