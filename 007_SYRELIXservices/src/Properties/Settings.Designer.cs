@@ -255,7 +255,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"63")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"127")]
         public ushort FineGainBitMask {
             get {
                 return ((ushort)(this["FineGainBitMask"]));
@@ -264,7 +264,7 @@ namespace SYRELIX.services.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute(@"63")]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"127")]
         public ushort FineGainMaxValue {
             get {
                 return ((ushort)(this["FineGainMaxValue"]));
