@@ -20,12 +20,13 @@ using DomainBoardType = SYRELIX.domain.Enums.BoardType;
 namespace SYRELIX.Tests
 {
     /// <summary>
-    /// The calibration wizards with the EVKIT stand-in (an IPS2550 on I2C at 5 V): the TX current
-    /// stage through its presenter, and the wizard's NVM write of the changed calibration
-    /// registers with read-back. The wizards and stages are joined as ContentModule joins them,
-    /// except the gain, offset and mismatch stages: their presenters update their view models
-    /// through Application.Current.Dispatcher, already in their constructors, and Mono has no
-    /// PresentationFramework, so the wizards get no presenter for them here.
+    /// The calibration wizards with the EVKIT stand-in (an IPS2550, or an IPS2200, on I2C at 5 V):
+    /// the TX current stage through its presenter, and the wizard's NVM write of the changed
+    /// calibration registers with read-back. The wizards and stages are joined as ContentModule
+    /// joins them, except the gain, offset and mismatch stages: their presenters update their view
+    /// models through Application.Current.Dispatcher.Invoke(Action), already in their
+    /// constructors, and under Mono neither runs (Mono ships no PresentationFramework, and its
+    /// WindowsBase has no Invoke(Action)), so the wizards get no presenter for them here.
     /// </summary>
     [Collection("EVKIT board")]
     public class CalibrationWizardTests
@@ -117,6 +118,27 @@ namespace SYRELIX.Tests
             Assert.Equal(new[] { "Error: NVM write check failed at address: 07" }, _dialogs.Boxes);
             Assert.Equal("0000", NvmImage(7).MemoryValue);
             Assert.True(_calibration.CalibrationNotWritten);
+        }
+
+        /// <summary>
+        /// The IPS2200 wizard's TX current stage in manual mode (1.6 uH, Q 26.97, 3.5 MHz at 5 V, one
+        /// module): Ibias 945.8 uA takes the code of 960 uA, range 3 step 30, at SRB 0x27.
+        /// </summary>
+        [Fact]
+        public void IPS2200TXCurrentWrittenInTheWizardReachesTheChip()
+        {
+            _sensor.Kind = SensorKind.IPS2200;
+            _board.VersionString = "ID:7/FW:5.0.0/HW:4.0.0/IPS22x";
+            ProgramContainer.ConnectBoard(_container, "IPS22X");
+            _container.Resolve<CalibrationWizardViewPresenter>();
+            // The IPS2200 wizard has no setup stage; the hand setup is announced as the 2550 wizard's does.
+            _container.Resolve<IEventAggregator>().GetEvent<SetupChosenEvent>().Publish("0");
+            var tx = (WizardTXCurrentSetupViewModel)_txView.DataContext;
+            tx.SelectModeIndex = 2;
+            tx.SingleModule = true;
+            tx.CalculateButtonCommand.Execute("Start");
+            Assert.Equal(960, tx.TXCurrent);
+            Assert.Equal(0xDE, _sensor[1, 0x27]);
         }
 
         [Fact]

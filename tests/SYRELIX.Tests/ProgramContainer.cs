@@ -123,15 +123,15 @@ namespace SYRELIX.Tests
         }
 
         /// <summary>
-        /// Connects the plugged-in EVKIT stand-in's IPS2550 as the screens do: the board is
-        /// discovered and identified, selected and connected, and the chip's I2C interface is opened
-        /// on module 0 at 5 V.
+        /// Connects the plugged-in EVKIT stand-in's IPS2550 (or the device named) as the screens do:
+        /// the board is discovered and identified, selected and connected, and the chip's I2C
+        /// interface is opened on module 0 at 5 V.
         /// </summary>
-        public static void ConnectBoard(IUnityContainer container)
+        public static void ConnectBoard(IUnityContainer container, string deviceName = null)
         {
             var manager = container.Resolve<IManager>();
             manager.Settings.UserSettings.CommSettings.I2CAddress = 0x18;
-            manager.Settings.SessionSettings.DeviceName = manager.Settings.ConfigurationSettings.Device_IPS2550;
+            manager.Settings.SessionSettings.DeviceName = deviceName ?? manager.Settings.ConfigurationSettings.Device_IPS2550;
             var comm = (CommunicationService)container.Resolve<ICommunicationService>();
             var device = new Device { Id = new EVKComm().DiscoverDevices(0).Single(), FriendlyId = "EVKCommBoard", Type = DomainBoardType.EVKHidDevice };
             Assert.True(comm.AutoIdentifyDevice(device));

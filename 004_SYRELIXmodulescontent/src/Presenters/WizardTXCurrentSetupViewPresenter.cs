@@ -393,8 +393,8 @@ namespace SYRELIX.modules.content.Presenters
             else if (_manager.Settings.SessionSettings.DeviceName == _manager.Settings.ConfigurationSettings.Device_IPS2200)
             {
                 // IPS2200 TX Current addresses
-                txCurrentAddressSRB = _calibrationService.TXCurrentAddressSRB;
-                txCurrentAddressNVM = _calibrationService.TXCurrentAddressNVM;
+                txCurrentAddressSRB = Convert.ToUInt16(_calibrationService.TXCurrentAddressSRB.ToString(), 16);     // SRB address
+                txCurrentAddressNVM = Convert.ToUInt16(_calibrationService.TXCurrentAddressNVM.ToString(), 16);     // NVM address
                 qm = ViewModel.Q;
             }
 
