@@ -121,7 +121,7 @@ namespace SYRELIX.Tests
         }
 
         /// <summary>
-        /// The IPS2200 wizard's TX current stage in manual mode (1.6 uH, Q 26.97, 3.5 MHz at 5 V, one
+        /// The IPS2200 wizard's TX current stage in the Manual mode it opens in (1.6 uH, Q 26.97, 3.5 MHz at 5 V, one
         /// module): Ibias 945.8 uA takes the code of 960 uA, range 3 step 30, at SRB 0x27.
         /// </summary>
         [Fact]
@@ -131,10 +131,8 @@ namespace SYRELIX.Tests
             _board.VersionString = "ID:7/FW:5.0.0/HW:4.0.0/IPS22x";
             ProgramContainer.ConnectBoard(_container, "IPS22X");
             _container.Resolve<CalibrationWizardViewPresenter>();
-            // The IPS2200 wizard has no setup stage; the hand setup is announced as the 2550 wizard's does.
-            _container.Resolve<IEventAggregator>().GetEvent<SetupChosenEvent>().Publish("0");
             var tx = (WizardTXCurrentSetupViewModel)_txView.DataContext;
-            tx.SelectModeIndex = 2;
+            tx.FexcStr = "3.5";
             tx.SingleModule = true;
             tx.CalculateButtonCommand.Execute("Start");
             Assert.Equal(960, tx.TXCurrent);

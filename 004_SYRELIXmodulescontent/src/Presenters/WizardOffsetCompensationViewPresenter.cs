@@ -1171,14 +1171,13 @@ namespace SYRELIX.modules.content.Presenters
 
                         if (r1Offset < 0)
                         {
-                           // 128 is the polarity bit (bit 7) of the offset field. The 7-bit
-                           // magnitude below it ranges from 0 to 127, which matches the step table
-                           // and the 127 cap.
-                           R1OffsetPolarity = 128; // set polarity to negative
+                           // The polarity bit of the device's offset field. The magnitude below it
+                           // ranges from 0 to OffsetMaxValue, which bounds the step table and the cap.
+                           R1OffsetPolarity = OffsetPolarityBitMask; // set polarity to negative
                         }
                         if (r2Offset < 0)
                         {
-                           R2OffsetPolarity = 128; // set polarity to negative
+                           R2OffsetPolarity = OffsetPolarityBitMask; // set polarity to negative
                         }
                         Console.WriteLine($"R1 calibration polarity: {R1OffsetPolarity}");
                         Console.WriteLine($"R2 calibration polarity: {R2OffsetPolarity}");
@@ -1186,9 +1185,10 @@ namespace SYRELIX.modules.content.Presenters
                         // Successive-approximation steps go from the top bit down. In the loop, a
                         // step is added, the residual is measured, and the step is removed again
                         // if the residual changed sign relative to the chosen polarity. The loop
-                        // leaves at i == inc.Length - 1, so only the steps 64 to 2 run here. The
-                        // final step of 1 is then tried as a +1 in the last optimization.
-                        UInt16[] inc = { 64, 32, 16, 8, 4, 2, 1 };
+                        // leaves at i == inc.Length - 1, so only the steps from the field's top
+                        // magnitude step, (OffsetMaxValue + 1) / 2, down to 2 run here. The final
+                        // step of 1 is then tried as a +1 in the last optimization.
+                        UInt16[] inc = new UInt16[] { 64, 32, 16, 8, 4, 2, 1 }.Where(step => step <= (OffsetMaxValue + 1) / 2).ToArray();
                         int i = 0;
                         do
                         {
@@ -1247,7 +1247,7 @@ namespace SYRELIX.modules.content.Presenters
                               {
                                  R1OffsetCurrentValue -= inc[i];
                               }
-                              if (R1OffsetPolarity == 128 && r1Offset > 0)
+                              if (R1OffsetPolarity == OffsetPolarityBitMask && r1Offset > 0)
                               {
                                  R1OffsetCurrentValue -= inc[i];
                               }
@@ -1258,7 +1258,7 @@ namespace SYRELIX.modules.content.Presenters
                               {
                                  R2OffsetCurrentValue -= inc[i];
                               }
-                              if (R2OffsetPolarity == 128 && r2Offset > 0)
+                              if (R2OffsetPolarity == OffsetPolarityBitMask && r2Offset > 0)
                               {
                                  R2OffsetCurrentValue -= inc[i];
                               }
@@ -1309,14 +1309,14 @@ namespace SYRELIX.modules.content.Presenters
                               UInt16 R1OffsetOldCurrentValue = R1OffsetCurrentValue;
                               UInt16 R2OffsetOldCurrentValue = R2OffsetCurrentValue;
 
-                              // Incrementing is skipped at 127 so the 7-bit magnitude cannot carry
-                              // into the polarity bit.
-                              if (R1OffsetCurrentValue != 127)
+                              // Incrementing is skipped at OffsetMaxValue so the magnitude cannot
+                              // carry into the polarity bit.
+                              if (R1OffsetCurrentValue != OffsetMaxValue)
                               {
                                  R1OffsetCurrentValue++;
                               }
 
-                              if (R2OffsetCurrentValue != 127)
+                              if (R2OffsetCurrentValue != OffsetMaxValue)
                               {
                                  R2OffsetCurrentValue++;
                               }

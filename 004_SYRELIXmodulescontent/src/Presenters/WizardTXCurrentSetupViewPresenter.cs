@@ -211,6 +211,12 @@ namespace SYRELIX.modules.content.Presenters
                 ViewModel.L = 1.6;
                 ViewModel.Q = 26.97;
                 ViewModel.Fexc = 3;
+                // The IPS2200 wizard has no setup stage, and Manual is its only calculation.
+                ViewModel.TXCalibrationModeComboBoxItemSource = new ObservableCollection<string>
+                {
+                    "Manual",
+                };
+                ViewModel.SelectModeIndex = 0;
             }
 
             // Sets visibility for the initially selected mode. If SelectModeName does not match
