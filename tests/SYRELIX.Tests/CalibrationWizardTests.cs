@@ -121,8 +121,9 @@ namespace SYRELIX.Tests
         }
 
         /// <summary>
-        /// The IPS2200 wizard's TX current stage in the Manual mode it opens in (1.6 uH, Q 26.97, 3.5 MHz at 5 V, one
-        /// module): Ibias 945.8 uA takes the code of 960 uA, range 3 step 30, at SRB 0x27.
+        /// The IPS2200 wizard's TX current stage in the Manual mode it opens in (1.6 uH, Q 26.97,
+        /// 3.5 MHz at 5 V, one module): Ibias 945.8 uA takes the code of 960 uA, range 3 step 30,
+        /// at SRB 0x27.
         /// </summary>
         [Fact]
         public void IPS2200TXCurrentWrittenInTheWizardReachesTheChip()
