@@ -306,6 +306,9 @@ namespace SYRELIX.infrastructure.wpf.CustomControls
             }
         }
 
+        // Set while the previous text is being put back after a failed parse.
+        private bool restoringText;
+
         /// <summary>
         /// Because we handle both hex and decimal numbers, we need to do some
         /// conversion from strings to numeric values.  This function also 
@@ -337,7 +340,12 @@ namespace SYRELIX.infrastructure.wpf.CustomControls
                 
                 // Restoring the previous text raises this callback again, which re-parses that
                 // text.
-                NumericText = OldText;
+                if (!restoringText)
+                {
+                    restoringText = true;
+                    NumericText = OldText;
+                    restoringText = false;
+                }
             }
             else
             {
@@ -353,7 +361,12 @@ namespace SYRELIX.infrastructure.wpf.CustomControls
                     return;
                 }
 
-                NumericText = OldText;
+                if (!restoringText)
+                {
+                    restoringText = true;
+                    NumericText = OldText;
+                    restoringText = false;
+                }
             }
         }
 
@@ -400,7 +413,7 @@ namespace SYRELIX.infrastructure.wpf.CustomControls
 
             // FIRST, cut of the total length by comparing using / to the hex nibbles.
             // This allows us to check / sign-extend a number like 0xffff in sign field to 0xFFFFFFFF
-            signedVal = ((val << (32 - (HexNibbles * 4))) >> (32 - (HexNibbles * 4)));
+            signedVal = IsHex ? ((val << (32 - (HexNibbles * 4))) >> (32 - (HexNibbles * 4))) : val;
 
             // NEXT, adjust to where the number is placed in the min/max range. 
             // 1 Indicates that the number is closer to the maximum. Sign extension
