@@ -28,8 +28,9 @@ namespace SYRELIX.infrastructure.wpf.CustomControls
                     TextRange documentTextRange = new TextRange(doc.ContentStart, doc.ContentEnd);
                     // RTF text is loaded as UTF-8 bytes, and the same encoding is used when
                     // writing it back.
-                    documentTextRange.Load(new MemoryStream(Encoding.UTF8.GetBytes(rtfText)), 
-                        DataFormats.Rtf);
+                    if (rtfText != null)
+                        documentTextRange.Load(new MemoryStream(Encoding.UTF8.GetBytes(rtfText)), 
+                            DataFormats.Rtf);
 
                     richTextBox.Document = doc;
 
