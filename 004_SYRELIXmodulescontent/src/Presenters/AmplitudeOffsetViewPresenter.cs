@@ -53,6 +53,7 @@ namespace SYRELIX.modules.content.Presenters
 
         private List<int> _sinePoints = new List<int>();
         private List<int> _cosinePoints = new List<int>();
+        private readonly object _pointsLock = new object();
         private double _horizontalAxisMax;
         /// <summary>
         /// Guards ViewModel_PropertyChanged. Code that writes the overall values itself clears this
@@ -315,6 +316,9 @@ namespace SYRELIX.modules.content.Presenters
         {
             // The same command both starts and stops. Stopping only flips the flag, and the
             // running loop sees it on its next pass.
+            if (!_startContinuousRead && _worker.IsBusy)
+                return;
+
             _startContinuousRead = !_startContinuousRead;
 
             if (_startContinuousRead)
@@ -348,8 +352,11 @@ namespace SYRELIX.modules.content.Presenters
             ViewModel.CosineMin = 0;
 
             e.Result = e.Argument;
-            _sinePoints.Clear();
-            _cosinePoints.Clear();
+            lock (_pointsLock)
+            {
+                _sinePoints.Clear();
+                _cosinePoints.Clear();
+            }
             _horizontalAxisMax = 0;
 
             // Reads the register at CD, clears bits 12 and 13, and writes the result to 8D. The
@@ -399,7 +406,7 @@ namespace SYRELIX.modules.content.Presenters
                         sense = (int)sense_hall1X1 & 0x0001;
 
                         if(sense == 0 || sense == 1)
-                            _sinePoints.Add((sense * 2 - 1) * diffbuf);
+                            lock (_pointsLock) { _sinePoints.Add((sense * 2 - 1) * diffbuf); }
                         else
                             _messageService.ShowInformation(_localizationService.GetResourceString("AmplitudeOffsetViewPresenter.Message.Error.Reading"),
                                                             SeverityEnum.ERROR, true);
@@ -409,7 +416,7 @@ namespace SYRELIX.modules.content.Presenters
                         hall2x1 = hall2x1 >> 1;
 
                         if (hall2x1 == 0 || hall2x1 == 1)
-                            _cosinePoints.Add((hall2x1 * 2 - 1) * hall1x1);
+                            lock (_pointsLock) { _cosinePoints.Add((hall2x1 * 2 - 1) * hall1x1); }
                         else
                             _messageService.ShowInformation(_localizationService.GetResourceString("AmplitudeOffsetViewPresenter.Message.Error.Reading"),
                                                             SeverityEnum.ERROR, true);
@@ -425,6 +432,7 @@ namespace SYRELIX.modules.content.Presenters
                     }
                     else
                     {
+                        _zEvkitComm.SendCommand("DPURUN");
                         _messageService.ShowInformation(_localizationService.GetResourceString("AmplitudeOffsetViewPresenter.Message.Error.Reading"),
                                                         SeverityEnum.ERROR, true);
                         e.Result = "Error";
@@ -472,7 +480,7 @@ namespace SYRELIX.modules.content.Presenters
             _communicationState.ReadingInCMDModeTabFinished = true;
             ViewModel.ContinuousReadLabel = _localizationService.GetResourceString("AmplitudeOffsetView.Button.Content.ContinuousRead");
 
-            if (e.Result.ToString() != "Error")
+            if (e.Error == null && e.Result.ToString() != "Error")
             {
                 _manager.Settings.SessionSettings.AmplitudeOffsetPresenter.sinePoints = _sinePoints;
                 _manager.Settings.SessionSettings.AmplitudeOffsetPresenter.cosinePoints = _cosinePoints;
@@ -730,24 +738,27 @@ namespace SYRELIX.modules.content.Presenters
                 r2AmplitudeOffsetValue = ViewModel.R2AmplitudeOffsetValue * ViewModel.R2MultiplicationFactorValue;
             }
 
-            for (int i = 0; i < _sinePoints.Count; i++)
+            lock (_pointsLock)
             {
-               sinePointList.Add(new DataPoint(i,_sinePoints[i]));
-            }
+                for (int i = 0; i < _sinePoints.Count; i++)
+                {
+                   sinePointList.Add(new DataPoint(i,_sinePoints[i]));
+                }
 
-            for (int i = 0; i < _cosinePoints.Count; i++)
-            {
-               cosinePointList.Add(new DataPoint(i,_cosinePoints[i]));
-            }
+                for (int i = 0; i < _cosinePoints.Count; i++)
+                {
+                   cosinePointList.Add(new DataPoint(i,_cosinePoints[i]));
+                }
 
-            if (sinePointList.Count > 0 && cosinePointList.Count > 0)
-            {
-                ViewModel.SineValue = _sinePoints.Last();
-                ViewModel.CosineValue = _cosinePoints.Last();
-                ViewModel.SineMax = _sinePoints.Max();
-                ViewModel.SineMin = _sinePoints.Min();
-                ViewModel.CosineMax = _cosinePoints.Max();
-                ViewModel.CosineMin = _cosinePoints.Min();
+                if (sinePointList.Count > 0 && cosinePointList.Count > 0)
+                {
+                    ViewModel.SineValue = _sinePoints.Last();
+                    ViewModel.CosineValue = _cosinePoints.Last();
+                    ViewModel.SineMax = _sinePoints.Max();
+                    ViewModel.SineMin = _sinePoints.Min();
+                    ViewModel.CosineMax = _cosinePoints.Max();
+                    ViewModel.CosineMin = _cosinePoints.Min();
+                }
             }
 
             r1LinesPoints.Clear();
