@@ -48,6 +48,7 @@ namespace SYRELIX.modules.content.Presenters {
         private bool _alreadyExecuted;
 
         private List<object[]> _rawData;
+        private readonly object _rawDataLock = new object();
         /// <summary>
         /// Evaluated at field initialisation from the static _maxPoints, so the window starts at
         /// -50 and ends at 0; if _maxPoints changes at run time this field does not follow.
@@ -626,7 +627,9 @@ namespace SYRELIX.modules.content.Presenters {
             ViewModel.MagValue = 0;
             ViewModel.SineSign = "";
             ViewModel.CosineSign = "";
-            _rawData.Clear();
+            lock (_rawDataLock) {
+                _rawData.Clear();
+            }
             var tempModel = ViewModel.PlotModelTrignometric;
             tempModel.Series.Clear();
             ViewModel.PlotModelTrignometric = tempModel;
@@ -692,7 +695,7 @@ namespace SYRELIX.modules.content.Presenters {
         /// <summary>
         /// Freezes the DPU with DPUHOLD, reads eight D3 registers as one row, then resumes with
         /// DPURUN. The buffer keeps at most _maxPoints + 1 rows, oldest first. This loop runs on a
-        /// worker thread and shares _rawData with the writer without a lock.
+        /// worker thread and shares _rawData with the writer under _rawDataLock.
         /// </summary>
         private void reader_DoWork(object sender, DoWorkEventArgs e) {
             while (ViewModel.NotMeasuring == false) {
@@ -702,9 +705,11 @@ namespace SYRELIX.modules.content.Presenters {
                         // The success flag is not checked. A failed read can add a null row, and
                         // the writer then skips saving for that pass.
                         object[] readData = _zEvkitComm.ReadRegisters("D3", "uint", 8, out success);
-                        _rawData.Add(readData);
-                        if (_rawData.Count > (_maxPoints + 1))
-                            _rawData.RemoveAt(0);
+                        lock (_rawDataLock) {
+                            _rawData.Add(readData);
+                            if (_rawData.Count > (_maxPoints + 1))
+                                _rawData.RemoveAt(0);
+                        }
                     }
                     // Failing to resume ends the reader loop only; the writer keeps running until
                     // NotMeasuring is set.
@@ -755,7 +760,11 @@ namespace SYRELIX.modules.content.Presenters {
 
             while (ViewModel.NotMeasuring == false) {
                 try {
-                    if (_rawData != null && _rawData.Count >= 1) {
+                    List<object[]> rawData;
+                    lock (_rawDataLock) {
+                        rawData = _rawData != null ? new List<object[]>(_rawData) : null;
+                    }
+                    if (rawData != null && rawData.Count >= 1) {
                         saveToCsv = true;
                         sineData.Clear();
                         cosineData.Clear();
@@ -765,8 +774,8 @@ namespace SYRELIX.modules.content.Presenters {
                         Pos1Data.Clear();
                         // Row layout used here: 0 holds the sign and gain bits, 1 sine, 2 cosine,
                         // 4 magnitude, 5 spatial, 6 pos0, 7 pos1. Index 3 is not used.
-                        for (var i = 0; i < _rawData.Count; i++) {
-                            object[] rawRow = _rawData[i];
+                        for (var i = 0; i < rawData.Count; i++) {
+                            object[] rawRow = rawData[i];
                             if (rawRow != null) {
                                 if (ViewModel.SineEnable || ViewModel.CosineEnable) {
                                     // Bit 0 of register 0 is the sine sign and bit 1 the cosine
@@ -832,7 +841,7 @@ namespace SYRELIX.modules.content.Presenters {
 
                                 // The newest row gets x = 0 and older rows count down. With 51
                                 // rows, row 0 gets -50.
-                                double tempX = 0 - ((_rawData.Count - 1) - i);
+                                double tempX = 0 - ((rawData.Count - 1) - i);
                                 sineData.Add(new DataPoint(tempX, sineValueWithSign));
                                 cosineData.Add(new DataPoint(tempX, cosineValueWithSign));
                                 MagData.Add(new DataPoint(tempX, magValue));
@@ -852,8 +861,8 @@ namespace SYRELIX.modules.content.Presenters {
                         if (saveToCsv == true) {
                             // Gain is bits 4 to 7 and ext is bits 8 to 12 of register 0 in the
                             // newest row. For example, 0x0A50 gives a gain of 5 and an ext of 10.
-                            agcGainRaw = ((int)(uint)_rawData[_rawData.Count - 1][0] & (0xF << 4)) >> 4;
-                            extRaw = ((int)(uint)_rawData[_rawData.Count - 1][0] & (0x1F << 8)) >> 8;
+                            agcGainRaw = ((int)(uint)rawData[rawData.Count - 1][0] & (0xF << 4)) >> 4;
+                            extRaw = ((int)(uint)rawData[rawData.Count - 1][0] & (0x1F << 8)) >> 8;
                             // Invoke blocks until the UI thread has applied the update. The series
                             // objects are reused between passes and are only changed inside this
                             // call.
