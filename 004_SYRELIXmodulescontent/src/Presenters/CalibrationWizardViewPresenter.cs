@@ -200,8 +200,7 @@ namespace SYRELIX.modules.content.Presenters
         /// R1 and R2 offset. A register is skipped when its value already matches what is in
         /// memory. Each write is read back and compared. The first failure, mismatch or missing
         /// register stops the loop. It returns true if at least one register was written and
-        /// verified, so an earlier success still counts when a later register fails. Any exception
-        /// is reported and gives false unless a register had already been verified.
+        /// verified and no register failed. Any exception is reported and gives false.
         /// </summary>
         private bool WriteCalibrationToNVM()
         {
@@ -237,6 +236,7 @@ namespace SYRELIX.modules.content.Presenters
                                     if (fault != 0 || returned_val != regval)
                                     {
                                         _messageService.ShowInformation("NVM write check failed at address: " + address.ToString("X2"), SeverityEnum.Monitor,true);
+                                        retVal = false;
                                         break;
                                     }
                                     else
@@ -250,6 +250,7 @@ namespace SYRELIX.modules.content.Presenters
                                 else
                                 {
                                     _messageService.ShowInformation("NVM write failed at address: " + address.ToString("X2"), SeverityEnum.Monitor,true);
+                                    retVal = false;
                                     break;
                                 }
                             }
@@ -261,6 +262,7 @@ namespace SYRELIX.modules.content.Presenters
                         else 
                         {
                             _messageService.ShowInformation("NVM reg " + address.ToString("X2") + " not found!", SeverityEnum.Monitor,true);
+                            retVal = false;
                             break;
                         }
                     }
@@ -274,6 +276,7 @@ namespace SYRELIX.modules.content.Presenters
             catch 
             {
                 _messageService.ShowInformation("NVM write error!", SeverityEnum.Monitor,true);
+                retVal = false;
             }
             return retVal;
         }
