@@ -96,9 +96,10 @@ namespace SYRELIX.modules.content.Presenters
         {
             _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress = ViewModel.I2CAddress;
             _settingsService.CurrentSettings.UserSettings.CommSettings.I2CAddress2 = ViewModel.I2CAddress2;
-            // This throws if no speed item is selected, because I2CSpeedItem may be null when the
-            // stored speed was not in the collection.
-            _settingsService.CurrentSettings.UserSettings.CommSettings.I2CSpeed = ViewModel.I2CSpeedItem.Value;
+            // The stored speed is kept if no speed item is selected, because I2CSpeedItem may be
+            // null when the stored speed was not in the collection.
+            if (ViewModel.I2CSpeedItem != null)
+                _settingsService.CurrentSettings.UserSettings.CommSettings.I2CSpeed = ViewModel.I2CSpeedItem.Value;
             _settingsService.CurrentSettings.UserSettings.CommSettings.SPISpeed = ViewModel.SPISpeed;
             _settingsService.CurrentSettings.UserSettings.CommSettings.SPIDataOrder = ViewModel.SPIDORD;
             _settingsService.CurrentSettings.UserSettings.CommSettings.SPIClockPhase = ViewModel.SPICPHA;
