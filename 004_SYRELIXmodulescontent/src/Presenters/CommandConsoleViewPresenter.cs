@@ -73,6 +73,8 @@ namespace SYRELIX.modules.content.Presenters
             _eventAggregator = eventAggregator;
             _backgroundWorker = new BackgroundWorker();
             _backgroundWorkerContinuousReading = new BackgroundWorker();
+            _backgroundWorkerContinuousReading.DoWork += BackgroundWorkerDoContinuousReading;
+            _backgroundWorkerContinuousReading.RunWorkerCompleted += BackgroundWorkerDoContinuousReadingCompleted;
             _localizationService = localizationService;
             _dialogService = dialogService;
             _zEvkitComm = zEvkitComm;
@@ -338,11 +340,12 @@ namespace SYRELIX.modules.content.Presenters
                 }
                 else
                 {
-                    // Handlers are added to the same worker on each start, so after n starts each
-                    // event runs n handlers; calling RunWorkerAsync while it is still busy throws.
-                    _backgroundWorkerContinuousReading.DoWork += BackgroundWorkerDoContinuousReading;
-                    _backgroundWorkerContinuousReading.RunWorkerCompleted += BackgroundWorkerDoContinuousReadingCompleted;
-                    _backgroundWorkerContinuousReading.RunWorkerAsync();
+                    // The worker's handlers are attached once in the constructor; a worker that is
+                    // still running is not started again.
+                    if (!_backgroundWorkerContinuousReading.IsBusy)
+                    {
+                        _backgroundWorkerContinuousReading.RunWorkerAsync();
+                    }
                     continuousReading = true;
                 }
                 e.Result = false;
