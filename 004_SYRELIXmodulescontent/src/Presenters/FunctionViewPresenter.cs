@@ -60,6 +60,7 @@ namespace SYRELIX.modules.content.Presenters
         private bool PropertyChangedLock;
         private bool _autoSWRWriteEnabled;
         private bool _isICResetting;
+        private bool _revertingModuleIndex;
         private int i2cAddressDec;
         private int i2cSubSlaveAddressDec;
         private enum InitializationResults
@@ -219,8 +220,11 @@ namespace SYRELIX.modules.content.Presenters
                             // Runs on a separate thread so the message can be closed first.
                             // Changing the index back triggers this handler again and reconnects
                             // on the other module.
-                            Thread thread = new Thread(new ThreadStart(ChangeModIndex));
-                            thread.Start();
+                            if (!_revertingModuleIndex)
+                            {
+                                Thread thread = new Thread(new ThreadStart(ChangeModIndex));
+                                thread.Start();
+                            }
                         }
                     }
                 }
@@ -258,6 +262,7 @@ namespace SYRELIX.modules.content.Presenters
         /// </summary>
         private void ChangeModIndex()
         {
+            _revertingModuleIndex = true;
             if (this.ViewModel.SelectedModuleIndex == 0)
             {
                 Thread.Sleep(300);
@@ -268,6 +273,7 @@ namespace SYRELIX.modules.content.Presenters
                 Thread.Sleep(300);
                 this.ViewModel.SelectedModuleIndex = 0;
             }
+            _revertingModuleIndex = false;
         }
 
         private void HandleCommunicationBusyEvent(string state)
@@ -1551,9 +1557,9 @@ namespace SYRELIX.modules.content.Presenters
 
         private void initializer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The cast assumes initializer_DoWork finished without throwing, because on an
-            // exception e.Result cannot be read.
-            InitializationResults result = (InitializationResults)e.Result;
+            // If initializer_DoWork threw, e.Result cannot be read, so the outcome is treated
+            // as UNKNOWN_FAIL.
+            InitializationResults result = e.Error != null ? InitializationResults.UNKNOWN_FAIL : (InitializationResults)e.Result;
             if (result == InitializationResults.SUCCESS) //Initializer thread set
             {
                 this.ViewModel.IsConnected = true;
@@ -1873,7 +1879,7 @@ namespace SYRELIX.modules.content.Presenters
             int returnValue = 0;
             int memType = 0;
 
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 returnValue = (int)e.Result & 0xff;
                 // This splits the result packed by writer_DoWork. 0x0102 gives status 2 and memory
@@ -2105,6 +2111,11 @@ namespace SYRELIX.modules.content.Presenters
             _communicationState.PendingReset = false;
             Console.WriteLine("FVP(resetIC_DoWorkCompleted): monitoring event not started");
             _isICResetting = false;
+            if (e.Error != null)
+            {
+                _messageService.ShowInformation(e.Error.Message, SeverityEnum.Medium, true);
+                this.HandleDisconnectCommand();
+            }
             // Publishes ResetICDone so other listeners know the reset is finished.
             // HandleRequestResetICEvent ignores this value, so it does not start another reset.
             _eventAggregator.GetEvent<RequestResetICEvent>().Publish("ResetICDone");
