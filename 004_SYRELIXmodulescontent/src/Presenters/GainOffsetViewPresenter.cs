@@ -751,7 +751,7 @@ namespace SYRELIX.modules.content.Presenters
         /// </summary>
         private void InitializeValues()//after initializing the first reading
         {
-            if (_ipsVersion == "2550")
+            if (_ipsVersion == "2550" || _ipsVersion == "2551")
             {
                 ViewModel.MasterGainBoostVisiblity = true;
             }
@@ -1268,6 +1268,8 @@ namespace SYRELIX.modules.content.Presenters
                 return;
             }
             _propertyChangedLock = true;
+            try
+            {
             int intVal = 0;
             double baseValueForCurrentJustEntered = 0;
             int multibratorIndex = 0;
@@ -1503,7 +1505,7 @@ namespace SYRELIX.modules.content.Presenters
                     break;
                 case "FineGainR1Bin":
                     // The typed code is used directly as the table index. A code of 128 or more
-                    // throws, and the outer handler does not catch it.
+                    // throws; the handler's finally still releases the lock.
                     if (CheckInput(ViewModel.FineGainR1Bin, ValueType.Bin, out intVal))
                     {
                         ViewModel.FineGainR1Slider = intVal;
@@ -2086,7 +2088,11 @@ namespace SYRELIX.modules.content.Presenters
                     break;
 
             }
-            _propertyChangedLock = false;
+            }
+            finally
+            {
+                _propertyChangedLock = false;
+            }
         }
 
         /// <summary>
@@ -2332,8 +2338,9 @@ namespace SYRELIX.modules.content.Presenters
         }
         /// <summary>
         /// Writes AGC on/off (bit 9 of SysConf1) to both SRB and NVM, using _intVal as the index (0
-        /// = on, 1 = off). Turning AGC off also copies the chip's current AGC gain into the master
-        /// gain. Manual gain then starts from the value AGC had reached.
+        /// = on, 1 = off). Turning AGC off also copies the chip's current AGC gain (MasterGainSFR,
+        /// where the device has one) into the master gain. Manual gain then starts from the value
+        /// AGC had reached.
         /// </summary>
         private void UpdateAgcControl()
         {
@@ -2365,27 +2372,30 @@ namespace SYRELIX.modules.content.Presenters
                         // gain it reads no longer changes.
                         _reportAgc.CancelAsync();
                         Console.WriteLine("AGC stop UpdateAgcControl");
-                        uint mem = 0x1;
-                        int gainDec;
-                        int oldIntVal = _intVal;
-                        int comStatus;
-                        gainDec = (int)_zEvkitComm.ReadRegister(mem, (uint)_ipsVariables["MasterGainSFR"], out comStatus) & (int)_masterGainMask;
-                        // If the gain cannot be read, the method returns before writing the AGC
-                        // bit. The view shows AGC off while the chip stays unchanged.
-                        if (comStatus != 0)
+                        if (_ipsVariables["MasterGainSFR"] != null)
                         {
-                            return;
-                        }
-                        //After turning off, if the Master Gain values are updated using UpdateMasterGain fct then following PropertyChanged will be signiciantly delayed 
-                        //and then PropertyChanged won't be able to turn to correct state except restarting EVKIT
-                        _intVal = gainDec;
-                        UpdateMasterGain(false);
-                        _intVal = oldIntVal;
+                            uint mem = 0x2;
+                            int gainDec;
+                            int oldIntVal = _intVal;
+                            int comStatus;
+                            gainDec = (int)_zEvkitComm.ReadRegister(mem, (uint)_ipsVariables["MasterGainSFR"], out comStatus) & (int)_masterGainMask;
+                            // If the gain cannot be read, the method returns before writing the AGC
+                            // bit. The view shows AGC off while the chip stays unchanged.
+                            if (comStatus != 0)
+                            {
+                                return;
+                            }
+                            //After turning off, if the Master Gain values are updated using UpdateMasterGain fct then following PropertyChanged will be signiciantly delayed 
+                            //and then PropertyChanged won't be able to turn to correct state except restarting EVKIT
+                            _intVal = gainDec;
+                            UpdateMasterGain(false);
+                            _intVal = oldIntVal;
 
-                        RegisterViewModel masterGainNVM = _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["MasterGainNVM"]);
-                        _zEvkitComm.WriteRegister(0x1, (uint)_ipsVariables["MasterGainNVM"], uint.Parse(masterGainNVM.Value, NumberStyles.HexNumber));
-                        ViewModel.MasterGainDec = gainDec.ToString();
-                        ViewModel.MasterGainSlider = gainDec;
+                            RegisterViewModel masterGainNVM = _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["MasterGainNVM"]);
+                            _zEvkitComm.WriteRegister(0x0, (uint)_ipsVariables["MasterGainNVM"], uint.Parse(masterGainNVM.Value, NumberStyles.HexNumber));
+                            ViewModel.MasterGainDec = gainDec.ToString();
+                            ViewModel.MasterGainSlider = gainDec;
+                        }
                     }
                     RegisterViewModel agcControlNVM = _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["AGCControlNVM(SysConf1)"]);
                     RegisterViewModel agcControlSRB = _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == _ipsVariables["AGCControlSRB(SysConf1)"]);
