@@ -101,9 +101,11 @@ namespace SYRELIX.modules.content.Presenters
 
 			ViewModel.ButtonLabel = _localizationService.GetResourceString(@"LinearInterpolationViewPresenter.Button.Content.Start");
 
-			// This is subscribed last, so the restored settings and the initial read do not echo
+			// These are subscribed last, so the restored settings and the initial read do not echo
 			// back into the settings or the memory images.
 			ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+			ViewModel.LinIntValues.CollectionChanged += LinIntValues_CollectionChanged;
+			ViewModel.MeasuredValues.CollectionChanged += MeasuredValues_CollectionChanged;
 		}
 
 		//Mogucnost i onemogucavanje dugmeta Start/Stop Measurement
@@ -342,7 +344,10 @@ namespace SYRELIX.modules.content.Presenters
 		void ExecuteStartMeasurementCommand()
 		{
 			// The same command toggles between start and stop. Starting while the worker is still
-			// finishing its last pass would make RunWorkerAsync throw.
+			// finishing its last pass would make RunWorkerAsync throw, so such a start is ignored.
+			if (!_runningMeasurement && _worker.IsBusy)
+				return;
+
 			_runningMeasurement = !_runningMeasurement;
 
 			if (_runningMeasurement)
@@ -386,24 +391,28 @@ namespace SYRELIX.modules.content.Presenters
 				if (_zEvkitComm.SendCommand("DPUHOLD"))
 				{
 					//Ocitavam reg. (D8, D9, DA)...
-					bool readError;
-					object[] registerValues = _zEvkitComm.ReadRegisters("D8", "uint", 3, out readError);
+					bool readSuccessful;
+					object[] registerValues = _zEvkitComm.ReadRegisters("D8", "uint", 3, out readSuccessful);
 
-					//Kod spatial offset brojeva znak je maksimalan broj...
-					if (ViewModel.EnSpatialDegreesIsChecked)
-						ViewModel.SpatialValue = (uint)((uint)registerValues[0] / 65535d * 360d);
-					else
-						ViewModel.SpatialValue = (uint)(registerValues[0]);
+					// A failed read leaves the shown values as they were for this pass.
+					if (readSuccessful)
+					{
+						//Kod spatial offset brojeva znak je maksimalan broj...
+						if (ViewModel.EnSpatialDegreesIsChecked)
+							ViewModel.SpatialValue = (uint)((uint)registerValues[0] / 65535d * 360d);
+						else
+							ViewModel.SpatialValue = (uint)(registerValues[0]);
 
-					if (ViewModel.EnPos0DegreesIsChecked)
-						ViewModel.Pos0Value = (uint)((uint)registerValues[1] / 65535d * 360d);
-					else
-						ViewModel.Pos0Value = (uint)(registerValues[1]);
+						if (ViewModel.EnPos0DegreesIsChecked)
+							ViewModel.Pos0Value = (uint)((uint)registerValues[1] / 65535d * 360d);
+						else
+							ViewModel.Pos0Value = (uint)(registerValues[1]);
 
-					if (ViewModel.EnPos1DegreesIsChecked)
-						ViewModel.Pos1Value = (uint)((uint)registerValues[2] / 65535d * 360d);
-					else
-						ViewModel.Pos1Value = (uint)(registerValues[2]);
+						if (ViewModel.EnPos1DegreesIsChecked)
+							ViewModel.Pos1Value = (uint)((uint)registerValues[2] / 65535d * 360d);
+						else
+							ViewModel.Pos1Value = (uint)(registerValues[2]);
+					}
 
 					if (!_zEvkitComm.SendCommand("DPURUN"))
 					{
@@ -710,6 +719,8 @@ namespace SYRELIX.modules.content.Presenters
 					_eventAggregator.GetEvent<WriteClickEvent>().Unsubscribe(GetValuesFromCollections);
 					_eventAggregator.GetEvent<CommunicationBusyEvent>().Unsubscribe(HandleCommunicationBusyEvent);
 					ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+					ViewModel.LinIntValues.CollectionChanged -= LinIntValues_CollectionChanged;
+					ViewModel.MeasuredValues.CollectionChanged -= MeasuredValues_CollectionChanged;
 
 					if (_runningMeasurement)
 						ExecuteStartMeasurementCommand();
@@ -734,6 +745,8 @@ namespace SYRELIX.modules.content.Presenters
 			_eventAggregator.GetEvent<WriteClickEvent>().Unsubscribe(GetValuesFromCollections);
 			_eventAggregator.GetEvent<CommunicationBusyEvent>().Unsubscribe(HandleCommunicationBusyEvent);
 			ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+			ViewModel.LinIntValues.CollectionChanged -= LinIntValues_CollectionChanged;
+			ViewModel.MeasuredValues.CollectionChanged -= MeasuredValues_CollectionChanged;
 		}
 	}
 }
