@@ -775,7 +775,7 @@ namespace SYRELIX.modules.content.Presenters
 
             _loggerService.LogData("Best fit register value for slope: " + slope + " - 0x" + slopeReg.ToString("X4"), null, LogDestination.Calibration);
 
-            if (slopeReg < 0 || slopeReg > 8191)
+            if (slopeReg < 0 || slopeReg > 8191 || Math.Floor(Math.Abs(RD) / 0.0009765625) > 4095)
             {
                 _loggerService.LogData("The calculated slope is not in range (0x0000 to 0x1FFF)!", null, LogDestination.Calibration);
                 endCalibration("Calibration Failed!\nThe calculated slope " + slopeReg.ToString("X4") + " is not in the available range 0x0000 to 0x1FFF");
