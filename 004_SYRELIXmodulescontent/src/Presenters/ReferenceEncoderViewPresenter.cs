@@ -407,6 +407,10 @@ namespace SYRELIX.modules.content.Presenters
 
         protected override void Clean()
         {
+            if (_worker != null)
+            {
+                _worker.CancelAsync();
+            }
         }
 
         #endregion
