@@ -29,6 +29,7 @@ namespace SYRELIX.modules.content.Presenters
         private readonly IShutdownService _shutdownService;
         private readonly IManager _manager;
         private readonly ICommunicationService _communicationService;
+        private bool _waitingToClose;
 
         public RegionContainerViewPresenter(IRegionContainerView view, ILocalizationService localizationService,
             IDialogService dialogService, ILicenseValidationService licenseValidationService,
@@ -93,11 +94,28 @@ namespace SYRELIX.modules.content.Presenters
 
         private void MainWindowOnClosing(object sender, CancelEventArgs e)
         {
-            // Blocks the UI thread in half-second steps until communication reports ready, so
-            // closing can hang if that flag is never set.
-            while (_communicationService.ReadyToClose == false)
+            // Until communication reports ready, the close is cancelled and retried from a
+            // background wait in half-second steps, so the UI thread stays responsive.
+            if (_communicationService.ReadyToClose == false)
             {
-                Thread.Sleep(500);
+                e.Cancel = true;
+                if (!_waitingToClose)
+                {
+                    _waitingToClose = true;
+                    ThreadPool.QueueUserWorkItem(delegate
+                    {
+                        while (_communicationService.ReadyToClose == false)
+                        {
+                            Thread.Sleep(500);
+                        }
+                        Application.Current.Dispatcher.BeginInvoke(new Action(delegate
+                        {
+                            _waitingToClose = false;
+                            Application.Current.MainWindow.Close();
+                        }));
+                    });
+                }
+                return;
             }
             
 
