@@ -104,9 +104,9 @@ namespace SYRELIX.modules.content.Presenters
             // not echo back into settings.
             restoreLastConfigurationValues();
 
-            // Unlike the restore below, this has no null check on ReadFileName before calling
+            // Like the restore below, this checks ReadFileName for null before calling
             // ToUpper.
-            if (_boardMemoryService.ReadFileName.ToUpper() == "ZMID5201" || _boardMemoryService.ReadFileName.ToUpper() == "ZMID5202")
+            if (_boardMemoryService.ReadFileName != null && (_boardMemoryService.ReadFileName.ToUpper() == "ZMID5201" || _boardMemoryService.ReadFileName.ToUpper() == "ZMID5202"))
             {
                 ViewModel.StartPointMin = 5;
                 ViewModel.EndPointMax = 95;
