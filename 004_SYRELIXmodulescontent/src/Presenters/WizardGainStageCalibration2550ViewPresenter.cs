@@ -396,9 +396,10 @@ namespace SYRELIX.modules.content.Presenters
             // than from the rate a previous run settled on.
             Samplerate = _calibrationService.MaxSamplerate;
 
-            // Gain value remembered from the previous iteration, written as the result when the
-            // comparison flips.
+            // Gain value from the previous iteration and, in previousDeviation, its deviation; when
+            // the comparison flips, the gain with the smaller deviation is written as the result.
             UInt32 Temp = 0;
+            double previousDeviation = double.MaxValue;
 
             // Hide Start Calibration Button
             UpdateStartCalibrationVisibility(false);
@@ -574,6 +575,7 @@ namespace SYRELIX.modules.content.Presenters
                     UpdateAction("Memory write failed");
                     _messageService.ShowInformation("Memory write failed!", SeverityEnum.Warning, true);
                     Console.WriteLine("memory write failed");
+                    RestoreMasterGainBackup();
                     return;
                 }
 
@@ -601,12 +603,13 @@ namespace SYRELIX.modules.content.Presenters
                     // Detect when the comparison result toggles state (positive, negative)
                     if (resultAgeTarget != tempAgeTargetResult)
                     {
-                        // Temp holds the previous gain value here but is compared with a deviation
-                        // in millivolts; the register is then written with Temp.
-                        // MasterGainCurrentValue is not updated in this branch, and it is the
-                        // value later stored by UpdateRegisters.
-                        if (Temp > ageTargetDeviation)
+                        // Temp holds the previous gain value here; the gain with the smaller
+                        // deviation in millivolts is kept in both Temp and MasterGainCurrentValue,
+                        // and the register is then written with Temp.
+                        if (previousDeviation > ageTargetDeviation)
                             Temp = MasterGainCurrentValue;
+                        else
+                            MasterGainCurrentValue = (ushort)Temp;
                         
                         result = _zEvkitComm.WriteRegister(1, (uint)masterGainAddressSRB, (uint)(MasterGainSRBBackup & ~masterGainMask | (uint)Temp));
                         break;
@@ -614,6 +617,7 @@ namespace SYRELIX.modules.content.Presenters
                     else
                     {
                         Temp = MasterGainCurrentValue;
+                        previousDeviation = ageTargetDeviation;
                         if (MasterGainCurrentValue > masterGainMinValue)
                         {
                             UpdateAction("Reducing Master Gain");
@@ -645,8 +649,8 @@ namespace SYRELIX.modules.content.Presenters
                     }
                 } while (runCalibration);
 
-                // A stop during the search skips storing the result, and the registers keep the
-                // last value written in the loop.
+                // A stop during the search skips storing the result, and the backed-up master gain
+                // is written back.
                 if (runCalibration)
                 {
                     if (result)
@@ -674,10 +678,12 @@ namespace SYRELIX.modules.content.Presenters
                         UpdateAction("Memory write failed");
                         _messageService.ShowInformation("Memory write failed!", SeverityEnum.Warning, true);
                         Console.WriteLine("memory write failed");
+                        RestoreMasterGainBackup();
                     }
                 }
                 else
                 {
+                    RestoreMasterGainBackup();
                     UpdateAction("Calibration canceled");
                     _messageService.ShowInformation("Calibration canceled.", SeverityEnum.Information, false);
                 }
@@ -694,6 +700,17 @@ namespace SYRELIX.modules.content.Presenters
                 _zEvkitComm.TriggerADC(ADC_SAMPLERATES.SAMPLERATE_10KHZ, 300, ADC_TRIGGER_MODES.ADC_TRIGGER_OFF);
                 _zEvkitComm.StopADC();
             }
+        }
+
+        /// <summary>
+        /// Writes the master gain read before the search back to SRB, and to NVM where the search
+        /// also wrote it.
+        /// </summary>
+        private void RestoreMasterGainBackup()
+        {
+            _zEvkitComm.WriteRegister(1, (uint)masterGainAddressSRB, (uint)MasterGainSRBBackup);
+            if (_zEvkitComm.GetIs4Wire() || _zEvkitComm.GetIsAnalogI2c())
+                _zEvkitComm.WriteRegister(0, (uint)masterGainAddressNVM, (uint)MasterGainNVMBackup);
         }
 
         /// <summary>
