@@ -649,10 +649,12 @@ namespace SYRELIX.modules.content.Presenters
 											//pop up information and sound
 											_messageService.ShowInformation("Memory write failed!", SeverityEnum.Warning, true);
 											Console.WriteLine("memory write failed");
+											RestoreMasterGainBackup();
 										}
 									}
 									else
 									{
+										RestoreMasterGainBackup();
 										UpdateAction("Calibration canceled");
 
 										//calibration canceled
@@ -668,6 +670,7 @@ namespace SYRELIX.modules.content.Presenters
 									//pop up information and sound
 									_messageService.ShowInformation("Memory write failed!", SeverityEnum.Warning, true);
 									Console.WriteLine("memory write failed");
+									RestoreMasterGainBackup();
 								}
 							}
 							else
@@ -712,6 +715,19 @@ namespace SYRELIX.modules.content.Presenters
 			_zEvkitComm.TriggerADC(ADC_SAMPLERATES.kSamplerate_91_553sps, 300, ADC_TRIGGER_MODES.kADCTrigger_NoTrigger);
 			//end of calibration
 			_zEvkitComm.StopADC();
+		}
+
+		/// <summary>
+		/// Writes the master gain read before the search back to SRB, and to NVM where the search
+		/// also wrote it.
+		/// </summary>
+		private void RestoreMasterGainBackup()
+		{
+			_zEvkitComm.WriteRegister((uint)MEMORY_SEGMENTS.eSRB, (uint)masterGainAddressSRB, (uint)MasterGainSRBBackup);
+			if(_zEvkitComm.GetIs4Wire() || _zEvkitComm.GetIsAnalogI2c())
+			{
+				_zEvkitComm.WriteRegister((uint)MEMORY_SEGMENTS.eFTP, (uint)masterGainAddressNVM, (uint)MasterGainNVMBackup);
+			}
 		}
 
 		private bool UpdateRegisters(ushort MasterGainCurrentValue)
