@@ -1002,6 +1002,7 @@ namespace SYRELIX.modules.content.Presenters
             R2GainCurrentValue = 0;
             iteration = 0;
             bool result = false;
+            bool backupsRead = false;
             UpdateStartCalibrationVisibility(false);
             GetVDD();//5v or 3v3
 
@@ -1128,6 +1129,7 @@ namespace SYRELIX.modules.content.Presenters
 
                             if (readStatus == 0)      //memory read success
                             {
+                                backupsRead = true;
 
                                 // Both fine gains start from 0 so the loops always step from a
                                 // known origin.
@@ -1355,10 +1357,13 @@ namespace SYRELIX.modules.content.Presenters
                     // Restores the full backed-up words, not just the fine-gain bits, so every
                     // field of the four gain registers returns to its pre-calibration value; each
                     // write is ANDed so one failure leaves writeStatus false.
-                    writeStatus &= _zEvkitComm.WriteRegister(0, R1GainAddressNVM, R1GainNVMBackup);
-                    writeStatus &= _zEvkitComm.WriteRegister(1, R1GainAddressSRB, R1GainSRBBackup);
-                    writeStatus &= _zEvkitComm.WriteRegister(0, R2GainAddressNVM, R2GainNVMBackup);
-                    writeStatus &= _zEvkitComm.WriteRegister(1, R2GainAddressSRB, R2GainSRBBackup);
+                    if (backupsRead)
+                    {
+                        writeStatus &= _zEvkitComm.WriteRegister(0, R1GainAddressNVM, R1GainNVMBackup);
+                        writeStatus &= _zEvkitComm.WriteRegister(1, R1GainAddressSRB, R1GainSRBBackup);
+                        writeStatus &= _zEvkitComm.WriteRegister(0, R2GainAddressNVM, R2GainNVMBackup);
+                        writeStatus &= _zEvkitComm.WriteRegister(1, R2GainAddressSRB, R2GainSRBBackup);
+                    }
 
                     UpdateAction("Calibration canceled");
                 }
@@ -1366,6 +1371,15 @@ namespace SYRELIX.modules.content.Presenters
                 {
                 }
 
+            }
+            // AGC is turned on again after a failure or cancel too, if this run turned it off.
+            if (isMotorSetupSelected == true & wasAgcOn == true)
+            {
+                wasAgcOn = false;
+                _eventAggregator.GetEvent<WizardSetOnAGCEvent>().Publish(true);
+                Thread.Sleep(300);
+                _eventAggregator.GetEvent<GainOffsetSetOnAGC>().Publish(true);
+                Thread.Sleep(300);
             }
             // The ADC trigger is always released and the ADC stopped, whether the run succeeded,
             // failed or was cancelled.
