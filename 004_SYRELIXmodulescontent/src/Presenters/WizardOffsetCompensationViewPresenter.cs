@@ -853,7 +853,7 @@ namespace SYRELIX.modules.content.Presenters
          bool writeSucceeded = false;
          UInt16 R1OffsetCurrentValue, R1OffsetPolarity, R2OffsetCurrentValue, R2OffsetPolarity;
 
-         bool r1CalInProgress = false, r2CalInProgress = false;
+         bool r1CalInProgress = false, r2CalInProgress = false, backupsRead = false;
          R1OffsetCurrentValue = 0;
          R2OffsetCurrentValue = 0;
          R1OffsetPolarity = 0;
@@ -1065,6 +1065,7 @@ namespace SYRELIX.modules.content.Presenters
                   {
                      r1CalInProgress = true;
                      r2CalInProgress = true;
+                     backupsRead = true;
 
                      UpdateAction("Initializing the Offset registers");
                      // set the initial offset value
@@ -1481,10 +1482,13 @@ namespace SYRELIX.modules.content.Presenters
          }
          catch
          { //catch calibration cancelation
-            writeSucceeded = _zEvkitComm.WriteRegister(0, R1OffsetAddressNVM, R1OffsetNVMBackup);
-            writeSucceeded = _zEvkitComm.WriteRegister(1, R1OffsetAddressSRB, R1OffsetSRBBackup);
-            writeSucceeded = _zEvkitComm.WriteRegister(0, R2OffsetAddressNVM, R2OffsetNVMBackup);
-            writeSucceeded = _zEvkitComm.WriteRegister(1, R2OffsetAddressSRB, R2OffsetSRBBackup);
+            if (backupsRead)
+            {
+               writeSucceeded = _zEvkitComm.WriteRegister(0, R1OffsetAddressNVM, R1OffsetNVMBackup);
+               writeSucceeded = _zEvkitComm.WriteRegister(1, R1OffsetAddressSRB, R1OffsetSRBBackup);
+               writeSucceeded = _zEvkitComm.WriteRegister(0, R2OffsetAddressNVM, R2OffsetNVMBackup);
+               writeSucceeded = _zEvkitComm.WriteRegister(1, R2OffsetAddressSRB, R2OffsetSRBBackup);
+            }
             
             if (isMotorSetupSelected && wasAgcOn)
             {
@@ -1498,6 +1502,15 @@ namespace SYRELIX.modules.content.Presenters
             UpdateAction("Calibration canceled");
             Console.WriteLine($"Calibration canceled");
             runCalibration = false;
+         }
+
+         if (isMotorSetupSelected && wasAgcOn)
+         {
+            wasAgcOn = false;
+            _eventAggregator.GetEvent<WizardSetOnAGCEvent>().Publish(true);
+            Thread.Sleep(300);
+            _eventAggregator.GetEvent<GainOffsetSetOnAGC>().Publish(true);
+            Thread.Sleep(300);
          }
 
          // This stops any differential or triggered acquisition and reinitializes the interface.
