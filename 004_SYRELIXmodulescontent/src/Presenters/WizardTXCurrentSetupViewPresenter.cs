@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -606,8 +607,8 @@ namespace SYRELIX.modules.content.Presenters
                 IcVDD = 1650;
             }
 
-            // Bit 9 of register 0x00 is the AGC flag read here. AGC is forced off before
-            // measuring. When it started off, it is turned on again at the end.
+            // Bit 9 of register 0x00 is agc_dis, set when the AGC is off. AGC is forced off
+            // before measuring. When it started on (bit clear), it is turned on again at the end.
             agcEnabled = (_zEvkitComm.ReadRegister(0, 0x00, out shortRead) >> 9) & 0x01;
             if (agcEnabled == 1)
             {
@@ -767,8 +768,8 @@ namespace SYRELIX.modules.content.Presenters
                 _zEvkitComm.WriteRegister(0, 0x07, emitterOffAddValue);     //   Write new value but do not reset for 4W, still results are not correct from firmware after stop
                 _zEvkitComm.WriteRegister(0, 0x47, emitterOffAddValue);     //   Write new value for NVM
 
-                // First() throws if there is no FTP or SRB memory, or no emitter_calib register,
-                // and this throw is not caught inside the worker.
+                // First() throws if there is no FTP or SRB memory, or no emitter_calib register;
+                // the worker then ends with that error, which the completion handler reports.
                 var registerViewModel = _boardMemoryService.ReadFileMemoryTypes.First(mem => mem.Name == "FTP").Registers.First(r => r.Name == "emitter_calib");
                 registerViewModel.Value = emitterOffAddValue.ToString("X4");
 
@@ -802,8 +803,8 @@ namespace SYRELIX.modules.content.Presenters
             _zEvkitComm.WriteRegister(1, 0x44, emitterCalibrated);              // Emitter Calibration Address
             _zEvkitComm.WriteRegister(1, 0x46, oscCalibration);                 // Osc Address
 
-            // This turns AGC on only when it was off at the start, which reverses the earlier
-            // forced state.
+            // This turns AGC on only when it was on at the start (agc_dis clear), which reverses
+            // the earlier forced state.
             if (agcEnabled == 0)
             {
                 _eventAggregator.GetEvent<WizardSetOnAGCEvent>().Publish(true);
@@ -814,9 +815,13 @@ namespace SYRELIX.modules.content.Presenters
         private void AutomaticTXCalibration_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             _eventAggregator.GetEvent<ReadClickEvent>().Publish(1);
-            // runCalibration still being true at this point means the run was not stopped, so the
-            // result is reported as complete.
-            if (runCalibration)
+            // A worker exception is reported as an error. Otherwise runCalibration still being true
+            // means the run was not stopped, so the result is reported as complete.
+            if (e.Error != null)
+            {
+                _messageService.ShowInformation("ERROR: Exception thrown during TX Automatic Current calibration", SeverityEnum.Info, true);
+            }
+            else if (runCalibration)
             {
                 _messageService.ShowInformation("Calibration complete!", SeverityEnum.Info);
             }
@@ -852,8 +857,10 @@ namespace SYRELIX.modules.content.Presenters
             string preParFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Elmerex\\IPS2550\\PreParTX";
             string sCommand = "prepartx.exe -p model_tx_v1.sav" + L + R + Fexc + dVI;
 
+            string outputFile = preParFolder + "\\output.json";
             try
             {
+                File.Delete(outputFile);
                 Process cmd = new Process();
                 cmd.StartInfo.WorkingDirectory = preParFolder;
                 cmd.StartInfo.FileName = "cmd.exe";
@@ -872,18 +879,23 @@ namespace SYRELIX.modules.content.Presenters
             {
             }
 
-            // This runs even if the process failed, so a missing output file throws. The IBIAS
-            // entry is read as the text after the "IBIAS":{"0": key with braces and quotes
-            // trimmed. A missing key makes IndexOf return -1, so reading starts near the start of
-            // the file and the number fails to parse.
-            string myvalue = File.ReadAllText(preParFolder + "\\output.json");
+            if (!File.Exists(outputFile))
+            {
+                _messageService.ShowInformation("Prediction program produced no output", SeverityEnum.Info);
+                return;
+            }
+
+            // The IBIAS entry is read as the text after the "IBIAS":{"0": key with braces and
+            // quotes trimmed. A missing key makes IndexOf return -1, so reading starts near the
+            // start of the file and the number fails to parse.
+            string myvalue = File.ReadAllText(outputFile);
             int idx = myvalue.IndexOf("\"IBIAS\":{\"0\":");
             string IBIAS = myvalue.Substring(idx + ("\"IBIAS\":{\"0\":").Length).Trim(new char[] { '}', '\"' });
             double IBIASValue = 0;
             string IBIASNull = "";
             try
             {
-                IBIASValue = Convert.ToDouble(IBIAS);
+                IBIASValue = Convert.ToDouble(IBIAS, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -911,7 +923,11 @@ namespace SYRELIX.modules.content.Presenters
         private void PredictionTXCalibration_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             _eventAggregator.GetEvent<ReadClickEvent>().Publish(1);
-            if (runCalibration)
+            if (e.Error != null)
+            {
+                _messageService.ShowInformation("ERROR: Exception thrown during TX Prediction calibration", SeverityEnum.Info, true);
+            }
+            else if (runCalibration)
             {
                 _messageService.ShowInformation("Calibration complete!", SeverityEnum.Info);
             }
