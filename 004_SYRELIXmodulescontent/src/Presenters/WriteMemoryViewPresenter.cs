@@ -125,10 +125,9 @@ namespace SYRELIX.modules.content.Presenters
             const int invalidResult = 6;
             int timesTried = tries;
             int result = invalidResult;
-            var deviceType = _communicationService.SelectedDevice.Type;
-
             try
             {
+                var deviceType = _communicationService.SelectedDevice.Type;
                 if ((ViewModel.SourcePath != null) && (ViewModel.SourcePath != ""))
                 {
                     result = _communicationService.UpdateFirmware(ViewModel.SourcePath, "");
@@ -211,14 +210,14 @@ namespace SYRELIX.modules.content.Presenters
         }
 
         /// <summary>
-        /// Runs on the UI thread once the write worker ends. If DoWork threw, reading e.Result
-        /// throws again, so the cast only works for a normal return.
+        /// Runs on the UI thread once the write worker ends. If DoWork threw, the result is 4, as
+        /// for a failed call.
         /// </summary>
         private void worker_RunWriteToMemoryCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             _communicationService.FirmwareUpdateInProgress = false;
             _communicationService.FirmwareUpdateEnabled = false;
-            var result = (int)e.Result;
+            var result = e.Error != null ? 4 : (int)e.Result;
             ViewModel.CurrentlyWriting = false;
             // 0 means success, 1 to 5 have localized response texts, 7 means no file was chosen,
             // and any other code is shown as a number with a generic error.
