@@ -76,12 +76,13 @@ namespace SYRELIX.modules.content.ViewModels
             {
                 _StartCalibrationVisibility = value;
                 RaisePropertyChanged(() => StartCalibrationVisibility);
+                RaisePropertyChanged(() => StopCalibrationVisibility);
             }
         }
         /// <summary>
-        /// Always the inverse of StartCalibrationVisibility and shares its field. Neither setter
-        /// raises the other's notice here, so a bound Start and Stop pair can drift out of step,
-        /// unlike in the offset and mismatch view models.
+        /// Always the inverse of StartCalibrationVisibility and shares its field. The Start setter
+        /// also raises this property's notice, so a bound Start and Stop pair stay in step when
+        /// calibration starts or stops.
         /// </summary>
         public bool StopCalibrationVisibility
         {
