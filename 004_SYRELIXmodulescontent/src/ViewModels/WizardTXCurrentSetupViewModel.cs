@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Windows.Input;
 using SYRELIX.domain;
 using SYRELIX.infrastructure;
@@ -307,7 +308,7 @@ namespace SYRELIX.modules.content.ViewModels
                     // value is kept.
                     if (PredictionModeVisibility)
                     {
-                        double tempDouble = Convert.ToDouble(putString);
+                        double tempDouble = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                         if (tempDouble > 15.0)
                         {
                             _L = 15.0;
@@ -318,12 +319,12 @@ namespace SYRELIX.modules.content.ViewModels
                         }
                         else
                         {
-                            _L = Convert.ToDouble(putString);
+                            _L = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                         }
                     }
                     else
                     {
-                        _L = Convert.ToDouble(putString);
+                        _L = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                     }
                 }
                 catch { }
@@ -352,7 +353,7 @@ namespace SYRELIX.modules.content.ViewModels
                 {
 
                     string putString = value.Replace(",", ".");
-                    _Q = Convert.ToDouble(putString);
+                    _Q = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -377,23 +378,23 @@ namespace SYRELIX.modules.content.ViewModels
                     // example, "0.1" stores 0.5. In the other modes any parsable value is kept.
                     if (PredictionModeVisibility)
                     {
-                        double tempDouble = Convert.ToDouble(putString);
+                        double tempDouble = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                         if (tempDouble > 15.0)
                         {
-                            _R = 15.0;
+                            R = 15.0;
                         }
                         else if (tempDouble < 0.5)
                         {
-                            _R = 0.5;
+                            R = 0.5;
                         }
                         else
                         {
-                            _R = Convert.ToDouble(putString);
+                            _R = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                         }
                     }
                     else
                     {
-                        _R = Convert.ToDouble(putString);
+                        _R = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                     }
                 }
                 catch 
@@ -423,7 +424,7 @@ namespace SYRELIX.modules.content.ViewModels
                 {
 
                     string putString = value.Replace(",", ".");
-                    _C = Convert.ToDouble(putString);
+                    _C = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -457,7 +458,7 @@ namespace SYRELIX.modules.content.ViewModels
                     }
                     else
                     {
-                        _Fexc = Convert.ToDouble(putString);
+                        _Fexc = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                     }                    
                 }
                 catch { }
@@ -483,9 +484,9 @@ namespace SYRELIX.modules.content.ViewModels
                     // Values below 250 are ignored and the previous value is kept. For example,
                     // "200" leaves 350 in place. Raising in every case puts the kept value back
                     // into the TextBox.
-                    if (Convert.ToDouble(putString) >= 250)
+                    if (Convert.ToDouble(putString, CultureInfo.InvariantCulture) >= 250)
                     {
-                        _deltaVIStr = Convert.ToDouble(putString);
+                        _deltaVIStr = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                     }
                 }
                 catch { }                                
