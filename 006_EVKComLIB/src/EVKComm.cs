@@ -420,7 +420,7 @@ namespace EVKComLIB
         {
             // This parameterless overload is the one chosen by a call with no arguments, in
             // preference to the overload with a defaulted samples parameter.
-            return ADC_ReadRecordedData(ADC_DATARECORDS.ADC_READ_REC_SIN);
+            return DIFF_ADC_ReadRecordedData(ADC_DATARECORDS.ADC_READ_REC_SIN);
         }
         /// <summary>
         /// Function to Read 10000 COS ADCs
@@ -428,7 +428,7 @@ namespace EVKComLIB
         /// <returns>10000 COS  </returns>
         public short[] DIFF_ADC_Read_RecCOS() //RecodingInterval =0 update every 100ms;
         {
-            return ADC_ReadRecordedData(ADC_DATARECORDS.ADC_READ_REC_COS);
+            return DIFF_ADC_ReadRecordedData(ADC_DATARECORDS.ADC_READ_REC_COS);
         }
 
         /// <summary>
@@ -1176,11 +1176,11 @@ namespace EVKComLIB
         /// Function to write I2C.
         /// </summary>
         /// <param name="address">Device I2C address: 7-bit I2C address without R/W Bit</param>
-        /// <param name="data">Output Data Byte Array: Max 61 bytes</param>
+        /// <param name="data">Output Data Byte Array: Max 58 bytes</param>
         /// <returns>0: OK...</returns>
         public bool I2C_Write(byte address, byte[] data, bool noStop)
         {
-            if (data.Length > cmdDataLength)
+            if (data.Length + 2 > outDataLenght - 5)
                 return false;
 
             clearCmdData();
@@ -1308,7 +1308,7 @@ namespace EVKComLIB
         /// Function to Write SPI.
         /// </summary>
         /// <param name="u8Addr">Register Address the IP register addres which will be written to</param>
-        /// <param name="byteCount">Requested Byte Count: Max 61 bytes</param>
+        /// <param name="byteCount">Requested Byte Count: Max 58 bytes</param>
         /// <param name="data">Output Data Byte Array</param>
         /// <returns>Write SPI</returns>
         public bool IPS_SPI_Write(byte u8Addr, Byte byteCount, byte[] data)
@@ -1317,7 +1317,7 @@ namespace EVKComLIB
                 return false;
 
             // The payload starts at command byte 2, after the register address and the count.
-            if (byteCount > cmdDataLength)
+            if (byteCount + 2 > outDataLenght - 5)
                 return false;
 
             clearCmdData();
@@ -1426,7 +1426,7 @@ namespace EVKComLIB
         /// <summary>
         /// Function to Write SPI.
         /// </summary>
-        /// <param name="byteCount">Requested Byte Count: Max 61 bytes</param>
+        /// <param name="byteCount">Requested Byte Count: Max 59 bytes</param>
         /// <param name="data">Output Data Byte Array</param>
         /// <returns>Write SPI</returns>
         public bool SPI_Write(byte byteCount, byte[] data)
@@ -1434,7 +1434,7 @@ namespace EVKComLIB
             if (data.Length < byteCount)
                 return false;
 
-            if (byteCount > cmdDataLength)
+            if (byteCount + 1 > outDataLenght - 5)
                 return false;
 
             clearCmdData();
@@ -1992,6 +1992,10 @@ namespace EVKComLIB
                             }
                         }
                     }
+                    else
+                    {
+                        inData = null;
+                    }
 
                 }
                 catch (Exception ex2) { Console.WriteLine(ex2.ToString()); inData = null; }
@@ -2094,7 +2098,7 @@ namespace EVKComLIB
                     au8OutData[3] = (byte)u8SubCMD;
                     au8OutData[4] = (byte)u8Parameter;
 
-                    for (int i = 5; i < u8Data.Length; i++)
+                    for (int i = 5; i < au8OutData.Length && i - 5 < u8Data.Length; i++)
                     {
                         au8OutData[i] = (byte)u8Data[i - 5];
                     }
@@ -2146,6 +2150,10 @@ namespace EVKComLIB
 
                         }
 
+                    }
+                    else
+                    {
+                        inData = null;
                     }
 
                 }
