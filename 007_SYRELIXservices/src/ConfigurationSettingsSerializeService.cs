@@ -54,12 +54,14 @@ namespace SYRELIX.services
         return new SerializationResult(false, _localizationService.GetResourceString("SettingsSerializeService.FileLocationIsEmpty"));
       }
 
-      // LastIndexOf returns -1 for a path with no backslash, so Substring(0, -1) throws here,
-      // outside the try block below.
-      int pos = fileLocation.LastIndexOf('\\');
+      // LastIndexOfAny returns -1 for a bare file name, in which case there is no folder to create.
+      int pos = fileLocation.LastIndexOfAny(new[] { '\\', '/' });
       // Creates any missing folders in the path first, so a new target folder does not end up as
       // DirectoryNotFound.
-      Directory.CreateDirectory(fileLocation.Substring(0, pos));
+      if (pos > 0)
+      {
+        Directory.CreateDirectory(fileLocation.Substring(0, pos));
+      }
       try
       {
         _serializer = new XmlSerializer(typeof (Settings));
