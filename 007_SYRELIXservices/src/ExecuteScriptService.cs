@@ -154,17 +154,17 @@ namespace SYRELIX.services
         /// <param name="e">Event information</param>
         private void BackgroundWorkerDoWorkExecuteScript(object sender, DoWorkEventArgs e)
         {
-            //split the file string in smaller blocks using .NET environment newLine method
+            //split the file string in smaller blocks on CR LF, LF or CR line breaks
             //this ensures that the following method works independend of the underlying OS
             //split functionality
-            var commandsToExecute = ReadFile(_currentPathToScript).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var commandsToExecute = ReadFile(_currentPathToScript).Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
             //process one command after the other
             var commandCount = commandsToExecute.Count();
             // Split always yields at least one entry, so commandCount is never zero. An empty or
             // missing file gives one empty entry. Example: three lines report 33, 66, then 100
             // percent.
             var progressCommandCounter = 0;
-            // Only Environment.NewLine separates entries. A trailing newline adds a final empty
+            // Only line breaks (CR LF, LF or CR) separate entries. A trailing newline adds a final empty
             // entry, which still counts toward progress and is reported as an empty string.
             foreach (var command in commandsToExecute)
             {
