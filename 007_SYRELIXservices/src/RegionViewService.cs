@@ -63,7 +63,8 @@ namespace SYRELIX.services
         {
             if ("ShellContentRegionScrollViewer" == regionName) regionName = "ShellContentRegion";
 
-            return _regionManager.Regions[regionName].ActiveViews.ToString();
+            var activeView = _regionManager.Regions[regionName].ActiveViews.FirstOrDefault();
+            return activeView == null ? string.Empty : activeView.GetType().Name;
         }
         #endregion
     }
