@@ -206,6 +206,20 @@ namespace Board.Comm
                 bInitialized = false;
             }
 
+            catch (System.UnauthorizedAccessException)
+            {
+                // The port is already in use by another program.
+                result = false;
+                bInitialized = false;
+            }
+
+            catch (System.ArgumentException)
+            {
+                // The port name is not valid.
+                result = false;
+                bInitialized = false;
+            }
+
             return result;
         }
 
@@ -1051,8 +1065,8 @@ namespace Board.Comm
             }
         }
         /// <summary>
-        /// Reads all 3000 samples starting 4324 registers after CTRL_REG_READ_BUFFER in one request
-        /// and scales them to microvolts. Returns null when the read fails.
+        /// Reads all 3000 samples starting 4324 registers after CTRL_REG_READ_BUFFER in pieces of 120
+        /// registers and scales them to microvolts. Returns null when a read fails.
         /// </summary>
         public double[] GetTriggeredData(byte address)
         {
@@ -1060,7 +1074,18 @@ namespace Board.Comm
 
             ushort wordsreceive = 3000;
             ushort offs = 4324;
-            ushort[] Receive = Read(address, (ushort)(ControlRegAddress.CTRL_REG_READ_BUFFER + offs), wordsreceive);
+            ushort[] Receive = new ushort[wordsreceive];
+            for (int k = 0; k < wordsreceive; k += 120)
+            {
+                ushort n = (ushort)Math.Min(120, wordsreceive - k);
+                ushort[] part = Read(address, (ushort)((ushort)ControlRegAddress.CTRL_REG_READ_BUFFER + offs + k), n);
+                if (null == part)
+                {
+                    Receive = null;
+                    break;
+                }
+                part.CopyTo(Receive, k);
+            }
             if (null != Receive)
             {
 
@@ -1090,13 +1115,23 @@ namespace Board.Comm
             int OutBufIndex = 0;
             for (int i = 0; i != itt; i++)
             {
-                Read(address, offs, 120).CopyTo(received, OutBufIndex);
+                ushort[] part = Read(address, offs, 120);
+                if (null == part)
+                {
+                    return null;
+                }
+                part.CopyTo(received, OutBufIndex);
                 offs += 120;
                 OutBufIndex += 120;
             }
             if(reminder != 0)
             {
-                Read(address, offs, (byte)(reminder)).CopyTo(received, OutBufIndex);
+                ushort[] rest = Read(address, offs, (byte)(reminder));
+                if (null == rest)
+                {
+                    return null;
+                }
+                rest.CopyTo(received, OutBufIndex);
             offs += (ushort)(reminder);
             OutBufIndex +=reminder;
             }
