@@ -145,7 +145,7 @@ namespace SYRELIX.modules.content.Presenters
 
         /// <summary>
         /// Writes only when the calibration service reports unsaved changes. The flag is cleared
-        /// only when at least one register was written and verified.
+        /// only when at least one register was written and verified and none failed.
         /// </summary>
         private void WriteCalibrationCommandHandler()
         {
@@ -213,7 +213,7 @@ namespace SYRELIX.modules.content.Presenters
         /// <summary>
         /// Writes each calibration register whose edited value differs from the value known to be
         /// in memory, then reads it back to verify. Returns true if at least one register was
-        /// written and verified, even if a later one failed. Unchanged registers alone give false.
+        /// written and verified and none failed. Unchanged registers alone give false.
         /// </summary>
         private bool WriteCalibrationToNVM()
         {
@@ -253,6 +253,7 @@ namespace SYRELIX.modules.content.Presenters
                                     if (retValue != 0 || readRegVal != regValue)
                                     {
                                         _messageService.ShowInformation("NVM write check failed at address: " + addr.ToString("X2"), SYRELIX.domain.Enums.SeverityEnum.Information, true);
+                                        success = false;
                                         break;
                                     }
                                     // Marks the register as stored, so a repeated write skips it.
@@ -262,6 +263,7 @@ namespace SYRELIX.modules.content.Presenters
                                 else
                                 {
                                     _messageService.ShowInformation("NVM write failed at address: " + addr.ToString("X2"), SYRELIX.domain.Enums.SeverityEnum.Information, true);
+                                    success = false;
                                     break;
                                 }
                             }
@@ -273,6 +275,7 @@ namespace SYRELIX.modules.content.Presenters
                         else
                         {
                             _messageService.ShowInformation("NVM reg " + addr.ToString("X2") + " not found!", SYRELIX.domain.Enums.SeverityEnum.Information, true);
+                            success = false;
                             break;
                         }
                     }
@@ -285,6 +288,7 @@ namespace SYRELIX.modules.content.Presenters
             catch
             {
                 _messageService.ShowInformation("NVM write error!", SYRELIX.domain.Enums.SeverityEnum.Information, true);
+                success = false;
             }
             return success;
         }
