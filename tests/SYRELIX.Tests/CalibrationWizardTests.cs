@@ -120,6 +120,18 @@ namespace SYRELIX.Tests
             Assert.True(_calibration.CalibrationNotWritten);
         }
 
+        [Fact]
+        public void LaterRegisterFailingLeavesTheCalibrationPending()
+        {
+            CalibrationWizard2550ViewModel wizard = RunTXCurrentStage();
+            NvmImage(_calibration.MasterGainAddressNVM2).Value = "0011";
+            _sensor.ReadOnlyAddresses.Add(_calibration.MasterGainAddressNVM2);
+            wizard.WriteCalibrationCommand.Execute(null);
+            Assert.Equal(0xE3, _sensor[0, 7]);
+            Assert.DoesNotContain("Information: NVM write complete!", _dialogs.Boxes);
+            Assert.True(_calibration.CalibrationNotWritten);
+        }
+
         /// <summary>
         /// The IPS2200 wizard's TX current stage in the Manual mode it opens in (1.6 uH, Q 26.97,
         /// 3.5 MHz at 5 V, one module): Ibias 945.8 uA takes the code of 960 uA, range 3 step 30,
