@@ -762,8 +762,8 @@ namespace SYRELIX.services
 
         /// <summary>
         /// Sends a console command as ASCII text over I2C to the chip of the connected module.
-        /// Returns "OK" when the chip acknowledged the write, otherwise the error text. The I2C
-        /// write carries at most 54 bytes, so longer commands are refused.
+        /// Returns "OK" when the chip acknowledged the write, otherwise the error text. Commands of
+        /// more than 54 characters are refused.
         /// </summary>
         public string ExecuteSingleCommand(string command)
         {
