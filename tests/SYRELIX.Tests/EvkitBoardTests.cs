@@ -36,6 +36,8 @@ namespace SYRELIX.Tests
             Assert.True(evk.PowerChannel(Channels.Channel1, ePOWER_STATES.On_3V3));
             Assert.True(evk.I2C_Open(0, false, 0x18));
             Assert.True(evk.I2C_IsOpenOK());
+            // A report carries 58 payload bytes after the length and no-stop bytes.
+            Assert.False(evk.I2C_Write(0x18, new byte[60], false));
 
             // SRB word 0x50 = 0x123, framed as ZEvkitComm frames an IPS2550 write without integrity check.
             int frame = (0x123 << 5) | 0x1F;
@@ -49,6 +51,21 @@ namespace SYRELIX.Tests
             board.Sensors[0].AngleDegrees = 120;
             int[] adc = evk.ADC_Read();
             Assert.Equal(120, Math.Atan2(adc[1], adc[0]) * 180 / Math.PI, 0);
+        }
+
+        [Fact]
+        public void AnUnpluggedBoardGivesNoSamplesAndNoAcknowledgement()
+        {
+            SimulatedBoard board = EvkitBoardStandIn.PlugIn();
+            var evk = new EVKComm();
+            string path = evk.DiscoverDevices((int)BoardType.EVK_BOARD_TYPE1)[0];
+            Assert.True(evk.BeginConnection(path));
+            Assert.True(evk.PowerChannel(Channels.Channel1, ePOWER_STATES.On_3V3));
+
+            board.Attached = false;
+            Assert.False(evk.BeginConnection(path));
+            Assert.Null(evk.DIFF_ADC_Read());
+            Assert.False(evk.I2C_Write(0x18, new byte[] { 0x50 }, true));
         }
     }
 }
