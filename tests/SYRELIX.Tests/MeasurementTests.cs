@@ -172,5 +172,14 @@ namespace SYRELIX.Tests
             Assert.Null(((MainViewModel)main.DataContext).BottomView);
             Assert.Null(((MainViewModel)main.DataContext).TopView);
         }
+
+        [Fact]
+        public void AFineGainCodeBeyondTheTableLeavesLaterEditsWorking()
+        {
+            var gainOffset = _container.Resolve<IPresenter<IGainOffsetView, GainOffsetViewModel>>();
+            Assert.ThrowsAny<IndexOutOfRangeException>(() => gainOffset.ViewModel.FineGainR1Hex = "80");
+            gainOffset.ViewModel.OffsetR1Hex = "05";
+            Assert.Equal(0x05, _sensor[1, 0x44] & 0xFF);
+        }
     }
 }
