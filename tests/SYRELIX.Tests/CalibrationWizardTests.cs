@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using EVKComLIB;
 using EvkitBoard;
@@ -150,6 +152,23 @@ namespace SYRELIX.Tests
             tx.CalculateButtonCommand.Execute("Start");
             Assert.Equal(960, tx.TXCurrent);
             Assert.Equal(0xDE, _sensor[1, 0x27]);
+        }
+
+        [Fact]
+        public void TXCurrentFieldsKeepTheirDecimalsUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var tx = new WizardTXCurrentSetupViewModel();
+                tx.FexcStr = "3,5";
+                Assert.Equal(3.5, tx.Fexc);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
