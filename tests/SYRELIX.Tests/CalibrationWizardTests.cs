@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using EVKComLIB;
 using EvkitBoard;
@@ -120,6 +122,18 @@ namespace SYRELIX.Tests
             Assert.True(_calibration.CalibrationNotWritten);
         }
 
+        [Fact]
+        public void LaterRegisterFailingLeavesTheCalibrationPending()
+        {
+            CalibrationWizard2550ViewModel wizard = RunTXCurrentStage();
+            NvmImage(_calibration.MasterGainAddressNVM2).Value = "0011";
+            _sensor.ReadOnlyAddresses.Add(_calibration.MasterGainAddressNVM2);
+            wizard.WriteCalibrationCommand.Execute(null);
+            Assert.Equal(0xE3, _sensor[0, 7]);
+            Assert.DoesNotContain("Information: NVM write complete!", _dialogs.Boxes);
+            Assert.True(_calibration.CalibrationNotWritten);
+        }
+
         /// <summary>
         /// The IPS2200 wizard's TX current stage in the Manual mode it opens in (1.6 uH, Q 26.97,
         /// 3.5 MHz at 5 V, one module): Ibias 945.8 uA takes the code of 960 uA, range 3 step 30,
@@ -138,6 +152,23 @@ namespace SYRELIX.Tests
             tx.CalculateButtonCommand.Execute("Start");
             Assert.Equal(960, tx.TXCurrent);
             Assert.Equal(0xDE, _sensor[1, 0x27]);
+        }
+
+        [Fact]
+        public void TXCurrentFieldsKeepTheirDecimalsUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var tx = new WizardTXCurrentSetupViewModel();
+                tx.FexcStr = "3,5";
+                Assert.Equal(3.5, tx.Fexc);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
