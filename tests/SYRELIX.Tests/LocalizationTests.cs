@@ -30,7 +30,7 @@ namespace SYRELIX.Tests
         {
             string root = RepoRoot();
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
-            var dictionary = XDocument.Load(Path.Combine(root, "013_SYRELIXlocalization", "src", "Languages", "en-US.xaml"))
+            var dictionary = XDocument.Load(Path.Combine(root, "SYRELIX.localization", "src", "Languages", "en-US.xaml"))
                 .Root.Elements().ToDictionary(e => (string)e.Attribute(x + "Key"), e => e.Value);
 
             var literal = new Regex("GetResourceString\\(\\s*@?\"([^\"]+)\"(\\s*\\+)?");
