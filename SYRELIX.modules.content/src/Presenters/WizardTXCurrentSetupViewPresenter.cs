@@ -575,7 +575,7 @@ namespace SYRELIX.modules.content.Presenters
             uint mode;
             uint emitterCalibrated;
             uint oscCalibration;
-            uint agcEnabled;
+            uint agcDisabled;
             uint oscCalibrationMaxValue;
             uint emitterOffAddValue;
             int shortRead;
@@ -609,8 +609,8 @@ namespace SYRELIX.modules.content.Presenters
 
             // Bit 9 of register 0x00 is agc_dis, set when the AGC is off. AGC is forced off
             // before measuring. When it started on (bit clear), it is turned on again at the end.
-            agcEnabled = (_zEvkitComm.ReadRegister(0, 0x00, out shortRead) >> 9) & 0x01;
-            if (agcEnabled == 1)
+            agcDisabled = (_zEvkitComm.ReadRegister(0, 0x00, out shortRead) >> 9) & 0x01;
+            if (agcDisabled == 1)
             {
                 _eventAggregator.GetEvent<WizardSetOnAGCEvent>().Publish(true);
                 System.Threading.Thread.Sleep(1000);
@@ -805,7 +805,7 @@ namespace SYRELIX.modules.content.Presenters
 
             // This turns AGC on only when it was on at the start (agc_dis clear), which reverses
             // the earlier forced state.
-            if (agcEnabled == 0)
+            if (agcDisabled == 0)
             {
                 _eventAggregator.GetEvent<WizardSetOnAGCEvent>().Publish(true);
                 System.Threading.Thread.Sleep(300);
