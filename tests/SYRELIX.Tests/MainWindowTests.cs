@@ -207,6 +207,23 @@ namespace SYRELIX.Tests
         }
 
         [Fact]
+        public void ResetICWithTheBoardGoneIsReportedAndDisconnects()
+        {
+            SelectBoard();
+            Assert.True(_evkit.Connect());
+            Assert.True(_evkit.Initialize(0, 0, 1));
+            var function = _container.Resolve<FunctionViewPresenter>();
+            bool done = false;
+            _events.GetEvent<RequestResetICEvent>().Subscribe(s => done |= s == "ResetICDone", true);
+
+            _board.Attached = false;
+            function.ViewModel.ResetICCommand.Execute(null);
+            Until(() => done);
+            Assert.Contains("Error: Could not connect to the IC!", _dialogs.Boxes);
+            Assert.False(_comm.IsConnected);
+        }
+
+        [Fact]
         public void BitFieldEditReachesTheRegisterAndTheAddressList()
         {
             LoadProfile();
