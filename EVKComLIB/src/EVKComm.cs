@@ -1541,10 +1541,10 @@ namespace EVKComLIB
         {
             // Bit 7 of the state byte is set when powerIC is false. For example, state 1 with
             // powerIC false is sent as 0x81.
-            byte ICON = (powerIC) ? (byte)0x00 : (byte)0x80;
+            byte icOffFlag = (powerIC) ? (byte)0x00 : (byte)0x80;
             clearCmdData();
             au8CmdData[0] = (byte)eCH;
-            au8CmdData[1] = (byte)((byte)onoff + ICON);
+            au8CmdData[1] = (byte)((byte)onoff + icOffFlag);
             return Write(eEVKCapabilities.FUNC_POWER, (byte)0, (byte)0, au8CmdData);
         }
 

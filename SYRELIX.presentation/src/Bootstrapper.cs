@@ -147,7 +147,7 @@ namespace SYRELIX.presentation
 
             var serializeService = this.Container.Resolve<IUserSettingsSerializeService>();
             var manager = this.Container.Resolve<IManager>();
-            var dialogService = this.Container.Resolve<IMessageService>();
+            var messageService = this.Container.Resolve<IMessageService>();
             var theLocalizationService = this.Container.Resolve<ILocalizationService>();
 
             // Load the persited UserSettings
@@ -156,7 +156,7 @@ namespace SYRELIX.presentation
             // A failed settings load only shows a critical message, and startup continues.
             if (!result.Success)
             {
-                dialogService.ShowInformation(result.ErrorMessage, SeverityEnum.Critical, true);          
+                messageService.ShowInformation(result.ErrorMessage, SeverityEnum.Critical, true);          
             }
 
             // Now, map the correct color resource set

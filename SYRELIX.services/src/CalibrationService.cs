@@ -527,7 +527,7 @@ namespace SYRELIX.services
             cosData = new double[samplesToRead];
             // sinData and cosData are allocated before anything can fail, so on a timeout or a
             // short read the caller still gets arrays of samplesToRead zeros.
-            int boardStatus = 0;
+            int polls = 0;
             bool success = true;
 
             // Work around for Cost Reduction boards
@@ -571,7 +571,7 @@ namespace SYRELIX.services
             // after about 1000 polls with Sleep(0), and only then returns false.
             while (buffSt < 32)
             {
-                if (boardStatus++ > 1000)
+                if (polls++ > 1000)
                 {
                     success = false;
                     break;
@@ -773,8 +773,8 @@ namespace SYRELIX.services
         public bool DetectTargetRotation(ref double[] dataPoints)
         {
             double minMaxReadRange = 50.0;
-            double minValue = dataPoints.Max();
-            double maxValue = dataPoints.Min();
+            double maxValue = dataPoints.Max();
+            double minValue = dataPoints.Min();
             // Rotation is reported only when the spread between the largest and smallest sample
             // exceeds 50 mV. An empty array throws from Max.
             return (Math.Abs(minValue - maxValue) > minMaxReadRange) ? true : false;

@@ -204,7 +204,7 @@ namespace SYRELIX.services
         public string GetHardwareVersion() {
 
             //---------Get HardWare Version----------------
-            byte communicationsInterface = 1;
+            byte boardAddress = 1;
             int stopBits = 1;
 
             // The board must be put into bootloader mode before it appears as the serial device
@@ -249,7 +249,7 @@ namespace SYRELIX.services
 
                     MBusCommunication.Init(serialPort);
 
-                    tVersions comPortVersion = MBusCommunication.GetVersions(communicationsInterface);
+                    tVersions comPortVersion = MBusCommunication.GetVersions(boardAddress);
 
                     // Firmware major numbers of 203 and above carry the packed version layout. The
                     // displayed major is the value minus 200, so 203 shows as 3.
@@ -267,7 +267,7 @@ namespace SYRELIX.services
                         var version = "FW:" + (comPortVersion.FW.Maj - 200) + "." + comPortVersion.FW.Min
                                             + "/HW:" + FWVersion + "." + ResVersion + "/" + HWVersion;
 
-                        MBusCommunication.ResetBoard(communicationsInterface);
+                        MBusCommunication.ResetBoard(boardAddress);
                         serialPort.Close();
 
 

@@ -38,13 +38,13 @@ namespace SYRELIX.services
             //Remove Views
             foreach (var iView in _regionManager.Regions[regionName].ActiveViews.Cast<IView>().Where(x => _viewPresenterDictionary.ContainsKey(x)).ToList())
             {
-                var view = _viewPresenterDictionary[iView] as IPresenterDisposible;
-                if (view != null)
+                var oldPresenter = _viewPresenterDictionary[iView] as IPresenterDisposible;
+                if (oldPresenter != null)
                 {
                     // A presenter can veto the change; returning here leaves the new view unadded,
                     // and any views already removed stay removed.
-                    if (view.CancelDispose()) return;
-                    view.Dispose();
+                    if (oldPresenter.CancelDispose()) return;
+                    oldPresenter.Dispose();
                 }
                 _viewPresenterDictionary.Remove(iView);
                 _regionManager.Regions[regionName].Remove(iView);

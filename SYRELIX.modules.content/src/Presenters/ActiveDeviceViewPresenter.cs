@@ -65,9 +65,9 @@ namespace SYRELIX.modules.content.Presenters
         private Dictionary<uint, uint> diagnosticAddressValue = new Dictionary<uint, uint>(); // dictionary for keeping address and value
 
         private SolidColorBrush redBrush = new SolidColorBrush(Colors.Red);
-        private SolidColorBrush whiteBrush = new SolidColorBrush(Colors.LightGray);
+        private SolidColorBrush lightGrayBrush = new SolidColorBrush(Colors.LightGray);
         private SolidColorBrush greenBrush = new SolidColorBrush(Colors.Green);
-        private SolidColorBrush grayBrush = new SolidColorBrush(Colors.DarkGray);
+        private SolidColorBrush darkGrayBrush = new SolidColorBrush(Colors.DarkGray);
         bool diagFresh = true;
 
         #endregion
@@ -331,8 +331,8 @@ namespace SYRELIX.modules.content.Presenters
         private void UpdateIrstate1Bits(uint registerValue) {
             // On analog I2C with a reading that is not fresh, the lamps use light gray and dark
             // gray instead of green and red.
-            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? whiteBrush : greenBrush;
-            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? grayBrush : redBrush;
+            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? lightGrayBrush : greenBrush;
+            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? darkGrayBrush : redBrush;
             ViewModel.InterruptState1_0 = ((registerValue & 0x1) != 0) ? color2 : color1;
             ViewModel.InterruptState1_1 = ((registerValue & 0x2) != 0) ? color2 : color1;
             ViewModel.InterruptState1_2 = ((registerValue & 0x4) != 0) ? color2 : color1;
@@ -348,8 +348,8 @@ namespace SYRELIX.modules.content.Presenters
         }
 
         private void UpdateIrstate2Bits(uint registerValue) {
-            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? whiteBrush : greenBrush;
-            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? grayBrush : redBrush;
+            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? lightGrayBrush : greenBrush;
+            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? darkGrayBrush : redBrush;
             ViewModel.InterruptState2_0 = ((registerValue & 0x1) != 0) ? color2 : color1;
             ViewModel.InterruptState2_1 = ((registerValue & 0x2) != 0) ? color2 : color1;
             ViewModel.InterruptState2_2 = ((registerValue & 0x4) != 0) ? color2 : color1;
@@ -364,13 +364,13 @@ namespace SYRELIX.modules.content.Presenters
             // On analog I2C this lamp is forced to light gray whatever bit 4 (0x10) holds,
             // overriding the line above.
             if (_zEvkitComm.GetIsAnalogI2c())
-                ViewModel.InterruptState2_4 = whiteBrush;
+                ViewModel.InterruptState2_4 = lightGrayBrush;
 
         }
 
         private void UpdateIrstate3Bits(uint registerValue) {
-            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? whiteBrush : greenBrush;
-            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? grayBrush : redBrush;
+            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? lightGrayBrush : greenBrush;
+            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? darkGrayBrush : redBrush;
             ViewModel.InterruptState3_0 = ((registerValue & 0x1) != 0) ? color2 : color1;
             ViewModel.InterruptState3_1 = ((registerValue & 0x2) != 0) ? color2 : color1;
             ViewModel.InterruptState3_2 = ((registerValue & 0x4) != 0) ? color2 : color1;
@@ -379,8 +379,8 @@ namespace SYRELIX.modules.content.Presenters
         }
 
         private void UpdateDbistSts(uint registerValue) {
-            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? whiteBrush : greenBrush;
-            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? grayBrush : redBrush;
+            SolidColorBrush color1 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? lightGrayBrush : greenBrush;
+            SolidColorBrush color2 = _zEvkitComm.GetIsAnalogI2c() && !diagFresh ? darkGrayBrush : redBrush;
             ViewModel.DBISTsts_0 = ((registerValue & 0x1) != 0) ? color2 : color1;
             ViewModel.DBISTsts_1 = ((registerValue & 0x2) != 0) ? color2 : color1;
             ViewModel.DBISTsts_2 = ((registerValue & 0x4) != 0) ? color2 : color1;
@@ -404,47 +404,47 @@ namespace SYRELIX.modules.content.Presenters
             // A green lamp fades to light gray, and every other colour (red or an already faded
             // one) becomes dark gray. This keeps "no flag" and "flag set" apart after the reading
             // goes stale.
-            ViewModel.InterruptState1_0 = ViewModel.InterruptState1_0 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_1 = ViewModel.InterruptState1_1 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_2 = ViewModel.InterruptState1_2 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_3 = ViewModel.InterruptState1_3 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_4 = ViewModel.InterruptState1_4 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_5 = ViewModel.InterruptState1_5 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_6 = ViewModel.InterruptState1_6 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_7 = ViewModel.InterruptState1_7 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_8 = ViewModel.InterruptState1_8 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_9 = ViewModel.InterruptState1_9 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState1_10 = ViewModel.InterruptState1_10 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_0 = ViewModel.InterruptState2_0 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_1 = ViewModel.InterruptState2_1 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_2 = ViewModel.InterruptState2_2 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_3 = ViewModel.InterruptState2_3 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_4 = ViewModel.InterruptState2_4 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_5 = ViewModel.InterruptState2_5 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_6 = ViewModel.InterruptState2_6 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_7 = ViewModel.InterruptState2_7 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_8 = ViewModel.InterruptState2_8 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_9 = ViewModel.InterruptState2_9 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState2_10 = ViewModel.InterruptState2_10 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState3_0 = ViewModel.InterruptState3_0 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState3_1 = ViewModel.InterruptState3_1 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.InterruptState3_2 = ViewModel.InterruptState3_2 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.InterruptState3_3 = ViewModel.InterruptState3_3 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.InterruptState3_4 = ViewModel.InterruptState3_4 == greenBrush ? whiteBrush : grayBrush;
-            ViewModel.DBISTsts_0 = ViewModel.DBISTsts_0 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_1 = ViewModel.DBISTsts_1 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_2 = ViewModel.DBISTsts_2 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_3 = ViewModel.DBISTsts_3 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_4 = ViewModel.DBISTsts_4 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_5 = ViewModel.DBISTsts_5 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_6 = ViewModel.DBISTsts_6 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_7 = ViewModel.DBISTsts_7 == greenBrush ? whiteBrush : grayBrush; ;
-            ViewModel.DBISTsts_8 = ViewModel.DBISTsts_8 == greenBrush ? whiteBrush : grayBrush; ;
+            ViewModel.InterruptState1_0 = ViewModel.InterruptState1_0 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_1 = ViewModel.InterruptState1_1 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_2 = ViewModel.InterruptState1_2 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_3 = ViewModel.InterruptState1_3 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_4 = ViewModel.InterruptState1_4 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_5 = ViewModel.InterruptState1_5 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_6 = ViewModel.InterruptState1_6 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_7 = ViewModel.InterruptState1_7 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_8 = ViewModel.InterruptState1_8 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_9 = ViewModel.InterruptState1_9 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState1_10 = ViewModel.InterruptState1_10 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_0 = ViewModel.InterruptState2_0 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_1 = ViewModel.InterruptState2_1 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_2 = ViewModel.InterruptState2_2 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_3 = ViewModel.InterruptState2_3 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_4 = ViewModel.InterruptState2_4 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_5 = ViewModel.InterruptState2_5 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_6 = ViewModel.InterruptState2_6 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_7 = ViewModel.InterruptState2_7 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_8 = ViewModel.InterruptState2_8 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_9 = ViewModel.InterruptState2_9 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState2_10 = ViewModel.InterruptState2_10 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState3_0 = ViewModel.InterruptState3_0 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState3_1 = ViewModel.InterruptState3_1 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.InterruptState3_2 = ViewModel.InterruptState3_2 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.InterruptState3_3 = ViewModel.InterruptState3_3 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.InterruptState3_4 = ViewModel.InterruptState3_4 == greenBrush ? lightGrayBrush : darkGrayBrush;
+            ViewModel.DBISTsts_0 = ViewModel.DBISTsts_0 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_1 = ViewModel.DBISTsts_1 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_2 = ViewModel.DBISTsts_2 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_3 = ViewModel.DBISTsts_3 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_4 = ViewModel.DBISTsts_4 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_5 = ViewModel.DBISTsts_5 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_6 = ViewModel.DBISTsts_6 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_7 = ViewModel.DBISTsts_7 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
+            ViewModel.DBISTsts_8 = ViewModel.DBISTsts_8 == greenBrush ? lightGrayBrush : darkGrayBrush; ;
 
             // On analog I2C, bit 4 of the second register is always shown light gray, matching
             // UpdateIrstate2Bits.
             if (_zEvkitComm.GetIsAnalogI2c())
-                ViewModel.InterruptState2_4 = whiteBrush;
+                ViewModel.InterruptState2_4 = lightGrayBrush;
         }
 
 
@@ -804,7 +804,7 @@ namespace SYRELIX.modules.content.Presenters
                   
                 try
                 {
-                    List<DeviceViewModel> deviceWhatever = ViewModel.ActiveDevices.ToList();
+                    List<DeviceViewModel> previousDevices = ViewModel.ActiveDevices.ToList();
                     IEnumerable<Device> devices;
 
                     // Get the available devices belonging to the USB hub
@@ -813,7 +813,7 @@ namespace SYRELIX.modules.content.Presenters
 
                     devices = _communicationService.GetActiveDevices();
 
-                    var connectedDevice = deviceWhatever.FirstOrDefault(a => a.IsConnected == true);  // Get the device that is connected
+                    var connectedDevice = previousDevices.FirstOrDefault(a => a.IsConnected == true);  // Get the device that is connected
 
                     // The connected board has vanished from the USB list. The selection is cleared
                     // only if it pointed at that board, and the connection state is reset in
@@ -844,10 +844,10 @@ namespace SYRELIX.modules.content.Presenters
                         {
                             // Matched entries are taken out of the snapshot, so whatever remains
                             // afterwards is a board that was unplugged.
-                            DeviceViewModel activeDevice = deviceWhatever.Find(d => d.Id == device.Id);
+                            DeviceViewModel activeDevice = previousDevices.Find(d => d.Id == device.Id);
                             if (activeDevice != null)
                             {
-                                deviceWhatever.Remove(activeDevice);
+                                previousDevices.Remove(activeDevice);
                                 activeDevice.Id = device.Id;
                             }
                             else
@@ -857,7 +857,7 @@ namespace SYRELIX.modules.content.Presenters
                         }
 
                     // Remove devices that are unplugged
-                        foreach (DeviceViewModel device in deviceWhatever)
+                        foreach (DeviceViewModel device in previousDevices)
                         {
                             Remove(device);
                         }

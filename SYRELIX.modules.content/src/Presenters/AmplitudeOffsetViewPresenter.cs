@@ -849,7 +849,7 @@ namespace SYRELIX.modules.content.Presenters
                         {
                             // Offset_R1 is decoded from 7-bit sign-magnitude. For example, 0x45
                             // (bit 6 set, magnitude 5) becomes -5.
-                            ViewModel.R1AmplitudeOffsetValue = SignedToTwosComplement((_boardMemoryService.ReadFileMemoryTypes[currentView].Registers[i].RegisterBits[j].Value & 0x7F), 64); ;
+                            ViewModel.R1AmplitudeOffsetValue = SignMagnitudeToInt((_boardMemoryService.ReadFileMemoryTypes[currentView].Registers[i].RegisterBits[j].Value & 0x7F), 64); ;
                             numberOfValuesRetrieved++;
                         }
                         if (_boardMemoryService.ReadFileMemoryTypes[currentView].Registers[i].RegisterBits[j].Name == "Mult_R2")
@@ -863,7 +863,7 @@ namespace SYRELIX.modules.content.Presenters
                         }
                         if (_boardMemoryService.ReadFileMemoryTypes[currentView].Registers[i].RegisterBits[j].Name == "Offset_R2")
                         {
-                            ViewModel.R2AmplitudeOffsetValue = SignedToTwosComplement((_boardMemoryService.ReadFileMemoryTypes[currentView].Registers[i].RegisterBits[j].Value & 0x7F), 64); ;
+                            ViewModel.R2AmplitudeOffsetValue = SignMagnitudeToInt((_boardMemoryService.ReadFileMemoryTypes[currentView].Registers[i].RegisterBits[j].Value & 0x7F), 64); ;
                             numberOfValuesRetrieved++;
                         }
                     }
@@ -978,7 +978,7 @@ namespace SYRELIX.modules.content.Presenters
                         }
                         if (_boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Name == "Offset_R1")
                         {
-                            _boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Value = TwosComplementToSigned(ViewModel.R1AmplitudeOffsetValue, 64);
+                            _boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Value = IntToSignMagnitude(ViewModel.R1AmplitudeOffsetValue, 64);
                             numberOfValuesSet++;
                         }
                         if (_boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Name == "Mult_R2")
@@ -992,7 +992,7 @@ namespace SYRELIX.modules.content.Presenters
                         }
                         if (_boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Name == "Offset_R2")
                         {
-                            _boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Value = TwosComplementToSigned(ViewModel.R2AmplitudeOffsetValue, 64);
+                            _boardMemoryService.ReadFileMemoryTypes[memType].Registers[i].RegisterBits[j].Value = IntToSignMagnitude(ViewModel.R2AmplitudeOffsetValue, 64);
                             numberOfValuesSet++;
                         }
 
@@ -1016,43 +1016,43 @@ namespace SYRELIX.modules.content.Presenters
 
             amplitudeOffsetValue = (uint)(((ViewModel.R1MultiplicationFactorValue == 2) ? 0x0000 : 0x8000)
                                         | ((ViewModel.R2MultiplicationFactorValue == 2) ? 0x0000 : 0x0080)
-                                        | ((TwosComplementToSigned(ViewModel.R1AmplitudeOffsetValue, 64) & 0x7F) << 8)
-                                        | (TwosComplementToSigned(ViewModel.R2AmplitudeOffsetValue, 64) & 0x7F));
+                                        | ((IntToSignMagnitude(ViewModel.R1AmplitudeOffsetValue, 64) & 0x7F) << 8)
+                                        | (IntToSignMagnitude(ViewModel.R2AmplitudeOffsetValue, 64) & 0x7F));
 
             _boardMemoryService.ReadFileMemoryTypes[0].Registers.First(r => r.Address == 0x0008).Value = amplitudeOffsetValue.ToString("X4");
             _boardMemoryService.ReadFileMemoryTypes[1].Registers.First(r => r.Address == 0x0008).Value = amplitudeOffsetValue.ToString("X4");
         }
 
         /// <summary>
-        /// Despite its name, this decodes sign-magnitude. When the sign bit is set, the low bits
-        /// are taken as the magnitude. For example, (0x45, 64) gives -5.
+        /// Decodes sign-magnitude. When the sign bit is set, the low bits are taken as the
+        /// magnitude. For example, (0x45, 64) gives -5.
         /// </summary>
-        private int SignedToTwosComplement(int signedNumber, int positionOfSignBit)
+        private int SignMagnitudeToInt(int signMagnitude, int positionOfSignBit)
         {
-            if ((signedNumber & positionOfSignBit) == 0)
+            if ((signMagnitude & positionOfSignBit) == 0)
             {
-                return signedNumber;
+                return signMagnitude;
             }
             else
             {
-                return (-1) * ((signedNumber & (positionOfSignBit - 1)));
+                return (-1) * ((signMagnitude & (positionOfSignBit - 1)));
             }
         }
 
         /// <summary>
-        /// Despite its name, this encodes sign-magnitude. A negative input becomes its magnitude
-        /// OR'd with the sign bit. For example, (-5, 64) gives 0x45. Magnitudes must stay below the
-        /// sign bit, or the result is wrong.
+        /// Encodes sign-magnitude. A negative input becomes its magnitude OR'd with the sign bit.
+        /// For example, (-5, 64) gives 0x45. Magnitudes must stay below the sign bit, or the
+        /// result is wrong.
         /// </summary>
-        private int TwosComplementToSigned(int twosComplementNumber, int positionOfSignBit)
+        private int IntToSignMagnitude(int number, int positionOfSignBit)
         {
-            if (twosComplementNumber < 0)
+            if (number < 0)
             {
-                return ((~twosComplementNumber & (positionOfSignBit - 1)) + 1) | positionOfSignBit;
+                return ((~number & (positionOfSignBit - 1)) + 1) | positionOfSignBit;
             }
             else
             {
-                return twosComplementNumber;
+                return number;
             }
         }
 

@@ -341,7 +341,7 @@ namespace SYRELIX.modules.content.Presenters {
 
                 LinearAxis sineCosineView1 = new LinearAxis();
                 LinearAxis yAxisView = new LinearAxis();
-                LinearAxis magnitudeView = new LinearAxis();
+                LinearAxis angleAxisView = new LinearAxis();
                 LinearAxis outputAngleView = new LinearAxis();
                 LinearAxis xAxisView1 = new LinearAxis();
                 LinearAxis xAxisView2 = new LinearAxis();
@@ -449,9 +449,9 @@ namespace SYRELIX.modules.content.Presenters {
                             MajorStep = 362,
                             MinorStep = 362,
                         };
-                        // Despite its name, this axis shows the angle in degrees; the magnitude
-                        // uses yAxisView, keyed "MagnitudeAxis".
-                        magnitudeView = new LinearAxis {
+                        // This axis shows the angle in degrees; the magnitude uses yAxisView,
+                        // keyed "MagnitudeAxis".
+                        angleAxisView = new LinearAxis {
                             Minimum = 0,
                             Maximum = 360,
                             AbsoluteMinimum = 0,
@@ -489,7 +489,7 @@ namespace SYRELIX.modules.content.Presenters {
                             MajorStep = 65537,
                             MinorStep = 65537,
                         };
-                        magnitudeView = new LinearAxis {
+                        angleAxisView = new LinearAxis {
                             Minimum = -1,
                             Maximum = MAX_SPATIAL_VALUE + 1,
                             AbsoluteMinimum = -1,
@@ -521,12 +521,12 @@ namespace SYRELIX.modules.content.Presenters {
                     outputAngleView.MajorGridlineStyle = LineStyle.None;
                     outputAngleView.MinorGridlineStyle = LineStyle.None;
                     
-                    magnitudeView.Position = AxisPosition.Left;
-                    magnitudeView.Title = "Angle";
-                    magnitudeView.IsZoomEnabled = false;
-                    magnitudeView.IsPanEnabled = false;
-                    magnitudeView.MajorGridlineStyle = LineStyle.Dash;
-                    magnitudeView.MinorGridlineStyle = LineStyle.Dot;
+                    angleAxisView.Position = AxisPosition.Left;
+                    angleAxisView.Title = "Angle";
+                    angleAxisView.IsZoomEnabled = false;
+                    angleAxisView.IsPanEnabled = false;
+                    angleAxisView.MajorGridlineStyle = LineStyle.Dash;
+                    angleAxisView.MinorGridlineStyle = LineStyle.Dot;
 
                     yAxisView.Position = AxisPosition.Right;
                     yAxisView.Title = "Magnitude";
@@ -559,7 +559,7 @@ namespace SYRELIX.modules.content.Presenters {
                     if (ViewModel.SpatialEnable || ViewModel.Pos0Enable || ViewModel.Pos1Enable || ViewModel.MagEnable) {
                         if (ViewModel.SineEnable || ViewModel.CosineEnable) {
                             cordicPlotModel.Axes.Add(xAxisView1);
-                            cordicPlotModel.Axes.Add(magnitudeView);
+                            cordicPlotModel.Axes.Add(angleAxisView);
                             cordicPlotModel.Axes.Add(yAxisView);
                             ViewModel.PlotModelOverallVisible = false;
 
@@ -570,7 +570,7 @@ namespace SYRELIX.modules.content.Presenters {
                         }
                         else {
                             time2DPlotModel.Axes.Add(xAxisView1);
-                            time2DPlotModel.Axes.Add(magnitudeView);
+                            time2DPlotModel.Axes.Add(angleAxisView);
                             time2DPlotModel.Axes.Add(yAxisView);
                             ViewModel.PlotModelOverallVisible = true;
                         }

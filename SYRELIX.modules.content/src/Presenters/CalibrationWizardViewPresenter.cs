@@ -100,14 +100,14 @@ namespace SYRELIX.modules.content.Presenters
             {
                 ViewModel.IpsVersion = "IPS2550 Calibration Wizard";
                 int agcAddress = 0x40;// Decimal 64
-                uint agcBitmask = 0x200;//0b1000000000
+                uint agcDisBitmask = 0x200;//0b1000000000
                 // Parses the SRB register at 0x40 as hex and tests bit 9. For example, "0300" &
                 // 0x200 is nonzero, so the index is 1. First() throws if there is no SRB entry or
                 // no register at 0x40.
-                agcControlIndex = (int.Parse((_boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == agcAddress)).Value, NumberStyles.HexNumber) & agcBitmask) == agcBitmask ? 1 : 0;
+                agcControlIndex = (int.Parse((_boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == agcAddress)).Value, NumberStyles.HexNumber) & agcDisBitmask) == agcDisBitmask ? 1 : 0;
                 if (agcControlIndex == 0)
                 {
-                    // With AGC off, the gain step is preselected.
+                    // With AGC on (agc_dis clear), the gain step is preselected.
                     ViewModel.SelectedCalibrationIndex = 2;
                     ViewModel.AgcOnToGainEnable = true;
                 }
@@ -117,8 +117,8 @@ namespace SYRELIX.modules.content.Presenters
             {
                 ViewModel.IpsVersion = "RAA2P2551 Calibration Wizard";
                 int agcAddress = 0x40;// Decimal 64
-                uint agcBitmask = 0x200;//0b1000000000
-                agcControlIndex = (int.Parse((_boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == agcAddress)).Value, NumberStyles.HexNumber) & agcBitmask) == agcBitmask ? 1 : 0;
+                uint agcDisBitmask = 0x200;//0b1000000000
+                agcControlIndex = (int.Parse((_boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == agcAddress)).Value, NumberStyles.HexNumber) & agcDisBitmask) == agcDisBitmask ? 1 : 0;
                 if (agcControlIndex == 0)
                 {
                     ViewModel.SelectedCalibrationIndex = 2;

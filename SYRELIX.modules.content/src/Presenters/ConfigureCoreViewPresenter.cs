@@ -59,7 +59,7 @@ namespace SYRELIX.modules.content.Presenters
             RegisterViewModel sysConf1Register = memoryType.Registers.FirstOrDefault(r => r.Name == _sysConf1Name);
             if (sysConf1Register == null)
                 return;
-            sysConf1Register.PropertyChanged += BitsViewModel_PropertyChanged;
+            sysConf1Register.PropertyChanged += SysConf1Register_PropertyChanged;
             _sysConf1Registers.Add(sysConf1Register);
         }
 
@@ -71,7 +71,7 @@ namespace SYRELIX.modules.content.Presenters
             _eventAggregator.GetEvent<ReadClickEvent>().Unsubscribe(Refresh);
             for (int i = 0; i < _sysConf1Registers.Count; i++)
             {
-                _sysConf1Registers[i].PropertyChanged -= BitsViewModel_PropertyChanged;
+                _sysConf1Registers[i].PropertyChanged -= SysConf1Register_PropertyChanged;
             }
             _sysConf1Registers.Clear();
             base.ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
@@ -94,7 +94,7 @@ namespace SYRELIX.modules.content.Presenters
             }
         }
 
-        private void BitsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void SysConf1Register_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Value")
             {
@@ -185,22 +185,22 @@ namespace SYRELIX.modules.content.Presenters
 
                     // The vdda_3v_5v bit is always read from memory type 0, whatever type is
                     // chosen; sysconf2 and this bit must exist there, or this line throws.
-                    BitsRegisterViewModel veriI2CSrc = _boardMemoryService.ReadFileMemoryTypes[0].Registers.FirstOrDefault(r => r.Name == "sysconf2").RegisterBits.FirstOrDefault(rb => rb.Name == "vdda_3v_5v");
+                    BitsRegisterViewModel vddaSupplyBit = _boardMemoryService.ReadFileMemoryTypes[0].Registers.FirstOrDefault(r => r.Name == "sysconf2").RegisterBits.FirstOrDefault(rb => rb.Name == "vdda_3v_5v");
 
                     if (registerBit.Name == "agc_mode")
                     {
                         // The select1p5Vpeak option is offered only while vdda_3v_5v is nonzero;
                         // when the option is absent, agc_mode is forced back to 0.
-                        if (registerBit.DescRangeList.Contains("select1p5Vpeak") && (veriI2CSrc.Value == 0))
+                        if (registerBit.DescRangeList.Contains("select1p5Vpeak") && (vddaSupplyBit.Value == 0))
                         {
                             registerBit.DescRangeList.Remove("select1p5Vpeak");
                         }
-                        if (!registerBit.DescRangeList.Contains("select1p5Vpeak") && (veriI2CSrc.Value != 0))
+                        if (!registerBit.DescRangeList.Contains("select1p5Vpeak") && (vddaSupplyBit.Value != 0))
                         {
 
                             registerBit.DescRangeList.Add("select1p5Vpeak");
                         }
-                        if (!registerBit.DescRangeList.Contains("select1p5Vpeak") && (veriI2CSrc.Value == 0))
+                        if (!registerBit.DescRangeList.Contains("select1p5Vpeak") && (vddaSupplyBit.Value == 0))
                         {
                             registerBit.Value = 0;
 

@@ -56,7 +56,7 @@ namespace SYRELIX.modules.content.Presenters
         DelegateCommand<object> delegateMemoryTypeRead;
         DelegateCommand<object> delegateMemoryTypeWrite;
 
-        private static readonly object obj1 = new object();
+        private static readonly object _memoryAccessLock = new object();
         private bool PropertyChangedLock;
         private bool _autoSWRWriteEnabled;
         private bool _isICResetting;
@@ -191,7 +191,6 @@ namespace SYRELIX.modules.content.Presenters
                     _eventAggregator.GetEvent<BackgroundMonitoringEvent>().Publish("disable");
                     Thread.Sleep(200);
 
-                    //Mantis 2604
                     if (this.ViewModel.IsI2CAnalogChecked)
                     {
                         this.HandleDisconnectCommand();
@@ -750,14 +749,14 @@ namespace SYRELIX.modules.content.Presenters
         }
 
         /// <summary>
-        /// Reads every register of one memory type under obj1 and reports progress in percent. For
+        /// Reads every register of one memory type under _memoryAccessLock and reports progress in percent. For
         /// example, register 5 of 20 reports "[25]".
         /// </summary>
         private bool MemoryRead(int intMemoryTypeNumber)
         {
             _loggerService.LogData("Memory read - " + _boardMemoryService.ReadFileMemoryTypes[intMemoryTypeNumber].Name);
 
-            lock (obj1)
+            lock (_memoryAccessLock)
             {
                 ObservableCollection<RegisterViewModel> registers = _boardMemoryService.ReadFileMemoryTypes[intMemoryTypeNumber].Registers;
                 List<object> results = new List<object>();
@@ -827,7 +826,7 @@ namespace SYRELIX.modules.content.Presenters
             _loggerService.LogData("Memory write - " + (intMemoryTypeNumber == 0 ? "EEPROM" : "SWR"));
             int returnValue = 2;
 
-            lock (obj1)
+            lock (_memoryAccessLock)
             {
                 UInt32 iterationMemoryAddressWrite;
                 UInt32 iterationMemoryAddressRead;
@@ -1957,7 +1956,7 @@ namespace SYRELIX.modules.content.Presenters
 
         private bool ReadStatus()
         {
-            lock (obj1)
+            lock (_memoryAccessLock)
             {
                 return true;
             }

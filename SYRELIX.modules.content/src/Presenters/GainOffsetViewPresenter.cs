@@ -763,8 +763,8 @@ namespace SYRELIX.modules.content.Presenters
             try
             {
                 //Master Gain
-                int masterGainRegisterx41 = int.Parse(_boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == _ipsVariables["MasterGainSRB"]).Value, NumberStyles.HexNumber) & (int)_masterGainMask;
-                ViewModel.MasterGainSlider = masterGainRegisterx41;
+                int masterGainCode = int.Parse(_boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "SRB").Registers.First(r => r.Address == _ipsVariables["MasterGainSRB"]).Value, NumberStyles.HexNumber) & (int)_masterGainMask;
+                ViewModel.MasterGainSlider = masterGainCode;
 
                 // Bit 7 of the master gain register is gain boost. It selects which 96-entry gain
                 // table is shown.
@@ -882,7 +882,7 @@ namespace SYRELIX.modules.content.Presenters
         /// </summary>
         private void SetAutocalibratedTXBias()
         {
-            uint multibrator = 0;
+            uint multiplier = 0;
             uint valueFullRead;
             int ignoreComStatus;
             valueFullRead = _zEvkitComm.ReadRegister(0x2, 0x6F, out ignoreComStatus);//0x6F is CLOSC_TRIM_CODE_READ register
@@ -890,24 +890,24 @@ namespace SYRELIX.modules.content.Presenters
             {
                 //show the value read from CLOSC_TRIM_CODE_READ,
                 //THIS CALIBRATION (0X7) is READ-ONLY!
-                uint multibratorIndex7 = ((valueFullRead & 0xC0) >> 6);
-                switch (multibratorIndex7)
+                uint multiplierIndex = ((valueFullRead & 0xC0) >> 6);
+                switch (multiplierIndex)
                 {
                     case 0:
-                        multibrator = 1;//Code 10
+                        multiplier = 1;//Code 10
                         break;
                     case 1:
-                        multibrator = 4;//Code 25
+                        multiplier = 4;//Code 25
                         break;
                     case 2:
-                        multibrator = 16;//Code 60
+                        multiplier = 16;//Code 60
                         break;
                     case 3:
-                        multibrator = 64;//Code 65
+                        multiplier = 64;//Code 65
                         break;
                 }
                 double baseValueForCurrentJustEntered = ((valueFullRead & 0x3F) * 0.5) * 1;
-                ViewModel.TxCurrentDec = (multibrator * baseValueForCurrentJustEntered).ToString();
+                ViewModel.TxCurrentDec = (multiplier * baseValueForCurrentJustEntered).ToString();
                 ViewModel.TxCurrentBinIsReadOnly = true;
                 ViewModel.TxCurrentDecIsReadOnly = true;
                 ViewModel.TxCurrentHexIsReadOnly = true;
@@ -1272,8 +1272,8 @@ namespace SYRELIX.modules.content.Presenters
             {
             int intVal = 0;
             double baseValueForCurrentJustEntered = 0;
-            int multibratorIndex = 0;
-            double multibrator = 0;
+            int multiplierIndex = 0;
+            double multiplier = 0;
             int valueIn7BitInDefaultHWsettingStandards = 0;
             switch (e.PropertyName)
             {
@@ -1327,29 +1327,29 @@ namespace SYRELIX.modules.content.Presenters
                         // most 126, so index 1 and base 100/2 = 50 give code 0x40 | 0x32 = 0x72.
                         if (closestHealthyValue <= 31.5)//between 0~31.5
                         {
-                            multibratorIndex = 0x0;
+                            multiplierIndex = 0x0;
                             valueIn7BitInDefaultHWsettingStandards = (int)(closestHealthyValue / 0.5);
                         }
                         else if (closestHealthyValue <= 126.0)//between 32~126
                         {
-                            multibratorIndex = 0x1;
+                            multiplierIndex = 0x1;
                             valueIn7BitInDefaultHWsettingStandards = (int)(closestHealthyValue / 2.0);
                         }
                         else if (closestHealthyValue <= 504.0)//between 128~504
                         {
-                            multibratorIndex = 0x2;
+                            multiplierIndex = 0x2;
                             valueIn7BitInDefaultHWsettingStandards = (int)(closestHealthyValue / 8.0);
                         }
                         else //between 512~2016
                         {
-                            multibratorIndex = 0x3;
+                            multiplierIndex = 0x3;
                             valueIn7BitInDefaultHWsettingStandards = (int)(closestHealthyValue / 32.0);
                         }
                         
                         // The snapped value is written back to the text box. The lock keeps this
                         // from starting the handler again.
                         ViewModel.TxCurrentDec = closestHealthyValue.ToString();
-                        coil = multibratorIndex << 6 | (valueIn7BitInDefaultHWsettingStandards & 0x3F);
+                        coil = multiplierIndex << 6 | (valueIn7BitInDefaultHWsettingStandards & 0x3F);
                         ViewModel.TxCurrentHex = coil.ToString("X2");
                         ViewModel.TxCurrentBin = Convert.ToString(coil, 2).PadLeft(8, '0');//Completes with sufficient preceding zeros
 
@@ -1375,26 +1375,26 @@ namespace SYRELIX.modules.content.Presenters
                     {
                         if ((intVal & 0xC0) == 0x00)
                         {
-                            multibrator = 1.0;
+                            multiplier = 1.0;
                         }
                         else if ((intVal & 0xC0) == 0x40)
                         {
-                            multibrator = 4.0;
+                            multiplier = 4.0;
                         }
                         else if ((intVal & 0xC0) == 0x80)
                         {
-                            multibrator = 16.0;
+                            multiplier = 16.0;
                         }
                         else
                         {
-                            multibrator = 64.0;
+                            multiplier = 64.0;
                         }
 
                         valueIn7BitInDefaultHWsettingStandards = intVal & 0x3F;//compensating the multiplication factor encoded in 0xC0
 
                         baseValueForCurrentJustEntered = ((double)(valueIn7BitInDefaultHWsettingStandards * (0.5)));
 
-                        ViewModel.TxCurrentDec = (multibrator * baseValueForCurrentJustEntered).ToString();
+                        ViewModel.TxCurrentDec = (multiplier * baseValueForCurrentJustEntered).ToString();
                         ViewModel.TxCurrentBin = Convert.ToString(intVal, 2).PadLeft(8, '0');//Completes with sufficient preceding zeros
                         _intVal = intVal;
                         if (_isInitialized && !ViewModel.MeasurementNotRunning) //called from the running app
@@ -1412,26 +1412,26 @@ namespace SYRELIX.modules.content.Presenters
                     {
                         if ((intVal & 0xC0) == 0x00)
                         {
-                            multibrator = 1.0;
+                            multiplier = 1.0;
                         }
                         else if ((intVal & 0xC0) == 0x40)
                         {
-                            multibrator = 4.0;
+                            multiplier = 4.0;
                         }
                         else if ((intVal & 0xC0) == 0x80)
                         {
-                            multibrator = 16.0;
+                            multiplier = 16.0;
                         }
                         else
                         {
-                            multibrator = 64.0;
+                            multiplier = 64.0;
                         }
 
                         valueIn7BitInDefaultHWsettingStandards = intVal & 0x3F;//compensating the multiplication factor encoded in 0xC0
 
                         baseValueForCurrentJustEntered = ((double)(valueIn7BitInDefaultHWsettingStandards * (0.5)));
 
-                        ViewModel.TxCurrentDec = (multibrator * baseValueForCurrentJustEntered).ToString();
+                        ViewModel.TxCurrentDec = (multiplier * baseValueForCurrentJustEntered).ToString();
                         ViewModel.TxCurrentHex = intVal.ToString("X2");
                         _intVal = intVal;
                         if (_isInitialized && !ViewModel.MeasurementNotRunning) //called from the running app
@@ -2286,7 +2286,7 @@ namespace SYRELIX.modules.content.Presenters
             {
                 return;
             }
-            uint masked = 0x2;
+            uint agcModeMask = 0x2;
             uint value;
             int comStatus;
             // The read status is not checked. A failed read uses whatever value ReadRegister
@@ -2295,44 +2295,44 @@ namespace SYRELIX.modules.content.Presenters
 
             if (obj == "Select0p9Vpeak")
             {
-                if ((value & masked) == (uint)(0))
+                if ((value & agcModeMask) == (uint)(0))
                 {
                     Console.WriteLine("Do Nothing - Agc_Mode");
                 }
                 else
                 {
                     Console.WriteLine("Agc_Mode - Change to Select0p9Vpeak");
-                    uint newValueNVM = value & ~(masked);
+                    uint newValueNVM = value & ~(agcModeMask);
 
-                    _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["AGCControlNVM(SysConf2)"]).Value = (value & ~(masked)).ToString("X4");
+                    _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["AGCControlNVM(SysConf2)"]).Value = (value & ~(agcModeMask)).ToString("X4");
 
                     _zEvkitComm.WriteRegister(0, (uint)_ipsVariables["AGCControlNVM(SysConf2)"], newValueNVM);
                     _communicationState.Task = "ResetIC"; //this counts as a write, no need to do another write then
                     
                     value = _zEvkitComm.ReadRegister(0x1, (uint)_ipsVariables["AGCControlSRB(SysConf2)"], out comStatus);
                     
-                    Console.WriteLine("AGC MODE CHANGED TO:" + (value | masked).ToString());
+                    Console.WriteLine("AGC MODE CHANGED TO:" + (value | agcModeMask).ToString());
                 }
             }
             if (obj == "Select1p5Vpeak")
             {
-                if ((value & masked) != (uint)(0))
+                if ((value & agcModeMask) != (uint)(0))
                 {
                     Console.WriteLine("Do Nothing - Agc_Mode");
                 }
                 else
                 {
                     Console.WriteLine("Agc_Mode - Change to Select1p5Vpeak");
-                    uint newValueNVM = value | (masked);
+                    uint newValueNVM = value | (agcModeMask);
 
-                    _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["AGCControlNVM(SysConf2)"]).Value = (value | (masked)).ToString("X4");
+                    _boardMemoryService.ReadFileMemoryTypes.First(m => m.Name == "NVM" || m.Name == "FTP").Registers.First(r => r.Address == _ipsVariables["AGCControlNVM(SysConf2)"]).Value = (value | (agcModeMask)).ToString("X4");
 
                     _zEvkitComm.WriteRegister(0, (uint)_ipsVariables["AGCControlNVM(SysConf2)"], newValueNVM);
                     _communicationState.Task = "ResetIC"; //this counts as a write, no need to do another write then
                    
                     value = _zEvkitComm.ReadRegister(0x1, (uint)_ipsVariables["AGCControlSRB(SysConf2)"], out comStatus);
                     
-                    Console.WriteLine("AGC MODE CHANGED TO:" + (value | masked).ToString());
+                    Console.WriteLine("AGC MODE CHANGED TO:" + (value | agcModeMask).ToString());
                 }
             }
         }

@@ -617,11 +617,11 @@ namespace SYRELIX.modules.content.Presenters
 				int temporaryValue = Int32.Parse(registerValue.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
 				int temporaryValue2 = Int32.Parse(registerValue.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
 
-				int retVal = temporaryValue & 0x80;
+				int signBit = temporaryValue & 0x80;
 
 				temporaryValue &= 0x7F;
 
-				if (retVal == 0)
+				if (signBit == 0)
 				{
 					ViewModel.LinIntValues[linIntRegisterNumber * 2] = temporaryValue;
 				}
@@ -633,11 +633,11 @@ namespace SYRELIX.modules.content.Presenters
 				//4 ostali imaju 2 vrednosti...
 				if (linIntRegisterNumber < 4)
 				{
-					int retVal2 = temporaryValue2 & 0x80;
+					int signBit2 = temporaryValue2 & 0x80;
 
 					temporaryValue2 &= 0x7F;
 
-					if (retVal2 == 0)
+					if (signBit2 == 0)
 					{
 						ViewModel.LinIntValues[1 + (linIntRegisterNumber * 2)] = temporaryValue2;
 					}

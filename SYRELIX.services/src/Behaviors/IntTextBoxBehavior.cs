@@ -43,7 +43,7 @@ namespace SYRELIX.services.Behaviors {
             AssociatedObject.TextChanged += AssociatedObjectTextChanged;
             // Marking DragLeave handled stops the drag from propagating past the box; dropped text
             // is not validated here.
-            AssociatedObject.DragLeave += AssociatedObjectPreviewDragLeave;
+            AssociatedObject.DragLeave += AssociatedObjectDragLeave;
 
             // Pasted text goes through OnPaste, which rejects anything Int32.TryParse cannot read.
             DataObject.AddPastingHandler(AssociatedObject, OnPaste);
@@ -58,14 +58,14 @@ namespace SYRELIX.services.Behaviors {
             AssociatedObject.LostFocus -= AssociatedObjectLostFocus;
             AssociatedObject.LostKeyboardFocus -= AssociatedObject_LostKeyboardFocus;
             AssociatedObject.TextChanged -= AssociatedObjectTextChanged;
-            AssociatedObject.DragLeave -= AssociatedObjectPreviewDragLeave;
+            AssociatedObject.DragLeave -= AssociatedObjectDragLeave;
             DataObject.RemovePastingHandler(AssociatedObject, OnPaste);
         }
 
         private void AssociatedObjectTextChanged(object sender, TextChangedEventArgs e) {
         }
 
-        private void AssociatedObjectPreviewDragLeave(object sender, DragEventArgs e) {
+        private void AssociatedObjectDragLeave(object sender, DragEventArgs e) {
             e.Handled = true;
         }
 

@@ -559,12 +559,12 @@ namespace Board.Comm
         /// </summary>
         public bool FlashDataBufWrite(byte address, byte[] data2send)
         {
-            int bits2write = data2send.Length >> 1;
-            bits2write += (data2send.Length) % 2;
+            int words2write = data2send.Length >> 1;
+            words2write += (data2send.Length) % 2;
 
-            ushort[] Transmit = new ushort[bits2write];
+            ushort[] Transmit = new ushort[words2write];
             int j = 0;
-            for (int i = 0; i != bits2write; i++)
+            for (int i = 0; i != words2write; i++)
             {
                 Transmit[i] = (ushort)(data2send[j] << 8);
                 j++;
@@ -973,11 +973,11 @@ namespace Board.Comm
         /// </summary>
         public ushort IsReadComplete(byte address)
         {
-            ushort[] Transmit = this.Read(address, (ushort)(ControlRegAddress.CTRL_REG_READ_TRIGGER), 1);
+            ushort[] Receive = this.Read(address, (ushort)(ControlRegAddress.CTRL_REG_READ_TRIGGER), 1);
             ushort u16Result = 0xFFFF;
-            if (null != Transmit)
+            if (null != Receive)
             {
-                u16Result = Transmit[0];
+                u16Result = Receive[0];
             }
             return u16Result;
         }
