@@ -32,7 +32,7 @@ namespace SYRELIX.modules.content.Presenters
     /// </summary> 
     public class MenuBannerViewPresenter : PresenterDisposibleBase<IMenuBannerView, MenuBannerViewModel>
     {
-        private static readonly string isExpert = "";
+        private static readonly string topLabelPrefix = "";
         private readonly IDialogService _dialogService;
         private readonly IMessageService _messageService;
         private readonly ILocalizationService _localizationService;
@@ -157,7 +157,7 @@ namespace SYRELIX.modules.content.Presenters
             var openLogfileFolderCommand = new DelegateCommand(ExecuteOpenLogfileFolderCommand);
             ViewModel.OpenLogfileFolderCommand = openLogfileFolderCommand;
 
-            ViewModel.TopLabel = isExpert ?? "";
+            ViewModel.TopLabel = topLabelPrefix ?? "";
 
             ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
             
@@ -235,13 +235,13 @@ namespace SYRELIX.modules.content.Presenters
 
         /// <summary>
         /// The label is refreshed only while connected; when disconnected, ConnectionChanged keeps
-        /// the label as just isExpert.
+        /// the label as just topLabelPrefix.
         /// </summary>
         private void DeviceNameChanged(string device)
         {
             if (_communicationService.IsConnected)
             {
-                ViewModel.TopLabel = isExpert + _boardMemoryService.ReadFileName;
+                ViewModel.TopLabel = topLabelPrefix + _boardMemoryService.ReadFileName;
             }
         }
 
@@ -415,7 +415,7 @@ namespace SYRELIX.modules.content.Presenters
                 // assign labels
                 try
                 {
-                    ViewModel.TopLabel = isExpert + _boardMemoryService.ReadFileName;
+                    ViewModel.TopLabel = topLabelPrefix + _boardMemoryService.ReadFileName;
                     ViewModel.BottomLabel = _localizationService.GetResourceString("MenuBannerView.Bottom.Label") + _communicationService.SelectedDevice.FriendlyId;
                     ViewModel.IsConnected = true;
                     
@@ -444,7 +444,7 @@ namespace SYRELIX.modules.content.Presenters
             else
             {
                 // disconnected
-                ViewModel.TopLabel = isExpert;
+                ViewModel.TopLabel = topLabelPrefix;
                 ViewModel.BottomLabel = "";
                 ViewModel.IsConnected = false;
                 ViewModel.PasswordAccepted = false;
@@ -549,10 +549,10 @@ namespace SYRELIX.modules.content.Presenters
                 {
                     // SaveMemoryDump returns an empty string on success; any other value is shown
                     // as the error text. A null return would be treated as an error.
-                    string bades = _boardMemoryService.SaveMemoryDump(result.FileName);
-                    if (bades != "")
+                    string error = _boardMemoryService.SaveMemoryDump(result.FileName);
+                    if (error != "")
                     {
-                        _messageService.ShowInformation(bades + " - " + result.FileName, SeverityEnum.Low, true);
+                        _messageService.ShowInformation(error + " - " + result.FileName, SeverityEnum.Low, true);
                     }
                     else
                     {
@@ -590,10 +590,10 @@ namespace SYRELIX.modules.content.Presenters
                             return;
                     }
 
-                    string bades = _boardMemoryService.LoadMemoryDump(result.FileName);
-                    if (bades != "")
+                    string error = _boardMemoryService.LoadMemoryDump(result.FileName);
+                    if (error != "")
                     {
-                        _messageService.ShowInformation(bades + " - " + result.FileName, SeverityEnum.Low, true);
+                        _messageService.ShowInformation(error + " - " + result.FileName, SeverityEnum.Low, true);
                     }
                     else
                     {

@@ -369,8 +369,8 @@ namespace SYRELIX.modules.content.Presenters
 
 
                 LineSeries seria = new LineSeries() { Color = OxyColor.Parse(_localizationService.GetResourceString("ZALNORIABlue")), StrokeThickness = 2 };
-                LineSeries seriaOSOutput = new LineSeries() { Color = OxyColors.Red, StrokeThickness = 1, LineStyle = LineStyle.Dash, CanTrackerInterpolatePoints = false };
-                LineSeries seriaOSClampLow = new LineSeries() { Color = OxyColors.Red, StrokeThickness = 1, LineStyle = LineStyle.Dash, CanTrackerInterpolatePoints = false };
+                LineSeries clampLowSeries = new LineSeries() { Color = OxyColors.Red, StrokeThickness = 1, LineStyle = LineStyle.Dash, CanTrackerInterpolatePoints = false };
+                LineSeries clampHighSeries = new LineSeries() { Color = OxyColors.Red, StrokeThickness = 1, LineStyle = LineStyle.Dash, CanTrackerInterpolatePoints = false };
 
                 if (isDeviceOneStep)
                 {
@@ -386,17 +386,17 @@ namespace SYRELIX.modules.content.Presenters
                 }
 
                 seria.Points.AddRange(ViewModel.Points);
-                seriaOSOutput.Points.Add(new DataPoint(0, 5 + 0.9 * clampLow));
-                seriaOSOutput.Points.Add(new DataPoint(360, 5 + 0.9 * clampLow));
-                seriaOSClampLow.Points.Add(new DataPoint(0, 5 + 0.9 * clampHigh));
-                seriaOSClampLow.Points.Add(new DataPoint(360, 5 + 0.9 * clampHigh));
+                clampLowSeries.Points.Add(new DataPoint(0, 5 + 0.9 * clampLow));
+                clampLowSeries.Points.Add(new DataPoint(360, 5 + 0.9 * clampLow));
+                clampHighSeries.Points.Add(new DataPoint(0, 5 + 0.9 * clampHigh));
+                clampHighSeries.Points.Add(new DataPoint(360, 5 + 0.9 * clampHigh));
                 lock (ViewModel.PlotModel.SyncRoot)
                 {
                     ViewModel.PlotModel.Series.Clear();
                     if (!isDeviceOneStep && ViewModel.ClampsVisibility == "Visible")
                     {
-                        ViewModel.PlotModel.Series.Add(seriaOSOutput);
-                        ViewModel.PlotModel.Series.Add(seriaOSClampLow);
+                        ViewModel.PlotModel.Series.Add(clampLowSeries);
+                        ViewModel.PlotModel.Series.Add(clampHighSeries);
                     }
 
                     ViewModel.PlotModel.Series.Add(seria);

@@ -522,12 +522,12 @@ namespace SYRELIX.modules.content.Presenters
         private int _sinOffsetCompensationValue = 0;
         private int _cosOffsetCompensationValue = 0;
 
-        private void GetSinOffset(int obj)
+        private void SetSinOffsetCompensation(int obj)
         {
             _sinOffsetCompensationValue = obj;
         }
 
-        private void GetCosOffset(int obj)
+        private void SetCosOffsetCompensation(int obj)
         {
             _cosOffsetCompensationValue = obj;
         }
@@ -1452,7 +1452,7 @@ namespace SYRELIX.modules.content.Presenters
         private void Reader_Dual_HighRes_Differential_DoWork(object sender, DoWorkEventArgs e)
         {
             uint id = 0, rel_trig = 0;
-            double sin1 = 0, cos1 = 0, sinn1 = 0, cosn1 = 0, position1 = 0;
+            double sin1 = 0, cos1 = 0, device1Sin = 0, device1Cos = 0, position1 = 0;
             double lastPosition1 = 0;
             double periodTime, period = 1;
             uint sample_count_wait = 600;
@@ -1584,8 +1584,8 @@ namespace SYRELIX.modules.content.Presenters
                         // holds half of id.
                         if (i % 2 == 0) //even index. even index -> Device 1. From now Device 1        //even
                         {
-                            sinn1 = sin1;
-                            cosn1 = cos1;
+                            device1Sin = sin1;
+                            device1Cos = cos1;
                             lastPosition1 = position1;
                             deltadatetime1 = period * i;
                         }
@@ -1593,8 +1593,8 @@ namespace SYRELIX.modules.content.Presenters
                         {
                             buffer.Add(new LogDataPoint
                             {
-                                Sin1 = sinn1,
-                                Cos1 = cosn1,
+                                Sin1 = device1Sin,
+                                Cos1 = device1Cos,
                                 Pos1 = lastPosition1,
                                 Sin2 = sin1,
                                 Cos2 = cos1,
@@ -2015,7 +2015,7 @@ namespace SYRELIX.modules.content.Presenters
         private void Reader_Dual_HighRes_SingleEnded_DoWork(object sender, DoWorkEventArgs e)
         {
             uint id = 0, rel_trig = 0;
-            double sin1 = 0, sin2 = 0, cos1 = 0, cos2 = 0, position1 = 0;
+            double sin1 = 0, device1Sin = 0, cos1 = 0, device1Cos = 0, position1 = 0;
             double lastPosition1 = 0;
             double periodTime, period = 1;
             uint sample_count_wait = 600;
@@ -2134,8 +2134,8 @@ namespace SYRELIX.modules.content.Presenters
 
                         if (i % 2 == 0) //even index. even index -> Device 1. From now Device 1        //even
                         {
-                            sin2 = sin1;
-                            cos2 = cos1;
+                            device1Sin = sin1;
+                            device1Cos = cos1;
                             lastPosition1 = position1;
                             deltadatetime1 = period * i;
                         }
@@ -2143,8 +2143,8 @@ namespace SYRELIX.modules.content.Presenters
                         {
                             buffer.Add(new LogDataPoint
                             {
-                                Sin1 = sin2,
-                                Cos1 = cos2,
+                                Sin1 = device1Sin,
+                                Cos1 = device1Cos,
                                 Pos1 = lastPosition1,
                                 Sin2 = sin1,
                                 Cos2 = cos1,
@@ -4269,8 +4269,8 @@ namespace SYRELIX.modules.content.Presenters
             _eventAggregator.GetEvent<ConnectEvent>().Subscribe(ConnectionChanged, true);
             _eventAggregator.GetEvent<DisconnectEvent>().Subscribe(ConnectionChanged, true);
             _eventAggregator.GetEvent<CommunicationBusyEvent>().Subscribe(HandleCommunicationBusyEvent, true);
-            _eventAggregator.GetEvent<GetSinCompensationEvent>().Subscribe(GetSinOffset, true);
-            _eventAggregator.GetEvent<GetCosCompensationEvent>().Subscribe(GetCosOffset, true);
+            _eventAggregator.GetEvent<GetSinCompensationEvent>().Subscribe(SetSinOffsetCompensation, true);
+            _eventAggregator.GetEvent<GetCosCompensationEvent>().Subscribe(SetCosOffsetCompensation, true);
             // The earlier token is removed first so that calling SubscribeAll again does not start
             // the workers twice per event.
             if (_token != null)
@@ -4288,8 +4288,8 @@ namespace SYRELIX.modules.content.Presenters
             _eventAggregator.GetEvent<ConnectEvent>().Unsubscribe(ConnectionChanged);
             _eventAggregator.GetEvent<DisconnectEvent>().Unsubscribe(ConnectionChanged);
             _eventAggregator.GetEvent<CommunicationBusyEvent>().Unsubscribe(HandleCommunicationBusyEvent);
-            _eventAggregator.GetEvent<GetSinCompensationEvent>().Unsubscribe(GetSinOffset);
-            _eventAggregator.GetEvent<GetCosCompensationEvent>().Unsubscribe(GetCosOffset);
+            _eventAggregator.GetEvent<GetSinCompensationEvent>().Unsubscribe(SetSinOffsetCompensation);
+            _eventAggregator.GetEvent<GetCosCompensationEvent>().Unsubscribe(SetCosOffsetCompensation);
             _eventAggregator.GetEvent<MeasurementsChangeState>().Unsubscribe(HandleMeasChangeState);
             _eventAggregator.GetEvent<SelectedModuleIndexChangeEvent>().Unsubscribe(Initialize);
             // The handler is detached from the view model so a cleaned presenter stops writing

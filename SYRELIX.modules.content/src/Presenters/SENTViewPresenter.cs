@@ -40,7 +40,7 @@ namespace SYRELIX.modules.content.Presenters
         private readonly DelegateCommand _delegateClearValue;
         private readonly DelegateCommand _delegateSelectMeasurementSaveFileCommand;
         private readonly BackgroundWorker worker;
-        private readonly BackgroundWorker initializer;
+        private readonly BackgroundWorker stopMeasurement;
         private readonly BackgroundWorker startMeasurement;
 
         private int _maxPoints = 50;
@@ -101,8 +101,8 @@ namespace SYRELIX.modules.content.Presenters
             worker = new BackgroundWorker();
             worker.DoWork += this.worker_DoWork;
 
-            initializer = new BackgroundWorker();
-            initializer.DoWork += this.initializer_DoWork;
+            stopMeasurement = new BackgroundWorker();
+            stopMeasurement.DoWork += this.stopMeasurement_DoWork;
 
             startMeasurement = new BackgroundWorker();
             startMeasurement.DoWork += this.startMeasurement_DoWork;
@@ -175,10 +175,10 @@ namespace SYRELIX.modules.content.Presenters
         {
             if (ViewModel.MeasurementNotRunning == false)
             {
-                if (!initializer.IsBusy)
+                if (!stopMeasurement.IsBusy)
                 {
                     _loggerService.LogData("SENT: Stopping measurement");
-                    initializer.RunWorkerAsync();
+                    stopMeasurement.RunWorkerAsync();
                 }
             }
             else
@@ -308,7 +308,7 @@ namespace SYRELIX.modules.content.Presenters
                 //do nothing
             }
             // The loop runs until MeasurementNotRunning turns true, which happens through
-            // initializer_DoWork or Clean. The mode is read once per start, so an EEPROM change
+            // stopMeasurement_DoWork or Clean. The mode is read once per start, so an EEPROM change
             // takes effect on the next start.
             while (!ViewModel.MeasurementNotRunning)
             {
@@ -535,9 +535,9 @@ namespace SYRELIX.modules.content.Presenters
         {
             if (obj.ToString() != "SENTView")
             {
-                if (!initializer.IsBusy)
+                if (!stopMeasurement.IsBusy)
                 {
-                    initializer.RunWorkerAsync();
+                    stopMeasurement.RunWorkerAsync();
                 }
             }
             else
@@ -551,7 +551,7 @@ namespace SYRELIX.modules.content.Presenters
         /// worker loop ends, re-initializes the selected interface and publishes a read of all
         /// memory. The Start label is restored even if nothing was running.
         /// </summary>
-        private void initializer_DoWork(object sender, DoWorkEventArgs e)
+        private void stopMeasurement_DoWork(object sender, DoWorkEventArgs e)
         {
             ViewModel.StartStopButtonEnabled = false;
 

@@ -542,7 +542,7 @@ namespace SYRELIX.modules.content.Presenters
                 double outOffset = 0;
                 double clampLowDb = 0;
                 double clampHighDb = 0;
-                double clampLowReg = 0;
+                double clampReg = 0;
 
                 double outSlopeReg = 0;
                 double outOffsetReg = 0;
@@ -571,28 +571,28 @@ namespace SYRELIX.modules.content.Presenters
                     _loggerService.LogData("VDD: " + vdd, destination: LogDestination.Both);
                     result = ZMID520X_OneStepCalibration.Wrapper.ZMID520X_OneStepCalibration_Analog(inArray, numPoints, vdd, spaSlope, posReversed, outMin, outMax, outModulo, ref outOffset,
                                                     ref outOffsetReg, ref outSlope, ref outSlopeReg, ref inParam, ref outParam,
-                                                    ref clampLowDb, ref clampHighDb, ref clampLowReg);
+                                                    ref clampLowDb, ref clampHighDb, ref clampReg);
                 }
                 else if (ViewModel.UsePWM)
                 {
                     _loggerService.LogData("Input is PWM values", destination: LogDestination.Both);
                     result = ZMID520X_OneStepCalibration.Wrapper.ZMID520X_OneStepCalibration_PWM(inArray, numPoints, spaSlope, posReversed, outMin, outMax, outModulo, ref outOffset,
                                                    ref outOffsetReg, ref outSlope, ref outSlopeReg, ref inParam, ref outParam,
-                                                   ref clampLowDb, ref clampHighDb, ref clampLowReg);
+                                                   ref clampLowDb, ref clampHighDb, ref clampReg);
                 }
                 else if (ViewModel.UseSENT)
                 {
                     _loggerService.LogData("Input is SENT values", destination: LogDestination.Both);
                     result = ZMID520X_OneStepCalibration.Wrapper.ZMID520X_OneStepCalibration_SENT(inArray, numPoints, spaSlope, posReversed, outMin, outMax, outModulo, ref outOffset,
                                                     ref outOffsetReg, ref outSlope, ref outSlopeReg, ref inParam, ref outParam,
-                                                    ref clampLowDb, ref clampHighDb, ref clampLowReg);
+                                                    ref clampLowDb, ref clampHighDb, ref clampReg);
                 }
                 else
                 {
                     _loggerService.LogData("Input is spatial angle values", destination: LogDestination.Both);
                     result = ZMID520X_OneStepCalibration.Wrapper.ZMID520X_OneStepCalibration(deviceType, inArray, numPoints, spaSlope, posReversed, outMin, outMax, outModulo, ref outOffset,
                                                     ref outOffsetReg, ref outSlope, ref outSlopeReg, ref inParam, ref outParam, 
-                                                    ref clampLowDb, ref clampHighDb, ref clampLowReg);
+                                                    ref clampLowDb, ref clampHighDb, ref clampReg);
                 }
 
                 // A non-zero library result is one of the ErrorMessages keys. It leaves the view
@@ -601,7 +601,7 @@ namespace SYRELIX.modules.content.Presenters
                     return result;
 
                 // Without clamps, the displayed limits are reset to full range: 0 to 100 for
-                // device type 3 and 5 to 95 otherwise. clampLowReg is zeroed, so a zero word is
+                // device type 3 and 5 to 95 otherwise. clampReg is zeroed, so a zero word is
                 // written to register 2.
                 if (!ViewModel.ApplyClamps)
                 {
@@ -609,13 +609,13 @@ namespace SYRELIX.modules.content.Presenters
                     {
                         clampHighDb = 100;
                         clampLowDb = 0;
-                        clampLowReg = 0;
+                        clampReg = 0;
                     }
                     else
                     {
                         clampHighDb = 95;
                         clampLowDb = 5;
-                        clampLowReg = 0;
+                        clampReg = 0;
                     }
                 }
 
@@ -640,11 +640,11 @@ namespace SYRELIX.modules.content.Presenters
                 // eight hex digits, because the format only sets a minimum width.
                 ViewModel.OffsetReg = ((int)outOffsetReg).ToString("X4");
                 ViewModel.SlopeReg = ((int)outSlopeReg).ToString("X4");
-                ViewModel.ClampLowReg = ((int)clampLowReg & 0xFF).ToString("X2");
-                // The high clamp byte comes from the upper byte of the same packed clampLowReg
-                // word; the low byte above comes from its lower byte. Example: clampLowReg 0xF20D
+                ViewModel.ClampLowReg = ((int)clampReg & 0xFF).ToString("X2");
+                // The high clamp byte comes from the upper byte of the same packed clampReg
+                // word; the low byte above comes from its lower byte. Example: clampReg 0xF20D
                 // gives ClampLowReg "0D" and ClampHighReg "F2".
-                ViewModel.ClampHighReg = (((int)clampLowReg >> 8) & 0xFF).ToString("X2");
+                ViewModel.ClampHighReg = (((int)clampReg >> 8) & 0xFF).ToString("X2");
                 ViewModel.LinInt1Reg = ((int)outParam[0]).ToString("X2");
                 ViewModel.LinInt2Reg = ((int)outParam[1]).ToString("X2");
                 ViewModel.LinInt3Reg = ((int)outParam[2]).ToString("X2");
@@ -680,7 +680,7 @@ namespace SYRELIX.modules.content.Presenters
                 memoryTypeViewModelsSWR.FirstOrDefault(r => r.Address == 1).Value = ((int)outSlopeReg).ToString("X4");
                 // The packed clamp word is written whole, with the low clamp in the lower byte and
                 // the high clamp in the upper byte, matching how the view splits it.
-                memoryTypeViewModelsSWR.FirstOrDefault(r => r.Address == 2).Value = ((int)clampLowReg).ToString("X4");
+                memoryTypeViewModelsSWR.FirstOrDefault(r => r.Address == 2).Value = ((int)clampReg).ToString("X4");
 
                 // Each register packs two 8-bit linearization values, the odd index in the high
                 // byte and the even index in the low byte. Example: outParam[0] = 0x12 and
@@ -694,7 +694,7 @@ namespace SYRELIX.modules.content.Presenters
 
                 memoryTypeViewModelsEEPROM.FirstOrDefault(r => r.Address == 0).Value = ((int)outOffsetReg).ToString("X4");
                 memoryTypeViewModelsEEPROM.FirstOrDefault(r => r.Address == 1).Value = ((int)outSlopeReg).ToString("X4");
-                memoryTypeViewModelsEEPROM.FirstOrDefault(r => r.Address == 2).Value = ((int)clampLowReg).ToString("X4");
+                memoryTypeViewModelsEEPROM.FirstOrDefault(r => r.Address == 2).Value = ((int)clampReg).ToString("X4");
 
                 memoryTypeViewModelsEEPROM.FirstOrDefault(r => r.Address == 3).Value = ((int)outParam[1]).ToString("X2") + ((int)outParam[0]).ToString("X2");
                 memoryTypeViewModelsEEPROM.FirstOrDefault(r => r.Address == 4).Value = ((int)outParam[3]).ToString("X2") + ((int)outParam[2]).ToString("X2");

@@ -141,7 +141,7 @@ namespace SYRELIX.modules.content.Presenters
 
             // Bit 1 of register 0x41 in memory 1 selects the AGC mode shown in the combo box:
             // clear gives index 0, set gives index 1. The read status output is ignored here.
-            if ((_zEvkitComm.ReadRegister(1, 0x41, out int RetValExternalModern) & 0x02) == 0)
+            if ((_zEvkitComm.ReadRegister(1, 0x41, out int readStatus) & 0x02) == 0)
                 ViewModel.AgcModeControlIndex = 0;
             else
                 ViewModel.AgcModeControlIndex = 1;
@@ -307,7 +307,7 @@ namespace SYRELIX.modules.content.Presenters
         /// </summary>
         private void PeriodDetection(ref double periodTime, ref UInt32 NumberOfSamplesToRead, ref double[] sin, ref double[] cos)
         {
-            string o = "Detecting period length";
+            string actionText = "Detecting period length";
             // On 4-wire or analog I2C interfaces, the IC is reset and the interfaces closed before
             // capturing; the 30 ms pause gives the reset time to settle before the first read.
             if (_zEvkitComm.GetIs4Wire() || _zEvkitComm.GetIsAnalogI2c())
@@ -318,7 +318,7 @@ namespace SYRELIX.modules.content.Presenters
             }
             do
             {
-                UpdateAction(o);
+                UpdateAction(actionText);
                 Console.WriteLine($"Trying samplerate {Samplerate.ToString()}");
                 _calibrationService.ReadData(Samplerate, NumberOfSamplesToRead, out sin, out cos, 0, triggerCh);
                 periodTime = _calibrationService.GetPeriodTime(ref sin, Samplerate, false);
@@ -327,7 +327,7 @@ namespace SYRELIX.modules.content.Presenters
                     Samplerate += 1;
                     if ((int)Samplerate < 38)
                     {
-                        o += ".";
+                        actionText += ".";
                         continue;
                     }
                     break;
@@ -385,7 +385,7 @@ namespace SYRELIX.modules.content.Presenters
             double[] cos;
             double[] sin;
             double periodTime = 0;
-            int tmpValue = 0;
+            int readStatus = 0;
 
             double ageTargetDeviation;
             bool result = false;
@@ -541,16 +541,16 @@ namespace SYRELIX.modules.content.Presenters
 
 
                 //Read the Master Gain Value
-                MasterGainNVMBackup = (ushort)_zEvkitComm.ReadRegister(0, masterGainAddressNVM, out tmpValue);
-                if (tmpValue != 0)
+                MasterGainNVMBackup = (ushort)_zEvkitComm.ReadRegister(0, masterGainAddressNVM, out readStatus);
+                if (readStatus != 0)
                 {
                     UpdateAction("Memory read failed");
                     _messageService.ShowInformation("Memory read failed!", SeverityEnum.Warning, true);
                     Console.WriteLine("memory read failed");
                     return;
                 }
-                MasterGainSRBBackup = (ushort)_zEvkitComm.ReadRegister(1, masterGainAddressSRB, out tmpValue);
-                if (tmpValue != 0)
+                MasterGainSRBBackup = (ushort)_zEvkitComm.ReadRegister(1, masterGainAddressSRB, out readStatus);
+                if (readStatus != 0)
                 {
                     UpdateAction("Memory read failed");
                     _messageService.ShowInformation("Memory read failed!", SeverityEnum.Warning, true);

@@ -401,7 +401,7 @@ namespace SYRELIX.modules.content.Presenters
 					if(((IDialogService)_dialogService).ShowMessageBox("The TX Current was not configured yet." + "\n" + "Set to initial value of 1mA?", "TX Current not configured", DialogMessageBoxButton.YesNo) == DialogMessageBoxResult.Yes)
 					{
 						//set the tx current to 1mA
-						uint txCurenntAluePatch = 0x00DF;
+						uint txCurrentValuePatch = 0x00DF;
 						try
 						{
 							//NVM Register write
@@ -415,7 +415,7 @@ namespace SYRELIX.modules.content.Presenters
 									txCurentValue &= (ushort)~_calibrationService.TXCurrentBitMask;
 									// Only bits inside TXCurrentBitMask are taken from the patch
 									// value; the other register bits stay as read.
-									txCurentValue |= (ushort)(txCurenntAluePatch & _calibrationService.TXCurrentBitMask);
+									txCurentValue |= (ushort)(txCurrentValuePatch & _calibrationService.TXCurrentBitMask);
 									Register.Value = txCurentValue.ToString("X4");
 
 									if(_zEvkitComm.GetIs4Wire() || _zEvkitComm.GetIsAnalogI2c())
@@ -437,7 +437,7 @@ namespace SYRELIX.modules.content.Presenters
 
 									ushort txCurentValue = Convert.ToUInt16(Register2.Value, 16);
 									txCurentValue &= (ushort)~_calibrationService.TXCurrentBitMask;
-									txCurentValue |= (ushort)(txCurenntAluePatch & _calibrationService.TXCurrentBitMask);
+									txCurentValue |= (ushort)(txCurrentValuePatch & _calibrationService.TXCurrentBitMask);
 									Register2.Value = txCurentValue.ToString("X4");
 									if(_zEvkitComm.WriteRegister((uint)MEMORY_SEGMENTS.eSRB, (uint)txCurrentAddressSRB, (uint)txCurentValue) == true)
 									{
@@ -742,7 +742,7 @@ namespace SYRELIX.modules.content.Presenters
 			// Master Gain Register update
 			try
 			{
-				//PFPU31 - Master gain NVM register write
+				//Master gain NVM register write
 				MemoryTypeViewModel memoryTypeViewModel = ((IBoardMemoryService)_boardMemoryService).ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "NVM" || mem.Name == "FTP");
 				if(memoryTypeViewModel != null)
 				{
@@ -776,7 +776,7 @@ namespace SYRELIX.modules.content.Presenters
 				{
 					success = false;
 				}
-				//PFPU31 - Master gain SRB register write
+				//Master gain SRB register write
 				memoryTypeViewModel = ((IBoardMemoryService)_boardMemoryService).ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "SRB");
 				if(memoryTypeViewModel != null)
 				{

@@ -500,12 +500,12 @@ namespace SYRELIX.modules.content.Presenters
             double cosVpkpk = cos.Max() - cos.Min();
             // The mismatch is the sin/cos peak-to-peak ratio, where 1.0 means the two amplitudes
             // are equal. A flat cos buffer divides by zero and yields infinity or NaN.
-            double mismatchRadiansInternal = (sin.Max() - sin.Min()) / (cos.Max() - cos.Min());
+            double amplitudeRatio = (sin.Max() - sin.Min()) / (cos.Max() - cos.Min());
 
             UpdateSinVpkpk(sinVpkpk);
             UpdateCosVpkpk(cosVpkpk);
-            UpdateMismatch(mismatchRadiansInternal);
-            return mismatchRadiansInternal;
+            UpdateMismatch(amplitudeRatio);
+            return amplitudeRatio;
         }
         /// <summary>
         /// Based on default calibration UI parameters make a first reading to detect period in samples

@@ -583,8 +583,8 @@ namespace SYRELIX.modules.content.Presenters
             double differential;
             double pseudoSensorDifferential;
             double magnitude;
-            double half_magnitude;
-            uint IcVDD = 0;
+            double magnitudeThreshold;
+            uint halfVdd = 0;
 
             // The original timing, mode and calibration registers are saved here and restored at
             // the end of the routine, whether it completes or is stopped.
@@ -600,11 +600,11 @@ namespace SYRELIX.modules.content.Presenters
 
             if (_zEvkitComm.GetSelectedVdd() == 1)
             {
-                IcVDD = 2500;
+                halfVdd = 2500;
             }
             else if (_zEvkitComm.GetSelectedVdd() == 2)
             {
-                IcVDD = 1650;
+                halfVdd = 1650;
             }
 
             // Bit 9 of register 0x00 is agc_dis, set when the AGC is off. AGC is forced off
@@ -665,9 +665,9 @@ namespace SYRELIX.modules.content.Presenters
             if (_zEvkitComm.GetIs4Wire())
             {
                 // In 4-wire the ADC outputs are offset by half the supply (2500 at 5 V, 1650 at
-                // 3.3 V), which is subtracted here. IcVDD stays 0 for any other supply selection.
-                differential = data[0] - IcVDD;
-                pseudoSensorDifferential = data[1] - IcVDD;
+                // 3.3 V), which is subtracted here. halfVdd stays 0 for any other supply selection.
+                differential = data[0] - halfVdd;
+                pseudoSensorDifferential = data[1] - halfVdd;
             }
             else
             {
@@ -677,7 +677,7 @@ namespace SYRELIX.modules.content.Presenters
             magnitude = Math.Sqrt(Math.Pow(pseudoSensorDifferential, 2) + Math.Pow(differential, 2));
             // The stop threshold is 70% of the magnitude measured at full current. The loop steps
             // down until the signal falls below that or the value reaches 0.
-            half_magnitude = magnitude * 0.7;
+            magnitudeThreshold = magnitude * 0.7;
 
             if (runCalibration)
             {
@@ -685,7 +685,7 @@ namespace SYRELIX.modules.content.Presenters
                 {
                     // runCalibration is cleared from the UI thread by Stop or by cleanup, and is
                     // checked on every step so the loop can end early.
-                    while (((magnitude > half_magnitude) && (emitterOffAddValue > 0x00)) && runCalibration)
+                    while (((magnitude > magnitudeThreshold) && (emitterOffAddValue > 0x00)) && runCalibration)
                     {
                         UpdateGraph(_txCurrentValues[(int)emitterOffAddValue]);
                         if (_zEvkitComm.GetIs4Wire())
@@ -722,8 +722,8 @@ namespace SYRELIX.modules.content.Presenters
 
                         if (_zEvkitComm.GetIs4Wire())
                         {
-                            differential = data[0] - IcVDD;
-                            pseudoSensorDifferential = data[1] - IcVDD;
+                            differential = data[0] - halfVdd;
+                            pseudoSensorDifferential = data[1] - halfVdd;
                         }
                         else
                         {
@@ -948,7 +948,7 @@ namespace SYRELIX.modules.content.Presenters
                 // Sets up the plot area for the TX bias current
                 ViewModel.PlotModel = new PlotModel();
 
-                var linearAxis2 = new CategoryAxis
+                var categoryAxis = new CategoryAxis
                 {
                     Position = AxisPosition.Left,
                     IsZoomEnabled = false,
@@ -974,7 +974,7 @@ namespace SYRELIX.modules.content.Presenters
 
                 ViewModel.PlotModel.Axes.Clear();
                 ViewModel.PlotModel.Axes.Add(linearAxis1);
-                ViewModel.PlotModel.Axes.Add(linearAxis2);
+                ViewModel.PlotModel.Axes.Add(categoryAxis);
                 ViewModel.PlotModel.InvalidatePlot(true);
             }
             catch (Exception e)

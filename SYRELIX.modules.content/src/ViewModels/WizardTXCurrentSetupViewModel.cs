@@ -43,7 +43,7 @@ namespace SYRELIX.modules.content.ViewModels
         /// </summary>
         private double _R = 2.0;
         private bool _WriteButtonIsEnabled;
-        private double _deltaVIStr = 350.0;
+        private double _deltaVI = 350.0;
         private bool _QVisibility = true;
         private bool _R_CVisibility = false;
         private ICommand _CalculateButtonCommand;
@@ -474,7 +474,7 @@ namespace SYRELIX.modules.content.ViewModels
         {
             get
             {
-                return _deltaVIStr.ToString();
+                return _deltaVI.ToString();
             }
 
             set {
@@ -486,7 +486,7 @@ namespace SYRELIX.modules.content.ViewModels
                     // into the TextBox.
                     if (Convert.ToDouble(putString, CultureInfo.InvariantCulture) >= 250)
                     {
-                        _deltaVIStr = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
+                        _deltaVI = Convert.ToDouble(putString, CultureInfo.InvariantCulture);
                     }
                 }
                 catch { }                                
