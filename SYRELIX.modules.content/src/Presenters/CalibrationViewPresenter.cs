@@ -76,7 +76,7 @@ namespace SYRELIX.modules.content.Presenters
                             ViewModel.Tabs.Add(new TabsViewModel("AmplitudeOffsetVew", _localizationService.GetResourceString("CalibrationView.NavigationButton.Content.AmplitudeOffset"), _localizationService.GetResourceString("CalibrationView.NavigationButton.Content.AmplitudeOffset.Tooltip")));
                             // Tabs and _presenters are filled in the same order, so a tab's index
                             // is also the index of its presenter; ChangeToView depends on this.
-                            _presenters.Add((IPresenter<IView, ViewModelBase>)_unityContainer.Resolve<IPresenter<IAmplitudeOffsetView, AmplitudeOffsetViewModel>>());
+                            _presenters.Add(_unityContainer.Resolve<IPresenter<IAmplitudeOffsetView, AmplitudeOffsetViewModel>>());
                             // Pushing the outer index past the count ends both loops once the
                             // break runs, so at most one amplitude offset tab is added even if
                             // several memory types hold a Coil_offset register.
@@ -86,10 +86,10 @@ namespace SYRELIX.modules.content.Presenters
                     }
                 }
                 ViewModel.Tabs.Add(new TabsViewModel("OutputConfigView", _localizationService.GetResourceString("CalibrationView.NavigationButton.Content.OutputConfig"), _localizationService.GetResourceString("CalibrationView.NavigationButton.Content.OutputConfig.Tooltip")));
-                _presenters.Add((IPresenter<IView, ViewModelBase>)_unityContainer.Resolve<IPresenter<IOutputConfigView, OutputConfigViewModel>>());
+                _presenters.Add(_unityContainer.Resolve<IPresenter<IOutputConfigView, OutputConfigViewModel>>());
 
                 ViewModel.Tabs.Add(new TabsViewModel("CalLinView", _localizationService.GetResourceString("CalibrationView.NavigationButton.Content.CalLin"), _localizationService.GetResourceString("CalibrationView.NavigationButton.Content.CalLin.Tooltip")));
-                _presenters.Add((IPresenter<IView, ViewModelBase>)_unityContainer.Resolve<IPresenter<ICalLinView, CalLinViewModel>>()); 
+                _presenters.Add(_unityContainer.Resolve<IPresenter<ICalLinView, CalLinViewModel>>()); 
             }
             // A single command instance is shared by all tabs; the command parameter carries the
             // tab id.

@@ -116,7 +116,7 @@ namespace SYRELIX.modules.content.Presenters
                 ViewModel.Samplerates.Add(samplerate.ToString());
             // The value is cast to ADC_SAMPLERATES when it is pushed to the calibration service,
             // so it must be a value of that enum.
-            ViewModel.MaxSamplerate = 12;
+            ViewModel.MaxSamplerate = (uint)ADC_SAMPLERATES._125kHz;
             ViewModel.Average = _calibrationService.Average;
 
             // Subscribe to changes in viewmodel

@@ -88,7 +88,7 @@ namespace SYRELIX.modules.content.Presenters
             }
             // This value is cast to ADC_SAMPLERATES in HandlePropertyChanged, so it must be a
             // valid member of that enum.
-            ViewModel.MaxSamplerate = 12;
+            ViewModel.MaxSamplerate = (uint)ADC_SAMPLERATES._125kHz;
             ViewModel.Average = _calibrationService.Average;
             // Subscribe to events
             ViewModel.PropertyChanged += HandlePropertyChanged;
@@ -230,7 +230,7 @@ namespace SYRELIX.modules.content.Presenters
                                 // The register value is hex text and must fit in 16 bits,
                                 // otherwise Parse throws into the catch below.
                                 regval = UInt16.Parse(reg.Value, NumberStyles.HexNumber);
-                                if (_zEvkitComm.WriteRegister(0, address, (uint)regval))
+                                if (_zEvkitComm.WriteRegister(0, address, regval))
                                 {
                                     uint returned_val = _zEvkitComm.ReadRegister(0, address, out fault);
                                     if (fault != 0 || returned_val != regval)

@@ -769,7 +769,7 @@ namespace SYRELIX.modules.content.Presenters
                     // Write-only registers are not read. They are recorded as 0.
                     if (registers[i].WriteOnly == true)
                     {
-                        memoryValue = (uint)0x00;
+                        memoryValue = 0;
                     }
                     else
                     {
@@ -1865,7 +1865,7 @@ namespace SYRELIX.modules.content.Presenters
 
             int memType = Convert.ToInt32(e.Argument);
 
-            int retValue = MemoryWrite(Convert.ToInt32(e.Argument));
+            int retValue = MemoryWrite(memType);
             // The memory type goes in bits 8 and up, so the completed handler can split the
             // result. For example, type 1 with status 2 gives 0x0102.
             retValue |= memType << 8;

@@ -1392,7 +1392,7 @@ namespace SYRELIX.modules.content.Presenters
 
                         valueIn7BitInDefaultHWsettingStandards = intVal & 0x3F;//compensating the multiplication factor encoded in 0xC0
 
-                        baseValueForCurrentJustEntered = ((double)(valueIn7BitInDefaultHWsettingStandards * (0.5)));
+                        baseValueForCurrentJustEntered = valueIn7BitInDefaultHWsettingStandards * 0.5;
 
                         ViewModel.TxCurrentDec = (multiplier * baseValueForCurrentJustEntered).ToString();
                         ViewModel.TxCurrentBin = Convert.ToString(intVal, 2).PadLeft(8, '0');//Completes with sufficient preceding zeros
@@ -1429,7 +1429,7 @@ namespace SYRELIX.modules.content.Presenters
 
                         valueIn7BitInDefaultHWsettingStandards = intVal & 0x3F;//compensating the multiplication factor encoded in 0xC0
 
-                        baseValueForCurrentJustEntered = ((double)(valueIn7BitInDefaultHWsettingStandards * (0.5)));
+                        baseValueForCurrentJustEntered = valueIn7BitInDefaultHWsettingStandards * 0.5;
 
                         ViewModel.TxCurrentDec = (multiplier * baseValueForCurrentJustEntered).ToString();
                         ViewModel.TxCurrentHex = intVal.ToString("X2");
@@ -2295,7 +2295,7 @@ namespace SYRELIX.modules.content.Presenters
 
             if (obj == "Select0p9Vpeak")
             {
-                if ((value & agcModeMask) == (uint)(0))
+                if ((value & agcModeMask) == 0)
                 {
                     Console.WriteLine("Do Nothing - Agc_Mode");
                 }
@@ -2316,7 +2316,7 @@ namespace SYRELIX.modules.content.Presenters
             }
             if (obj == "Select1p5Vpeak")
             {
-                if ((value & agcModeMask) != (uint)(0))
+                if ((value & agcModeMask) != 0)
                 {
                     Console.WriteLine("Do Nothing - Agc_Mode");
                 }

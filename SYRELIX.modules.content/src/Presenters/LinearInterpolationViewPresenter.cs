@@ -656,10 +656,8 @@ namespace SYRELIX.modules.content.Presenters
 		//Manja je mogucnost kod od ovih insert da let ocitavanja greske ako neki file nije dobro ucitan ...
 		string WriteLinIntValues(string registerValue, int linIntRegisterNumber)
 		{
-			StringBuilder strBuilder = new StringBuilder();
+			StringBuilder strBuilder = new StringBuilder(registerValue);
 			int temporaryValue;
-
-			strBuilder = new StringBuilder(registerValue);
 
 			//Uklanjam 3 i 4 bajt tj. retardiran paritet i vrednost u registru koji hocu da smenim...
 			strBuilder.Remove(2, 2);

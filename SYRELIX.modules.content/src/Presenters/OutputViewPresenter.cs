@@ -1093,7 +1093,7 @@ namespace SYRELIX.modules.content.Presenters
                     y.IsPanEnabled = false;
                     y.Key = "Raw";
                     y.Title = "Voltage (volts)";
-                    y.LabelFormatter = (val) => ((double)val).ToString();
+                    y.LabelFormatter = (val) => val.ToString();
                     y.MajorGridlineStyle = LineStyle.None;
                     y.MinorGridlineStyle = LineStyle.None;
                     y.MajorStep = _yAxisMax / 10;
@@ -1141,7 +1141,7 @@ namespace SYRELIX.modules.content.Presenters
                     y.IsPanEnabled = false;
                     y.Key = "Raw";
                     y.Title = "Voltage (volts)";
-                    y.LabelFormatter = (val) => ((double)val).ToString();
+                    y.LabelFormatter = (val) => val.ToString();
                     y.MajorGridlineStyle = LineStyle.None;
                     y.MinorGridlineStyle = LineStyle.None;
                     y.MajorStep = _yAxisMax / 10;
@@ -1259,7 +1259,7 @@ namespace SYRELIX.modules.content.Presenters
                 if (periodTime <= PeriodThreshold) //Period time too low for current samplerate -> try next samplerate
                 {
                     current_samplerate++;
-                    if (current_samplerate <= (ADC_SAMPLERATES)ADC_SAMPLERATES.ADC_SAMPLERATE_48_828125kHz)
+                    if (current_samplerate <= ADC_SAMPLERATES.ADC_SAMPLERATE_48_828125kHz)
                         continue;
                     else
                         break;
@@ -1506,7 +1506,7 @@ namespace SYRELIX.modules.content.Presenters
                         if (periodTime < PeriodThreshold) //Period time too low for current samplerate -> try next samplerate
                         {
                             samplerate++;
-                            if (samplerate <= (ADC_SAMPLERATES)ADC_SAMPLERATES.ADC_SAMPLERATE_48_828125kHz)
+                            if (samplerate <= ADC_SAMPLERATES.ADC_SAMPLERATE_48_828125kHz)
                                 continue;
                             else
                                 break;
@@ -1691,33 +1691,33 @@ namespace SYRELIX.modules.content.Presenters
                         // In the scrolling frame, cos comes before sin in each pair. Device 1 uses
                         // indices 0 to 3, device 2 uses 6 to 9, and the sample counters are at 12
                         // and 13.
-                        sin1 = (int)result[1];
-                        cos1 = (int)result[0];
-                        sinn1 = (int)result[3];
-                        cosn1 = (int)result[2];
+                        sin1 = result[1];
+                        cos1 = result[0];
+                        sinn1 = result[3];
+                        cosn1 = result[2];
                         position1 = CalculateDifferentialPosition(sin1, cos1, sinn1, cosn1);
 
-                        sin2 = (int)result[7];
-                        cos2 = (int)result[6];
-                        sinn2 = (int)result[9];
-                        cosn2 = (int)result[8];
+                        sin2 = result[7];
+                        cos2 = result[6];
+                        sinn2 = result[9];
+                        cosn2 = result[8];
                         position2 = CalculateDifferentialPosition(sin2, cos2, sinn2, cosn2);
                     }
                     else if (showdevice1)
                     {
-                        sin1 = (int)result[1];
-                        cos1 = (int)result[0];
-                        sinn1 = (int)result[3];
-                        cosn1 = (int)result[2];
+                        sin1 = result[1];
+                        cos1 = result[0];
+                        sinn1 = result[3];
+                        cosn1 = result[2];
 
                         position1 = CalculateDifferentialPosition(sin1, cos1, sinn1, cosn1);
                     }
                     else
                     {
-                        sin2 = (int)result[1];
-                        cos2 = (int)result[0];
-                        sinn2 = (int)result[3];
-                        cosn2 = (int)result[2];
+                        sin2 = result[1];
+                        cos2 = result[0];
+                        sinn2 = result[3];
+                        cosn2 = result[2];
 
                         position2 = CalculateDifferentialPosition(sin2, cos2, sinn2, cosn2);
                     }
@@ -2063,7 +2063,7 @@ namespace SYRELIX.modules.content.Presenters
                         if (periodTime < PeriodThreshold) //Period time too low for current samplerate -> try next samplerate
                         {
                             samplerate++;
-                            if (samplerate <= (ADC_SAMPLERATES)ADC_SAMPLERATES.ADC_SAMPLERATE_48_828125kHz)
+                            if (samplerate <= ADC_SAMPLERATES.ADC_SAMPLERATE_48_828125kHz)
                                 continue;
                             else
                                 break;

@@ -283,7 +283,7 @@ namespace SYRELIX.modules.content.Presenters
                 //pad with 3 zeros
                 nCRC = (byte)(0x00 ^ CRC4_table[nCRC]);
             }
-            return (int)nCRC;
+            return nCRC;
         }
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)

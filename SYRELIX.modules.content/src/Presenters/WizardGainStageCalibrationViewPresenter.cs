@@ -398,14 +398,14 @@ namespace SYRELIX.modules.content.Presenters
 				{
 					// This prompt is raised from the worker thread; only a Yes answer patches the
 					// TX current field in NVM and SRB.
-					if(((IDialogService)_dialogService).ShowMessageBox("The TX Current was not configured yet." + "\n" + "Set to initial value of 1mA?", "TX Current not configured", DialogMessageBoxButton.YesNo) == DialogMessageBoxResult.Yes)
+					if(_dialogService.ShowMessageBox("The TX Current was not configured yet." + "\n" + "Set to initial value of 1mA?", "TX Current not configured", DialogMessageBoxButton.YesNo) == DialogMessageBoxResult.Yes)
 					{
 						//set the tx current to 1mA
 						uint txCurrentValuePatch = 0x00DF;
 						try
 						{
 							//NVM Register write
-							MemoryTypeViewModel memoryTypeViewModel = ((IBoardMemoryService)_boardMemoryService).ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "FTP" || mem.Name == "NVM");
+							MemoryTypeViewModel memoryTypeViewModel = _boardMemoryService.ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "FTP" || mem.Name == "NVM");
 							if(memoryTypeViewModel != null)
 							{
 								RegisterViewModel Register = memoryTypeViewModel.Registers.FirstOrDefault(reg => reg.Address == txCurrentAddressNVM);
@@ -428,7 +428,7 @@ namespace SYRELIX.modules.content.Presenters
 								}
 							}
 							//SRB Register write
-							memoryTypeViewModel = ((IBoardMemoryService)_boardMemoryService).ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "SRB");
+							memoryTypeViewModel = _boardMemoryService.ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "SRB");
 							if(memoryTypeViewModel != null)
 							{
 								RegisterViewModel Register2 = memoryTypeViewModel.Registers.FirstOrDefault(reg => reg.Address == txCurrentAddressSRB);
@@ -743,7 +743,7 @@ namespace SYRELIX.modules.content.Presenters
 			try
 			{
 				//Master gain NVM register write
-				MemoryTypeViewModel memoryTypeViewModel = ((IBoardMemoryService)_boardMemoryService).ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "NVM" || mem.Name == "FTP");
+				MemoryTypeViewModel memoryTypeViewModel = _boardMemoryService.ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "NVM" || mem.Name == "FTP");
 				if(memoryTypeViewModel != null)
 				{
 					RegisterViewModel Register = memoryTypeViewModel.Registers.FirstOrDefault(reg => reg.Address == this.masterGainAddressNVM);
@@ -777,7 +777,7 @@ namespace SYRELIX.modules.content.Presenters
 					success = false;
 				}
 				//Master gain SRB register write
-				memoryTypeViewModel = ((IBoardMemoryService)_boardMemoryService).ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "SRB");
+				memoryTypeViewModel = _boardMemoryService.ReadFileMemoryTypes.FirstOrDefault(mem => mem.Name == "SRB");
 				if(memoryTypeViewModel != null)
 				{
 					RegisterViewModel Register2 = memoryTypeViewModel.Registers.FirstOrDefault(reg => reg.Address == this.masterGainAddressSRB);

@@ -1198,7 +1198,7 @@ namespace SYRELIX.modules.content.Presenters
                                     {
                                         Console.WriteLine("Mismatch is already ideal, no need to calibrate");
                                     }
-                                    else if (mismatch < 1)
+                                    else if (mismatch < idealMismatch)
                                     {
                                         // A ratio below 1 means sin is smaller than cos: R1 is
                                         // tried first, and if that loop ends without reaching 1,

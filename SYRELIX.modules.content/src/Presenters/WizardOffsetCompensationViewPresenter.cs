@@ -759,7 +759,7 @@ namespace SYRELIX.modules.content.Presenters
          cos = new double[length];
          // If the result is missing or short, sin and cos stay all zero. MeasureOffsets then
          // returns 0, which the search treats as a finished channel.
-         if (result != null && result.GetLength(1) >= (int)length)
+         if (result != null && result.GetLength(1) >= length)
          {
             for (int i = 0; i < length; i++)
             {
