@@ -358,7 +358,7 @@ namespace EVKComLIB
             Stopwatch stopWatch = new Stopwatch();
             // 0.01 × Stopwatch.Frequency ticks is a 10 ms minimum spacing between requests. The
             // wait is a busy loop, so it holds a CPU core for the whole transfer.
-            double delayScript = Math.Round((double)(0.01 * Stopwatch.Frequency), MidpointRounding.AwayFromZero);
+            double delayTicks = Math.Round(0.01 * Stopwatch.Frequency, MidpointRounding.AwayFromZero);
 
             for (offset = 0; offset != loopCount; offset++)
             {
@@ -373,12 +373,12 @@ namespace EVKComLIB
                 recDataP = Read(eEVKCapabilities.FUNC_DIFF_ADC, 0x02, 0, Rec_Addr);
 
                 // This waits out the rest of the 10 ms before the second channel request.
-                do { } while (stopWatch.ElapsedTicks < delayScript);
+                do { } while (stopWatch.ElapsedTicks < delayTicks);
                 stopWatch.Restart();
                 Rec_Addr[0] = 0x03; //SIN_Minus
                 recDataN = Read(eEVKCapabilities.FUNC_DIFF_ADC, 0x02, 0, Rec_Addr);
 
-                do { } while (stopWatch.ElapsedTicks < delayScript);
+                do { } while (stopWatch.ElapsedTicks < delayTicks);
                 if (offset < 312)
                 {
                     expected = 16; //each loop capture 16 rec data
@@ -489,8 +489,7 @@ namespace EVKComLIB
         public bool QuadDecoder_Close()
         {
             // Nothing is sent to the board. This always returns true.
-            bool retVal = true;
-            return retVal;
+            return true;
         }
 
         /// <summary>
@@ -795,7 +794,7 @@ namespace EVKComLIB
             byte[] recDataP;
             byte[] recDataN;
             Stopwatch stopWatch = new Stopwatch();
-            double delayScript = Math.Round((double)(0.01 * Stopwatch.Frequency), MidpointRounding.AwayFromZero);
+            double delayTicks = Math.Round(0.01 * Stopwatch.Frequency, MidpointRounding.AwayFromZero);
 
             for (offset = 0; offset != loopCount; offset++)
             {
@@ -807,12 +806,12 @@ namespace EVKComLIB
                 Rec_Addr[2] = (byte)(offset & 0xFF);
                 recDataP = Read(eEVKCapabilities.FUNC_ADC, 0x02, 0, Rec_Addr);
 
-                do { } while (stopWatch.ElapsedTicks < delayScript);
+                do { } while (stopWatch.ElapsedTicks < delayTicks);
                 stopWatch.Restart();
                 Rec_Addr[0] = 0x01; //SIN_Minus
                 recDataN = Read(eEVKCapabilities.FUNC_ADC, 0x02, 0, Rec_Addr);
 
-                do { } while (stopWatch.ElapsedTicks < delayScript);
+                do { } while (stopWatch.ElapsedTicks < delayTicks);
                 if (offset < 312)
                 {
                     expected = 32; //each loop capture 32 rec data
@@ -1228,7 +1227,7 @@ namespace EVKComLIB
             clearCmdData();
             au8CmdData[0] = byteCount;
             au8CmdData[1] = (byte)(repeatedStart ? 1 : 0);
-            var recData = Read(eEVKCapabilities.FUNC_I2C, (byte)1, (byte)slaveAddress, au8CmdData);
+            var recData = Read(eEVKCapabilities.FUNC_I2C, (byte)1, slaveAddress, au8CmdData);
             if (recData != null)
                 if (recData.Length >= (byteCount + 1))
                 {
@@ -1297,9 +1296,9 @@ namespace EVKComLIB
         {
             clearCmdData();
             au8CmdData[0] = (byte)speed;
-            au8CmdData[1] = (byte)dataOrder;
-            au8CmdData[2] = (byte)clockPolarity;
-            au8CmdData[3] = (byte)clockPhase;
+            au8CmdData[1] = dataOrder;
+            au8CmdData[2] = clockPolarity;
+            au8CmdData[3] = clockPhase;
 
             return Write(eEVKCapabilities.FUNC_IPS_SPI, (byte)0, (byte)0, au8CmdData);
         }
@@ -1364,7 +1363,7 @@ namespace EVKComLIB
             }
             clearCmdData();
             au8CmdData[0] = u8Addr;
-            au8CmdData[1] = (byte)byteCount;
+            au8CmdData[1] = byteCount;
 
             var recData = Read(eEVKCapabilities.FUNC_IPS_SPI, 0x01, 0, au8CmdData);
 
@@ -1416,9 +1415,9 @@ namespace EVKComLIB
         {
             clearCmdData();
             au8CmdData[0] = (byte)speed;
-            au8CmdData[1] = (byte)dataOrder;
-            au8CmdData[2] = (byte)clockPolarity;
-            au8CmdData[3] = (byte)clockPhase;
+            au8CmdData[1] = dataOrder;
+            au8CmdData[2] = clockPolarity;
+            au8CmdData[3] = clockPhase;
 
             return Write(eEVKCapabilities.FUNC_SPI, (byte)0, (byte)0, au8CmdData);
         }
@@ -1924,15 +1923,15 @@ namespace EVKComLIB
                     au8OutData[0] = 0x00;
                     au8OutData[1] = EVK_READ_CMD;
                     au8OutData[2] = (byte)eEVKCapability;
-                    au8OutData[3] = (byte)u8SubCMD;
-                    au8OutData[4] = (byte)u8Parameter;
+                    au8OutData[3] = u8SubCMD;
+                    au8OutData[4] = u8Parameter;
 
                     // Only u8Data.Length - 5 bytes are copied, stopping at report byte
                     // u8Data.Length - 1. Report bytes beyond that keep whatever the last Read,
                     // Write or WriteRead left in au8OutData.
                     for (int i = 5; i < u8Data.Length; i++)
                     {
-                        au8OutData[i] = (byte)u8Data[i - 5];
+                        au8OutData[i] = u8Data[i - 5];
                     }
 
 
@@ -2040,7 +2039,7 @@ namespace EVKComLIB
                     // au8OutData (65) both do.
                     for (int i = 5; i != au8OutData.Length; i++)
                     {
-                        au8OutData[i] = (byte)u8Data[i - 5];
+                        au8OutData[i] = u8Data[i - 5];
                     }
 
 
@@ -2095,12 +2094,12 @@ namespace EVKComLIB
                     au8OutData[0] = 0x00;
                     au8OutData[1] = EVK_WRITE_CMD;
                     au8OutData[2] = (byte)eEVKCapability;
-                    au8OutData[3] = (byte)u8SubCMD;
-                    au8OutData[4] = (byte)u8Parameter;
+                    au8OutData[3] = u8SubCMD;
+                    au8OutData[4] = u8Parameter;
 
                     for (int i = 5; i < au8OutData.Length && i - 5 < u8Data.Length; i++)
                     {
-                        au8OutData[i] = (byte)u8Data[i - 5];
+                        au8OutData[i] = u8Data[i - 5];
                     }
 
 

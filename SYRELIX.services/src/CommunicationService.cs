@@ -205,7 +205,6 @@ namespace SYRELIX.services
 
             //---------Get HardWare Version----------------
             byte boardAddress = 1;
-            int stopBits = 1;
 
             // The board must be put into bootloader mode before it appears as the serial device
             // queried below. The one-second pause lets it re-enumerate.
@@ -236,7 +235,7 @@ namespace SYRELIX.services
                     serialPort.BaudRate = 115200;
                     serialPort.DataBits = 8;
                     serialPort.Parity = Parity.None;
-                    serialPort.StopBits = (StopBits)Enum.Parse(typeof(StopBits), stopBits.ToString(), true);
+                    serialPort.StopBits = StopBits.One;
 
                     // Open com port
                     serialPort.Open();
@@ -359,7 +358,7 @@ namespace SYRELIX.services
             // Return code 2 is retried. The pre-decrement allows at most 7 more tries, and
             // attempts reaching 0 marks failure. Cancel also sets attempts to 0, so a cancelled
             // update reports as failed.
-            while (result == 2 && --attempts > 0)
+            while (result == FirmwareUpdate.BootloaderNotFound && --attempts > 0)
             {
                 result = _firmwareUpdate.UpdateFirmware(@".\Firmware\IPS2550_hw_2_2_0.cyacd", "000000000000");
             }
@@ -371,7 +370,7 @@ namespace SYRELIX.services
             }
             else
             {
-                e.Result = result == 0;
+                e.Result = result == FirmwareUpdate.Success;
             }
         }
 
@@ -439,7 +438,7 @@ namespace SYRELIX.services
             }
 
             // Retries flash the image chosen above.
-            while (result == 2 && --attempts > 0)
+            while (result == FirmwareUpdate.BootloaderNotFound && --attempts > 0)
             {
                 result = _firmwareUpdate.UpdateFirmware_2(file);
             }
@@ -451,7 +450,7 @@ namespace SYRELIX.services
             }
             else
             {
-                e.Result = result == 0;
+                e.Result = result == FirmwareUpdate.Success;
             }
         }
 
@@ -569,7 +568,7 @@ namespace SYRELIX.services
             
             // This uses the same retry rule as the bootloader workers: code 2 is retried up to 7
             // more times, and running out of attempts counts as failure.
-            while (result == 2 && --attempts > 0)
+            while (result == FirmwareUpdate.BootloaderNotFound && --attempts > 0)
             {
                 result = UpdateFirmware(board.FirmwareFile, device.Id);
             }
@@ -581,7 +580,7 @@ namespace SYRELIX.services
                 e.Result = false;
                 return;
             }
-            e.Result = result == 0;
+            e.Result = result == FirmwareUpdate.Success;
         }
 
         private void fwUpdateChecker_DoWork(object sender, DoWorkEventArgs e)

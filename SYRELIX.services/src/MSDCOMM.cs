@@ -32,8 +32,8 @@ namespace SYRELIX.services
                     // ReadBytes returns a shorter array rather than throwing if the stream ends
                     // early. The fixed-width ReadUInt16 and ReadUInt32 calls throw
                     // EndOfStreamException instead.
-                    m_u8Reserved                = reader.ReadBytes(443);
-                    m_u8CommandInData           = reader.ReadBytes(58);
+                    m_u8Reserved                = reader.ReadBytes(MSD.MSDCOMM_WRITECTL_BULKSIZE);
+                    m_u8CommandInData           = reader.ReadBytes(MSD.MSDCOMM_INDATASIZE);
                     m_u8CommandLen              = reader.ReadByte();
                     m_u8CommandHandle           = reader.ReadByte();
                     m_u16Command                = reader.ReadUInt16();
@@ -105,14 +105,14 @@ namespace SYRELIX.services
                     m_u32MeasureStatus      = reader.ReadUInt16();
                     m_u16PWMperiod          = reader.ReadUInt16();
                     m_u32OWI_errors         = reader.ReadUInt32();
-                    m_u8Reserved            = reader.ReadBytes(406);
+                    m_u8Reserved            = reader.ReadBytes(MSD.MSDCOMM_READCTL_BULKSIZE);
                     m_u8LastCommandLen      = reader.ReadByte();
                     m_u8LastCommandHandle   = reader.ReadByte();
                     m_u16LastCommand        = reader.ReadUInt16();
                     m_u16MSDCOMMStatus      = reader.ReadUInt16();
                     m_u8ResponseLen         = reader.ReadByte();
                     // Always 63 bytes are read, whatever m_u8ResponseLen holds.
-                    m_u8ResponseData        = reader.ReadBytes(63);
+                    m_u8ResponseData        = reader.ReadBytes(MSD.MSDCOMM_OUTDATASIZE);
                     m_u8DeviceRole          = reader.ReadBytes(4);
                     m_u32DeviceID           = reader.ReadUInt32();
                     m_u32FWRevision         = reader.ReadUInt32();

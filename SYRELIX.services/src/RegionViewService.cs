@@ -33,7 +33,7 @@ namespace SYRELIX.services
             where TViewModel : ViewModelBase
         {
             // The scroll-viewer region name is an alias that maps to the content region.
-            if ("ShellContentRegionScrollViewer" == regionName) regionName = "ShellContentRegion";
+            if (RegionNames.ShellContentRegionScrollViewer == regionName) regionName = RegionNames.ShellContentRegion;
 
             //Remove Views
             foreach (var iView in _regionManager.Regions[regionName].ActiveViews.Cast<IView>().Where(x => _viewPresenterDictionary.ContainsKey(x)).ToList())
@@ -61,7 +61,7 @@ namespace SYRELIX.services
 
         public string GetActiveViewInRegion(string regionName)
         {
-            if ("ShellContentRegionScrollViewer" == regionName) regionName = "ShellContentRegion";
+            if (RegionNames.ShellContentRegionScrollViewer == regionName) regionName = RegionNames.ShellContentRegion;
 
             var activeView = _regionManager.Regions[regionName].ActiveViews.FirstOrDefault();
             return activeView == null ? string.Empty : activeView.GetType().Name;
