@@ -15,7 +15,7 @@ namespace SYRELIX.services
     /// </summary>
     public class LockedContentService : ILockedContentService
     {
-        private const int _defaultState = (int)LockedContent.AuthorizedUser;
+        private const int _defaultState = (int)LockedContent.Locked;
 
         private static readonly string passwordSalt = "<PASSWORD_SALT>"; // Salt prepended to the authorized user password
         private static readonly string passwordHash = "<PASSWORD_HASH>"; // Hash of salted password for authorized user

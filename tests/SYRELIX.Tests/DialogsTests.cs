@@ -213,8 +213,9 @@ namespace SYRELIX.Tests
             bool accepted = false;
             _container.Resolve<IEventAggregator>().GetEvent<PasswordAcceptedEvent>().Subscribe(s => accepted = true, true);
 
+            Assert.Equal((int)LockedContent.Locked, locked.Unlocked);
             Assert.False(locked.Unlock("expert"));
-            Assert.Equal((int)LockedContent.AuthorizedUser, locked.Unlocked);
+            Assert.Equal((int)LockedContent.Locked, locked.Unlocked);
             Assert.False(accepted);
         }
 
