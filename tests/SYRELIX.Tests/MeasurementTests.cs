@@ -23,13 +23,13 @@ namespace SYRELIX.Tests
 {
     /// <summary>
     /// The main screen's jobs: the output measurement (start, stop, plot, CSV log) and the gain and
-    /// offset edits, through the presenters as ContentModule registers them, with plain views and
-    /// an IPS2550 on the EVKIT stand-in connected over I2C at 5 V.
+    /// offset edits, and the reference encoder's read, through the presenters as ContentModule
+    /// registers them, with plain views and an IPS2550 on the EVKIT stand-in connected over I2C at 5 V.
     /// </summary>
     [Collection("EVKIT board")]
     public class MeasurementTests
     {
-        private class PlainView : IOutputView, IGainOffsetView, IMainView, IFunctionView
+        private class PlainView : IOutputView, IGainOffsetView, IMainView, IFunctionView, IReferenceEncoderView
         {
             public object DataContext { get; set; }
         }
@@ -180,6 +180,19 @@ namespace SYRELIX.Tests
             Assert.ThrowsAny<IndexOutOfRangeException>(() => gainOffset.ViewModel.FineGainR1Hex = "80");
             gainOffset.ViewModel.OffsetR1Hex = "05";
             Assert.Equal(0x05, _sensor[1, 0x44] & 0xFF);
+        }
+
+        [Fact]
+        public void ReferenceEncoderIsReadWithThePulseCountTheScreenShows()
+        {
+            _container.RegisterType<IReferenceEncoderView, PlainView>();
+            var encoder = _container.Resolve<ReferenceEncoderViewPresenter>();
+            for (int i = 0; i < 300; i++)
+                encoder.ViewModel.PulsesPerRotationCommand.Execute("+");
+
+            encoder.ViewModel.ReadEncoderCommand.Execute(null);
+            Assert.Equal((int)encoder.ViewModel.PulsesPerRotation, _board.QuadPulsesPerRotation);
+            Assert.Equal(30, encoder.ViewModel.EncoderAngle);
         }
     }
 }

@@ -160,8 +160,7 @@ namespace SYRELIX.modules.content.Presenters
                 // a time.
                 if (_worker == null || !_worker.IsBusy)
                 {
-                    // The byte cast keeps only the low 8 bits, so pulse counts above 255 reach the
-                    // decoder wrapped.
+                    // The decoder takes the pulse count in one byte; the stepper stops at 255.
                     _zevkitComm.QuadDecoder_Open((byte)ViewModel.PulsesPerRotation);
                     _zevkitComm.StartADC(false, false, false);
                     index = 0;
@@ -249,11 +248,11 @@ namespace SYRELIX.modules.content.Presenters
             if (parameter != null)
             {
                 // The flag stays set only for the steps inside this block; the limits keep the
-                // value within 1..10000.
+                // value within 1..255, the counts the decoder's one byte takes.
                 PropertyChangeIgnore = true;
                 if (parameter == "+")
                 {
-                    if (ViewModel.PulsesPerRotation < 10000)
+                    if (ViewModel.PulsesPerRotation < byte.MaxValue)
                         ViewModel.PulsesPerRotation += 1;
                 }
                 else if (parameter == "-")
@@ -309,7 +308,7 @@ namespace SYRELIX.modules.content.Presenters
         {
             try
             {
-                // Reopens the decoder with the current pulse count (low byte only) before reading,
+                // Reopens the decoder with the current pulse count before reading,
                 // so the count and angle follow the latest setting.
                 _zevkitComm.QuadDecoder_Open((byte)ViewModel.PulsesPerRotation);
                 ViewModel.EncoderCount = _zevkitComm.QuadDecoder_GetCount();
