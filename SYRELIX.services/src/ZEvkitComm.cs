@@ -316,9 +316,9 @@ namespace SYRELIX.services
                     {
                         return false;
                     }
-                    // Marks success; if the first pass gets here, the second pass still runs and
-                    // reopens the bus.
+                    // Marks success and ends the loop, so a first pass that gets here is final.
                     retry = true;
+                    break;
                 }
                 catch
                 {
@@ -326,8 +326,7 @@ namespace SYRELIX.services
                 }
             }
 
-            // True only if the final pass succeeded; a failure on the second pass leaves retry
-            // false.
+            // True only if a pass succeeded; a failure on the second pass leaves retry false.
             return retry;
         }
         public int GetSelectedVdd()

@@ -83,7 +83,10 @@ namespace SYRELIX.Tests
             Assert.Equal(new[] { "FTP", "SRB", "SFR" }, _memory.ReadFileMemoryTypes.Select(m => m.Name));
 
             // Connect over I2C at 5 V, read the SRB memory type, write a register and read it back.
+            int reports = _board.ReportCount;
             Assert.True(_evkit.Initialize(0, InterfaceIndex("I2C"), 1));
+            // One pass: channel select, power, I2C open and its check; a good open is not redone.
+            Assert.Equal(4, _board.ReportCount - reports);
             SimulatedSensor sensor = _board.Sensors[0];
             Assert.Equal(5000, sensor.SupplyMv);
             sensor[0, 0x07] = 0x2A;
