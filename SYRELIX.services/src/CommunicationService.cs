@@ -184,7 +184,9 @@ namespace SYRELIX.services
             _eventAggregator.GetEvent<FirmwareUpdateEvent>().Publish("100");
 
 
-            if ((bool)e.Result == false)
+            // A worker that threw (the hardware version read failed) leaves no result and counts
+            // as failed.
+            if (e.Error != null || (bool)e.Result == false)
             {
                 _loggerService.LogData("Firmware update failed!", null, Enums.LogDestination.Normal);
                 _dialogService.ShowMessageBox("Firmware update failed!", "Error", Enums.DialogMessageBoxButton.Ok);
