@@ -483,9 +483,8 @@ namespace SYRELIX.modules.content.Presenters
                         string line = st.ReadLine();
                         double result = 0;
                         // Lines that do not parse, such as headers or blank lines, are skipped
-                        // silently. Parsing uses the current culture, so decimal separators follow
-                        // the system settings.
-                        if (double.TryParse(line, out result))
+                        // silently. The decimal separator is the dot, whatever the system settings.
+                        if (double.TryParse(line, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                             SpatialAngleValues.Add(result);
                     }
 
